@@ -22,7 +22,7 @@ namespace USBCam
         public class AndorGrab
         {
             AndorSDK AndorThread;
-            public avantesFrameCallbackDelegate frameDelegate2;
+            public FrameCallbackDelegate frameDelegate2;
             ZoomReset mainThread;
             
 

@@ -1,11 +1,10 @@
-using AvaSpecDLL;
 using System;
 
 namespace USBCam
 {
     class FliRealTimeGrab
     {
-        public avantesFrameCallbackDelegate frameDelegate2;
+        public FrameCallbackDelegate frameDelegate2;
         private ZoomReset mainThread;
         private int cameraHandle;
         private int Success;
@@ -34,6 +33,7 @@ namespace USBCam
         }
         public void FliWorkLoop()
         {
+            flicam.InitDevice();
 
             // The pause flag is checked before each frame and again after the grab, so a pause set
             // during the exposure drops that frame instead of passing it on.
@@ -49,7 +49,8 @@ namespace USBCam
                 mainThread.cameraEnabled[mainThread.selectedCameraIndex] = true;
                 frameCapture = flicam.GrabRowForFliCamera(mainThread.exposureGrab());
                 // Counts are copied to doubles because the display callback takes a double array.
-                Array.Copy(frameCapture, frameCapture2, 2048);
+                // The camera's counts are unsigned 16-bit values.
+                frameCapture2 = Array.ConvertAll(frameCapture, count => (double)(ushort)count);
                 if (mainThread.TSSpause == true)
                 {
                     break;
@@ -97,6 +98,7 @@ namespace USBCam
                 // cleared pixels.
                 flicam.Flush();
             }
+            FliClose();
         }
 
     }

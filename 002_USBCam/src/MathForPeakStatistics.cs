@@ -127,6 +127,25 @@ namespace USBCam
             return result;
         }
 
+        /// <summary>
+        /// Least-squares fit of b ~ a*A + b*B + c*C through the normal equations. Returns the
+        /// coefficients as a 3 x 1 column, or null when the equations are degenerate.
+        /// </summary>
+        public double[][] linearLeastSquaresFit(double[] A, double[] B, double[] C, double[] b)
+        {
+            double[][] design = new double[b.Length][];
+            double[][] rhs = new double[b.Length][];
+            for (int i = 0; i < b.Length; i++)
+            {
+                design[i] = new double[] { A[i], B[i], C[i] };
+                rhs[i] = new double[] { b[i] };
+            }
+            double[][] inverse = ZoomReset.Invert(MatrixMultiplyTransposeA(design, design));
+            if (inverse == null)
+                return null;
+            return MatrixMultiply(inverse, MatrixMultiplyTransposeA(design, rhs));
+        }
+
         // Transpose of Jacobian Matrix
         public double[][] MatrixMultiplyTransposeA(double[][] X, double[][] Y)
         {

@@ -56,16 +56,16 @@ namespace USBCam
 
         /// <summary>
         /// The offsets must match the native record byte for byte. The 64 chars marshal as 64
-        /// single bytes under the default ANSI char set, which is why the serial number sits at 12
+        /// bytes held in place (ANSI text), which is why the serial number sits at 12
         /// + 64 = 76. Being a ushort, it pushes the availability flag to offset 78.
         /// </summary>
         [StructLayout(LayoutKind.Explicit)]
-        public struct tsUSBData
+        public unsafe struct tsUSBData
         {
             [FieldOffset(0)] public Int32 mnDeviceIndex;
             [FieldOffset(4)] public Int32 mnVendorID;
             [FieldOffset(8)] public Int32 mnProductID;
-            [FieldOffset(12), MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)] public char[] maDescription;
+            [FieldOffset(12)] public fixed byte maDescription[64];
             /// <summary>
             /// Callers compare this as a decimal string against the user's selected serial number.
             /// </summary>

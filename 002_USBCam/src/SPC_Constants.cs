@@ -168,6 +168,8 @@ namespace USBCam
             // endian on x86 Windows. They are not converted to any other byte order.
             byte[] arr = new byte[SPCHSZ];
             IntPtr ptr = Marshal.AllocHGlobal(SPCHSZ);
+            // Zeroed first, so reserved fields left null are written as zeros.
+            Marshal.Copy(arr, 0, ptr, SPCHSZ);
             Marshal.StructureToPtr(header, ptr, true);
             Marshal.Copy(ptr, arr, 0, SPCHSZ);
             Marshal.FreeHGlobal(ptr);

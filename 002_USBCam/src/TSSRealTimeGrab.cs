@@ -10,7 +10,7 @@ namespace USBCam
     /// </summary>
     class TSSRealTimeGrab
     {
-        public avantesFrameCallbackDelegate frameDelegate2;
+        public FrameCallbackDelegate frameDelegate2;
         private ZoomReset mainThread;
         private long m_DeviceHandle;
         private TSS_Readout tSS_Readout = new TSS_Readout();

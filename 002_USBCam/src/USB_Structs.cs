@@ -146,6 +146,55 @@ namespace USBCam
     }
 
     /// <summary>
+    /// Subfile header structure, 32 bytes, written before each subfile's Y values.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct SUBHDR
+    {
+        /// <summary>
+        /// Flags as defined in Galactic's documentation
+        /// </summary>
+        public byte subflgs;
+        /// <summary>
+        /// Exponent for the sub-file's Y values (128 means they are floats)
+        /// </summary>
+        public byte subexp;
+        /// <summary>
+        /// Index number of the subfile (0 = first)
+        /// </summary>
+        public ushort subindx;
+        /// <summary>
+        /// Z value of the subfile's start
+        /// </summary>
+        public float subtime;
+        /// <summary>
+        /// Z value of the next subfile
+        /// </summary>
+        public float subnext;
+        /// <summary>
+        /// Noise value for peak picking
+        /// </summary>
+        public float subnois;
+        /// <summary>
+        /// Number of points if XYXY, else 0
+        /// </summary>
+        public uint subnpts;
+        /// <summary>
+        /// Number of co-added scans
+        /// </summary>
+        public uint subscan;
+        /// <summary>
+        /// W axis value
+        /// </summary>
+        public float subwlevel;
+        /// <summary>
+        /// Reserved area (must be set to zero)
+        /// </summary>
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
+        public byte[] subresv;
+    }
+
+    /// <summary>
     /// Log entry structure. Description from Galactic's documentation.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]

@@ -9,23 +9,11 @@ using System.Linq.Expressions;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using Advantech.Automation;
 using ATMCD32CS;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Xml.Linq;
 using System.Runtime.InteropServices;
-using AMCAM;
-using DNCAMAPI;
-using NetUSBPortClassLibrary;
-using USBBULKAPI;
-using ovrdrv;
-using FLI;
-using JalvaLia.Properties;
 using Microsoft.Win32;
-using JalvaLia;
-using mityDll;
-using Andor399;
-using MightyUsbCam;
 
 namespace USBCam
 {
@@ -735,15 +723,16 @@ namespace USBCam
         }
 
         /// <summary>
-        /// Starts GALACTICA acquisition on a background thread, using a 2048-point plot buffer.
+        /// Starts GALACTICA acquisition on a background thread, with a plot buffer for the three
+        /// stitched 2048-point channels.
         /// </summary>
         public void button4_Click_1(object sender, EventArgs e)
         {
-            cameraSelection = camera.AVANTES;
+            cameraSelection = camera.GALACTICA;
 
             initateChartArea();
 
-            currentPlotGlobal = new double[2048];
+            currentPlotGlobal = new double[3 * 2048];
 
             plotRefresh();
 
@@ -1057,7 +1046,7 @@ namespace USBCam
             CBCameraSelect.Enabled = false;
 
             collectBreak = false;
-            collectSingle = true;
+            collectSingle = (sender != BContFG);
             // Clears any partial averaging cycle so the first exposure lands in a freshly
             // allocated buffer.
             TSSAverageCount = 0;

@@ -825,7 +825,7 @@ namespace USBCam {
             return x;
         }
 
-        private static double[][] Invert(double[][] matrix) {
+        internal static double[][] Invert(double[][] matrix) {
             int n = matrix.Length;
             double[][] result = new double[matrix.Length][];
             for (int i = 0; i < n; i++) {

@@ -244,8 +244,8 @@ namespace USBCam {
         private void peakStatisticsButton_Click(object sender, EventArgs e) {
             findCurrentPeaks();
 
-            if (peakPixelLocations == null || peakXAxisLocations == null || peakIntensities == null
-                || peakPixelLocations.Length < 1 || peakXAxisLocations.Length < 1 || peakIntensities.Length < 1) {
+            if (this.peakPixelLocations == null || this.peakXAxisLocations == null || this.peakIntensities == null
+                || this.peakPixelLocations.Length < 1 || this.peakXAxisLocations.Length < 1 || this.peakIntensities.Length < 1) {
                 MessageBox.Show(this, "Unable to find peaks in current data.");
                 return;
             }
@@ -360,15 +360,15 @@ namespace USBCam {
 
             findCurrentPeaks();
 
-            if (peakPixelLocations == null || peakXAxisLocations == null || peakIntensities == null
-                || peakPixelLocations.Length < 1 || peakXAxisLocations.Length < 1 || peakIntensities.Length < 1) {
+            if (this.peakPixelLocations == null || this.peakXAxisLocations == null || this.peakIntensities == null
+                || this.peakPixelLocations.Length < 1 || this.peakXAxisLocations.Length < 1 || this.peakIntensities.Length < 1) {
                 MessageBox.Show(this, "Unable to find peaks in current data.");
                 return;
             }
 
             // At least four peaks are needed so a quadratic with three unknowns is overdetermined
             // before the user unticks any.
-            if (peakPixelLocations.Length < 4) {
+            if (this.peakPixelLocations.Length < 4) {
                 MessageBox.Show(this, "Fitting requires at least four peaks.");
                 return;
             }

@@ -179,10 +179,11 @@ namespace USBCam
         private void stopAvantes()
         {
             // The device is activated again to get a handle before stopping, and AVS_Done is
-            // called whether or not the stop succeeded. A non-zero return is only reported.
+            // called whether or not the stop succeeded. An invalid handle (1000) is not stopped, as
+            // in avantesRealtimeGrab.stopAvantes; a non-zero return is only reported.
             AVS5216.AvsIdentityType m_DeviceStatus = new AVS5216.AvsIdentityType();
             m_DeviceHandle = (long)AVS5216.AVS_Activate(ref m_DeviceStatus);
-            int ret = AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandle);
+            int ret = m_DeviceHandle != 1000 ? AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandle) : 0;
             if (0 != ret)
             {
                 MessageBox.Show("Error " + ret, "Avantes", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -424,8 +425,8 @@ namespace USBCam
         }
         /// <summary>
         /// Takes the current frame as the baseline. It is copied, so later frames do not change it.
-        /// This is skipped for GALACTICA. Enabling the view checkbox may raise its handler, which
-        /// redraws Series2 as well.
+        /// For GALACTICA the latest raw frame becomes Gal_baseline instead. Enabling the view
+        /// checkbox may raise its handler, which redraws Series2 as well.
         /// </summary>
         private void buttonBaseCor_Click(object sender, EventArgs e)
         {
@@ -441,6 +442,12 @@ namespace USBCam
                 {
                     chart1.Series["Series2"].Points.AddXY(xaxisGlobal[i], baselineCorrectionGlobal[i]);
                 }
+            }
+            else
+            {
+                // In GALACTICA mode the latest raw frame becomes the baseline.
+                Gal_baseline = Gal_baselineTemp;
+                checkBoxBaseCor.Enabled = true;
             }
         }
         private void checkBoxBaseCorView_CheckedChanged(object sender, EventArgs e)

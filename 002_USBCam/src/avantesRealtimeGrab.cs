@@ -11,7 +11,7 @@ namespace USBCam
 {
     public class avantesRealtimeGrab
     {
-        public avantesFrameCallbackDelegate frameDelegate2;
+        public FrameCallbackDelegate frameDelegate2;
         public struct ImageControl
         {
             [XmlElement("Revision")]

@@ -5,7 +5,6 @@ namespace USBCam
 
     using System.Windows.Forms;
     using System.Windows;
-    using ManagedLibFLI.FLIWrappers;
 
     /// <summary>
     /// Runs camera access away from the UI thread. It reaches form controls only through
@@ -15,7 +14,7 @@ namespace USBCam
     {
         // Global Variables Introduced for Mightex
 
-        public avantesFrameCallbackDelegate frameDelegate2;
+        public FrameCallbackDelegate frameDelegate2;
         private ZoomReset mainThread; // parent (caller) CameraControl
         private int cameraHandle;
         /// <summary>
