@@ -123,7 +123,7 @@ namespace USBCam
             this.splitContainer1.Panel2.BackColor = System.Drawing.Color.White;
             this.splitContainer1.Panel2.Controls.Add(this.chart1);
             this.splitContainer1.Size = new System.Drawing.Size(1264, 728);
-            this.splitContainer1.SplitterDistance = 322;
+            this.splitContainer1.SplitterDistance = 360;
             this.splitContainer1.TabIndex = 0;
             this.GBCameraSelect.Controls.Add(this.CBCameraSelect);
             this.GBCameraSelect.Controls.Add(this.buttonTestCamera);
@@ -791,7 +791,7 @@ namespace USBCam
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(1264, 750);
+            this.ClientSize = new System.Drawing.Size(1264, 770);
             this.Controls.Add(this.splitContainer1);
             this.Controls.Add(this.statusStrip1);
             this.Name = "ZoomReset";
