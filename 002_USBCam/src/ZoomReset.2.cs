@@ -739,6 +739,10 @@ namespace USBCam
             GalacticaRealTimeGrab test = new GalacticaRealTimeGrab(this);
             workThread = new Thread(test.workLoopGALACTICA);
             workThread.Start();
+
+            // Exposure, averaging and Stop stay reachable while the three devices run.
+            groupBox1.Enabled = true;
+            button11.Enabled = true;
         }
 
         private void button6_Click(object sender, EventArgs e)

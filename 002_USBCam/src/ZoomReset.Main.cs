@@ -94,6 +94,10 @@ namespace USBCam
                 config = XDocument.Load(configFileName);
                 applySettings();
             }
+            // The globals follow the boxes from the start, not only once a box is changed.
+            NUpDownExposureTime_ValueChanged(null, null);
+            numericUpDownNumExp_ValueChanged(null, null);
+            NUpDownInterexposureTime_ValueChanged(null, null);
             loadGalacticaData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Galactica.csv"));
 
             // Keeps the PC awake while the program runs; cleared again in FUSBCam_FormClosed.

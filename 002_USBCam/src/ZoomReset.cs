@@ -55,11 +55,12 @@ namespace USBCam
             }
             // The check runs only after at least one frame has been counted. Any pixel at or below
             // 0, or at or above 65500, flags the frame, which sits just under the 16-bit ceiling
-            // of 65535. The first hit breaks out, so one bad pixel is enough.
+            // of 65535. The first hit breaks out, so one bad pixel is enough. Only the plotted
+            // frameSizeGlobal pixels are judged, not the unused tail of a longer frame.
             bool saturated = false;
             if (framecountGlobal > 0)
             {
-                for (int i = 0; i < currentPlotGlobal.Length; i++)
+                for (int i = 0; i < frameSizeGlobal; i++)
                 {
                     // With baseline correction on, the stored baseline is added back before
                     // testing, so the raw detector level is judged rather than the corrected
