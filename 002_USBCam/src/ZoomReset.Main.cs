@@ -372,7 +372,8 @@ namespace USBCam
                 {
                     stopEnableTimer.Stop();
                     stopEnableTimer.Dispose();
-                    button11.Enabled = cameraStarted[cameraIndex] && running;
+                    // A single collect that has already ended leaves Stop off.
+                    button11.Enabled = cameraStarted[cameraIndex] && running && !collectBreak;
                 }
             };
             stopEnableTimer.Start();
