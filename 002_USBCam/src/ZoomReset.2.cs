@@ -850,13 +850,8 @@ namespace USBCam
                 workerObjectFli.FliAbort();
             }
 
-            
-            BContFG.Enabled = true;
-            BSingleFG.Enabled = true;
-            buttonCooling.Enabled = true;
-            buttonCalibrate.Enabled = true;
-            button11.Enabled = false;
-            CBCameraSelect.Enabled = true; 
+
+            enableButtons();
         }
 
         private void button2_Click_1(object sender, EventArgs e)
