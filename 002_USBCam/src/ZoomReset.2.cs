@@ -619,12 +619,12 @@ namespace USBCam
             if ( saveFileDialog1.FilterIndex == 1)
             {
                 using (StreamWriter outputFile = File.CreateText(fileToWrite))
-                    outputFile.WriteLine(0 + ", " + currentPlotGlobal[0]);
+                    outputFile.WriteLine(0 + ", " + rawGlobal[0]);
 
-                for (int i = 1; i < currentPlotGlobal.Length; i++)
+                for (int i = 1; i < rawGlobal.Length; i++)
                 {
                     using (StreamWriter outputFile = File.AppendText(fileToWrite))
-                        outputFile.WriteLine(i + ", " + currentPlotGlobal[i]);
+                        outputFile.WriteLine(i + ", " + rawGlobal[i]);
                 }
             }
         }
