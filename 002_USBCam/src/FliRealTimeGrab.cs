@@ -34,6 +34,7 @@ namespace USBCam
         public void FliWorkLoop()
         {
             flicam.InitDevice();
+            flicam.SetDefaultParameterForFli();
 
             // The pause flag is checked before each frame and again after the grab, so a pause set
             // during the exposure drops that frame instead of passing it on.

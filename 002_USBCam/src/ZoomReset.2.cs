@@ -785,9 +785,13 @@ namespace USBCam
 
             plotRefresh();
 
+            // A collect or Stop before leaves these set; the worker would end at once.
+            collectBreak = false;
+            TSSpause = false;
             workerObjectMity = new mityRealtimeGrab(this);
             workThread = new Thread(workerObjectMity.mityWorkLoop);
             workThread.Start();
+            delayedStopEnable();
         }
 
         private void button9_Click(object sender, EventArgs e)
