@@ -367,7 +367,7 @@ namespace USBCam
                 {
                     if (Gal_plot[maxArrayNum][j] > min[run])
                     {
-                        intDiff[0] = 2048 - j;
+                        intDiff[0] = 2047 - j;
                     }
                 }
             }
@@ -457,8 +457,8 @@ namespace USBCam
 
                     // Linear interpolation between x and x1. For example, x=500, x1=501, xh=500.25
                     // gives weights 0.25 on y1 and 0.75 on y.
-                    bothSpec[0][i] = bothSpec[0][i] + (((xh - x) / (x1 - x) * y1 + (x1 - xh) / (x1 - x) * y) * mainThread.Gal_TP[maxArrayNum][c]);
-                    bothSpec[0][i] *= 1 / ((mainThread.Gal_TP[maxArrayNum][c] * mainThread.Gal_TP[maxArrayNum][c]) +
+                    bothSpec[0][i] = bothSpec[0][i] + (((xh - x) / (x1 - x) * y1 + (x1 - xh) / (x1 - x) * y) * mainThread.Gal_TP[maxArrayNum][c + intDiff[0]]);
+                    bothSpec[0][i] *= 1 / ((mainThread.Gal_TP[maxArrayNum][c + intDiff[0]] * mainThread.Gal_TP[maxArrayNum][c + intDiff[0]]) +
                                     (mainThread.Gal_TP[run][i] * mainThread.Gal_TP[run][i]));
 
                     //Start of the overlap loop that goes through and calculates the new spectrum portion
@@ -501,8 +501,8 @@ namespace USBCam
                     bq = Gal_plot[run][qq3];
                     zx = Gal_plot[minArrayNum][i];
 
-                    bothSpec[1][i] = bothSpec[1][i] + ((((xh - x) / (x1 - x) * y1) + (x1 - xh) / (x1 - x) * y)) * mainThread.Gal_TP[run][c];
-                    bothSpec[1][i] *= 1 / (mainThread.Gal_TP[run][c] * mainThread.Gal_TP[run][c] + (mainThread.Gal_TP[minArrayNum][i] * mainThread.Gal_TP[minArrayNum][i]));
+                    bothSpec[1][i] = bothSpec[1][i] + ((((xh - x) / (x1 - x) * y1) + (x1 - xh) / (x1 - x) * y)) * mainThread.Gal_TP[run][c + intDiff[1]];
+                    bothSpec[1][i] *= 1 / (mainThread.Gal_TP[run][c + intDiff[1]] * mainThread.Gal_TP[run][c + intDiff[1]] + (mainThread.Gal_TP[minArrayNum][i] * mainThread.Gal_TP[minArrayNum][i]));
 
                     if (bq < zx)
                     {

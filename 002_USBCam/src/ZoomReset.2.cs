@@ -458,9 +458,8 @@ namespace USBCam
 
             if (checkBoxBaseCor.Checked == true)
             {
-                // Only the first Gal_Size points are corrected. temp must have at least that many
-                // entries.
-                for (int i = 0; i < Gal_Size; i++)
+                // Every point of the three channels is corrected, before they are stitched.
+                for (int i = 0; i < temp.Length; i++)
                 {
                     temp[i] = temp[i] - Gal_baseline[i];
                 }
@@ -740,9 +739,11 @@ namespace USBCam
             workThread = new Thread(test.workLoopGALACTICA);
             workThread.Start();
 
-            // Exposure, averaging and Stop stay reachable while the three devices run.
+            // Exposure, averaging, Stop and Take Baseline stay reachable while the devices run.
             groupBox1.Enabled = true;
             button11.Enabled = true;
+            groupBox4.Enabled = true;
+            buttonBaseCor.Enabled = true;
         }
 
         private void button6_Click(object sender, EventArgs e)

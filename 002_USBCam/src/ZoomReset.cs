@@ -456,7 +456,7 @@ namespace USBCam
             if (checkBoxBaseCorView.Checked)
             {
                 chart1.Series["Series2"].Points.Clear();
-                for (int i = 0; i < frameSizeGlobal - 1; i++)
+                for (int i = 0; i < frameSizeGlobal; i++)
                 {
                     chart1.Series["Series2"].Points.AddXY(xaxisGlobal[i], baselineCorrectionGlobal[i]);
                 }
