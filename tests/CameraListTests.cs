@@ -17,5 +17,30 @@ namespace USBCam.Tests
                 Assert.Equal(entries.Length, window.Form.serialNumbers.Count);
             }
         }
+
+        [Fact]
+        public void SelectingACameraMakesItTheActiveOneWithItsFrameSize()
+        {
+            using (Window window = new Window())
+            {
+                window.Select(ZoomReset.camera.ANDOR);
+                Assert.Equal(ZoomReset.camera.ANDOR, window.Form.cameraSelection);
+                Assert.Equal(2000u, window.Form.frameSizeGlobal);
+                Assert.Equal(2000, window.Form.xaxisGlobal.Length);
+                Assert.StartsWith("Camera #3: ANDOR", window.Do(() => window.Get<ToolStripStatusLabel>("toolStripStatusCamera").Text));
+                Assert.True(window.Do(() => window.Get<Button>("BSingleFG").Enabled));
+
+                // The second Avantes in the list is device 1 of the Avantes library.
+                window.Do(() =>
+                {
+                    ComboBox list = window.Get<ComboBox>("CBCameraSelect");
+                    list.SelectedIndex = 4;
+                    window.Call("CBCameraSelect_SelectionChangeCommitted", list);
+                });
+                Assert.Equal(ZoomReset.camera.AVANTES, window.Form.cameraSelection);
+                Assert.Equal(1, window.Form.AvantesCameraSelect);
+                Assert.Equal(2048u, window.Form.frameSizeGlobal);
+            }
+        }
     }
 }
