@@ -131,7 +131,15 @@ namespace USBCam
 
                     // The redraw delegate is invoked only when TSSAverageCount is 0.
                     if (mainThread.TSSAverageCount == 0)
-                        mainThread.Invoke(mainThread.myDelegate);
+                    {
+                        // As in the other workers, a redraw that fails (Stop interrupting the
+                        // wait, a closing window) does not end the thread with an exception.
+                        try
+                        {
+                            mainThread.Invoke(mainThread.myDelegate);
+                        }
+                        catch { }
+                    }
                 }
             }
         }
