@@ -37,6 +37,12 @@ namespace USBCam.Tests
             }
         }
 
+        /// <summary>Ten low readings, one 3.3 sd above the mean, then nine in between.</summary>
+        static double Pixel600(int exposure)
+        {
+            return exposure < 10 ? 990 : exposure == 10 ? 1040 : 1005;
+        }
+
         [Fact]
         public void CosmicRayFilterRaisesTheAveragingAndLeavesASpikeOut()
         {
@@ -56,7 +62,7 @@ namespace USBCam.Tests
                     for (int j = 0; j < needed; j++)
                     {
                         int exposure = j;
-                        window.Form.mainThreadCallback(Frame(size, i => (i == 500 && exposure == 7) ? 60000 : 1000 + exposure % 4));
+                        window.Form.mainThreadCallback(Frame(size, i => (i == 500 && exposure == 7) ? 60000 : i == 600 ? Pixel600(exposure) : 1000 + exposure % 4));
                     }
                 });
                 Assert.Equal(before + 1, Frames(window));
@@ -64,6 +70,8 @@ namespace USBCam.Tests
                 double meanWithoutSpike = Enumerable.Range(0, needed).Where(j => j != 7).Average(j => 1000.0 + j % 4);
                 Assert.Equal(mean, window.Form.currentPlotGlobal[499], 6);
                 Assert.Equal(meanWithoutSpike, window.Form.currentPlotGlobal[500], 6);
+                // A high reading under 4 sd stays, even after a run of low ones.
+                Assert.Equal(Enumerable.Range(0, needed).Average(Pixel600), window.Form.currentPlotGlobal[600], 6);
 
                 window.Do(() => window.Get<CheckBox>("filterCosmicRaysCheckBox").Checked = false);
                 Assert.Equal(1, window.Do(() => window.Get<NumericUpDown>("numericUpDownNumExp").Minimum));

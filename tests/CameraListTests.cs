@@ -19,6 +19,24 @@ namespace USBCam.Tests
         }
 
         [Fact]
+        public void ChoosingTheAddedMityEntryLooksForItsSerial()
+        {
+            using (Window window = new Window())
+            {
+                window.Click("buttonAddMity");
+                string message = null;
+                FileTests.Dialogs(window, () => window.Do(() =>
+                {
+                    ComboBox list = window.Get<ComboBox>("CBCameraSelect");
+                    list.SelectedIndex = list.Items.Count - 1;
+                    window.Call("CBCameraSelect_SelectionChangeCommitted", list);
+                }), FileTests.On(null, box => { message = (string)FileTests.Field(box, "msgbox_text"); box.Close(); }));
+                Assert.Equal("Unable to find Mity camera with serial #", message);
+                Assert.Equal(ZoomReset.camera.MITY, window.Form.cameraSelection);
+            }
+        }
+
+        [Fact]
         public void SelectingACameraMakesItTheActiveOneWithItsFrameSize()
         {
             using (Window window = new Window())

@@ -92,6 +92,25 @@ namespace USBCam.Tests
         }
 
         [Fact]
+        public void ANewAccountWithoutASettingsFolderCanCollect()
+        {
+            string home = Path.Combine(folder, "new-account");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+            try
+            {
+                using (Window window = Avantes(false))
+                {
+                    Grab(window);
+                    Assert.True(File.Exists(Path.Combine(home, "USBCam.config.xml")), "settings not saved");
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Window.ConfigHome);
+            }
+        }
+
+        [Fact]
         public void SettingsSavedBySaveAndGrabComeBackInANewWindow()
         {
             string configFile;

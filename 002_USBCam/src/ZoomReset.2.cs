@@ -132,19 +132,21 @@ namespace USBCam
                             // sigma 20 give a cutoff of 1080, so a reading of 1500 is left out of
                             // the average.
                             double sigmaCray = 4.0;
+                            double cutoffCray = currentPlotGlobal[i] + (sigmaCray * stdDev[i]);
 
                             for (int j = 0; j < TSSAverageHolding.GetLength(0); j++)
                             {
                                 // Only high outliers are rejected, since spikes only add charge.
                                 // Low readings are always kept.
-                                if (TSSAverageHolding[j, i] < currentPlotGlobal[i] + (sigmaCray * stdDev[i]))
+                                if (TSSAverageHolding[j, i] < cutoffCray)
                                 {
                                     avgHold = avgHold + TSSAverageHolding[j, i];
                                     numCrayReads++;
                                 }
-                                // Updates the pixel after each kept exposure, so the final value
-                                // is the mean of every exposure below the cutoff. When the running
-                                // sum is not positive, the unfiltered mean is left as it was.
+                                // The cutoff stays fixed while the pixel takes the mean of the
+                                // exposures kept so far, so the final value is the mean of every
+                                // exposure below it. When the running sum is not positive, the
+                                // unfiltered mean is left as it was.
                                 if (avgHold > 0)
                                 {
                                     currentPlotGlobal[i] = avgHold / numCrayReads;
@@ -865,6 +867,7 @@ namespace USBCam
 
             string camera_Temp = string.Format("Camera #" + ((int)(1)) + ": MITY U1 Camera");
             CBCameraSelect.Items.Add(camera_Temp);
+            serialNumbers.Add("");
             CBCameraSelect.SelectedIndex = 0;
 
         }

@@ -89,6 +89,8 @@ namespace USBCam
             myDelegateGALACTICA = new addListItem(plotRefreshGALACTICA);
             toolStripStatusLabelVersion.Text = "Version " + Application.ProductVersion;
 
+            // A new account may not have its application-data folder yet.
+            Directory.CreateDirectory(Path.GetDirectoryName(configFileName));
             if (File.Exists(configFileName))
             {
                 config = XDocument.Load(configFileName);

@@ -616,6 +616,7 @@ namespace USBCam
             startCams();
             string tempstring = string.Format("Camera #{0}: TSS U1 Camera", 1);
             CBCameraSelect.Items.Add(tempstring);
+            serialNumbers.Add("");
             CBCameraSelect.SelectedIndex = 0;
         }
         private void buttonCalibrate_Click(object sender, EventArgs e)
