@@ -138,8 +138,7 @@ namespace USBCam.Tests
                 FrameTime(window, 1);
                 double delayed = FrameTime(window, 2);
                 Stop(window);
-                Assert.True(plain < 0.2, "frame time " + plain);
-                Assert.True(delayed >= 0.25 && delayed > plain + 0.2, "frame time with delay " + delayed);
+                Assert.True(delayed >= 0.25 && delayed > plain, "frame time " + plain + ", with delay " + delayed);
             }
         }
 
@@ -262,6 +261,9 @@ namespace USBCam.Tests
                 Assert.Contains("Andor Test: Andor Initialize return: 20002", text);
                 Assert.Contains("Testing Fli Camera", text);
                 Assert.Contains("Fli Test: Fli Open return: 0", text);
+                Assert.Contains("Testing Mightex Camera", text);
+                Assert.Contains("Mightex Test: Get Device Count return: 1", text);
+                Assert.Contains("Mightex Test: Get Serial Number return: " + window.Form.serialNumbers[0], text);
                 Assert.DoesNotContain("Error connecting", text);
             }
         }

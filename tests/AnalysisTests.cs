@@ -108,7 +108,7 @@ namespace USBCam.Tests
         }
 
         [Fact]
-        public void PeakFindingMarksNumberedPeaksAndCalibratesFromFourOrMore()
+        public void PeakFindingMarksNumberedPeaksListsTheirStatisticsAndCalibratesFromFourOrMore()
         {
             using (Window window = new Window())
             {
@@ -125,6 +125,12 @@ namespace USBCam.Tests
                 DataPoint[] marks = window.Do(() => window.Get<Chart>("chart1").Series["Peaks"].Points.ToArray());
                 Assert.Equal(new[] { 300.0, 800, 1500 }, marks.Select(m => m.XValue));
                 Assert.Equal(new[] { "0", "1", "2" }, marks.Select(m => m.Label));
+
+                window.Click("peakStatisticsButton");
+                double[] positions = window.Do(() => window.Form.peakStatisticsForm.Controls.OfType<DataGridView>().Single()
+                    .Rows.Cast<DataGridViewRow>().Select(row => Math.Round((double)row.Cells[1].Value)).ToArray());
+                Assert.Equal(new[] { 300.0, 800, 1500 }, positions);
+                window.Do(() => window.Form.peakStatisticsForm.Close());
 
                 click = ClickLater(window, "calibrateButton");
                 Answer("", box => { Assert.Equal("Fitting requires at least four peaks.", MessageText(box)); box.Close(); });

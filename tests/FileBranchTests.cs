@@ -79,7 +79,7 @@ namespace USBCam.Tests
                         d.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
                     }));
                 Series overlay = window.Do(() => window.Get<Chart>("chart1").Series["Series3"]);
-                double[] expected = kind == "Pixel Number" ? f.xaxisGlobal.Take(2047).ToArray() : x;
+                double[] expected = kind == "Pixel Number" ? f.xaxisGlobal : x;
                 Assert.Equal(Color.Purple, window.Do(() => overlay.Color));
                 Near(expected, window.Do(() => overlay.Points.Select(p => p.XValue).ToArray()));
                 Near(expected.Select((v, i) => 20.0 + x[i] % 7).ToArray(), window.Do(() => overlay.Points.Select(p => p.YValues[0]).ToArray()));

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using mightex.SDK.CameraDriver;
 
 namespace USBCam
 {
@@ -13,6 +15,11 @@ namespace USBCam
             StreamWriter log = File.AppendText(path);
             try
             {
+                log.WriteLine("\r\n" + DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss-tt") + " Testing Mightex Camera");
+                MightexCamera mightexCamera = new MightexCamera();
+                Success = mightexCamera.GetDeviceCount();
+                log.WriteLine(DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss-tt") + " Mightex Test: Get Device Count return: " + Success);
+                log.WriteLine(DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss-tt") + " Mightex Test: Get Serial Number return: " + mightexCamera.GetSerialNumber(0));
             }
             catch
             {

@@ -660,8 +660,8 @@ namespace USBCam {
                 this.chart1.Series["Series3"].Points.Clear();
                 this.chart1.Series["Series3"].Color = Color.Purple;
                 if (overplotSameX) {
-                    // The loop stops at frameSizeGlobal - 1, so the last pixel is not plotted.
-                    for (int i = 0; i < (frameSizeGlobal - 1); i++) {
+                    // Every pixel of the frame is plotted against the current x axis.
+                    for (int i = 0; i < frameSizeGlobal; i++) {
                         chart1.Series["Series3"].Points.AddXY(xaxisGlobal[i], overplotCounts[i]);
                     }
                 } else {

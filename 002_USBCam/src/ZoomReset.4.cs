@@ -261,6 +261,7 @@ namespace USBCam {
 
             DataGridView table = new DataGridView();
             table.ColumnCount = 5;
+            table.AllowUserToAddRows = false;
             table.RowCount = peakXAxisLocations.Length;
             table.ReadOnly = true;
             table.AutoSize = true;

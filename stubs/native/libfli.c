@@ -44,6 +44,7 @@ static int area_ul_x = 0, area_ul_y = 0, area_lr_x = SENSOR_WIDTH, area_lr_y = S
 static int exposing;                  /* an exposure was started and not cancelled */
 static double exposure_start;         /* seconds, monotonic */
 static int exposure_length_ms;       /* exposure time in effect when the exposure began */
+static int video_mode;                /* FLIStartVideoMode was called and not stopped since */
 
 static double temp_target = AMBIENT_C;
 static double temp_from = AMBIENT_C;  /* temperature when the target was last set */
@@ -413,15 +414,45 @@ int FLIGetExposureStatus(int dev, long *timeleft)
     return 0;
 }
 
+/* Fills width 16-bit pixels (little-endian) of one row read from the sensor after length_ms of
+   exposure with the current frame settings. The caller holds the lock. */
+static void fill_row(uint16_t *pixels, unsigned int width, double length_ms)
+{
+    double rows = vbin < area_lr_y - area_ul_y ? vbin : area_lr_y - area_ul_y;
+    double light_scale = frame_type == 1 ? 0.0 : 1.0;   /* dark frame: shutter stays closed */
+    unsigned int i;
+
+    for (i = 0; i < width; i++)
+    {
+        double charge = 0.0;
+        double counts;
+        int b;
+
+        for (b = 0; b < hbin; b++)
+        {
+            int column = area_ul_x + (int)i * hbin + b;
+            if (column < area_lr_x)
+            {
+                charge += rows * length_ms * (light_scale * light_at(column) + DARK_RATE);
+            }
+        }
+        counts = BIAS_COUNTS + charge + sqrt(charge) * gaussian() + READ_NOISE * gaussian();
+        if (counts < 0.0)
+        {
+            counts = 0.0;
+        }
+        if (counts > 65535.0)
+        {
+            counts = 65535.0;
+        }
+        pixels[i] = (uint16_t)(counts + 0.5);
+    }
+}
+
 /* Reads one row of width 16-bit pixels of the exposed frame. Waits for the exposure to end
    first; fails if no exposure was started or it is cancelled meanwhile. */
 int FLIGrabRow(int dev, void *buff, unsigned int width)
 {
-    uint16_t *pixels = buff;
-    double length_ms, rows, light_scale;
-    int first_column, last_column, bin;
-    unsigned int i;
-
     if (buff == NULL)
     {
         return -EINVAL;
@@ -456,38 +487,7 @@ int FLIGrabRow(int dev, void *buff, unsigned int width)
     }
 
     /* Still holding the lock: the frame's settings cannot change while the row is made. */
-    length_ms = (double)exposure_length_ms;
-    rows = vbin < area_lr_y - area_ul_y ? vbin : area_lr_y - area_ul_y;
-    light_scale = frame_type == 1 ? 0.0 : 1.0;   /* dark frame: shutter stays closed */
-    first_column = area_ul_x;
-    last_column = area_lr_x;
-    bin = hbin;
-
-    for (i = 0; i < width; i++)
-    {
-        double charge = 0.0;
-        double counts;
-        int b;
-
-        for (b = 0; b < bin; b++)
-        {
-            int column = first_column + (int)i * bin + b;
-            if (column < last_column)
-            {
-                charge += rows * length_ms * (light_scale * light_at(column) + DARK_RATE);
-            }
-        }
-        counts = BIAS_COUNTS + charge + sqrt(charge) * gaussian() + READ_NOISE * gaussian();
-        if (counts < 0.0)
-        {
-            counts = 0.0;
-        }
-        if (counts > 65535.0)
-        {
-            counts = 65535.0;
-        }
-        pixels[i] = (uint16_t)(counts + 0.5);
-    }
+    fill_row(buff, width, (double)exposure_length_ms);
     pthread_mutex_unlock(&lock);
     return 0;
 }
@@ -532,6 +532,7 @@ int FLIGetTemperature(int dev, double *temperature)
     return 0;
 }
 
+/* Reads one video frame; video mode must have been started. */
 int FLIGrabVideoFrame(int dev, void *buff, unsigned int size)
 {
     pthread_mutex_lock(&lock);
@@ -540,12 +541,19 @@ int FLIGrabVideoFrame(int dev, void *buff, unsigned int size)
         pthread_mutex_unlock(&lock);
         return -EBADF;
     }
-    pthread_mutex_unlock(&lock);
+    if (!video_mode)
+    {
+        pthread_mutex_unlock(&lock);
+        return -ENODATA;
+    }
     if (buff == NULL)
     {
+        pthread_mutex_unlock(&lock);
         return -EINVAL;
     }
-    memset(buff, 0, size);
+    /* One frame of the video stream: as many pixels as size holds, at the current exposure. */
+    fill_row(buff, size / 2, (double)exposure_ms);
+    pthread_mutex_unlock(&lock);
     return 0;
 }
 
@@ -573,5 +581,5 @@ int FLIHomeFocuser(int dev) { return check_handle(dev); }
 int FLIHomeDevice(int dev) { return check_handle(dev); }
 int FLISetCameraMode(int dev, int mode_index) { (void)mode_index; return check_handle(dev); }
 int FLISetTDI(int dev, int tdi_rate, int flags) { (void)tdi_rate; (void)flags; return check_handle(dev); }
-int FLIStartVideoMode(int dev) { return check_handle(dev); }
-int FLIStopVideoMode(int dev) { return check_handle(dev); }
+int FLIStartVideoMode(int dev) { return set_value(dev, 1, 0, 1, &video_mode); }
+int FLIStopVideoMode(int dev) { return set_value(dev, 0, 0, 1, &video_mode); }
