@@ -131,6 +131,13 @@ namespace USBCam.Tests
                     .Rows.Cast<DataGridViewRow>().Select(row => Math.Round((double)row.Cells[1].Value)).ToArray());
                 Assert.Equal(new[] { 300.0, 800, 1500 }, positions);
                 window.Do(() => window.Form.peakStatisticsForm.Close());
+                // A spacing too small to fit leaves each peak's row without a fit.
+                window.Do(() => PeakFindingPopup.minSpacing.Value = 2);
+                window.Click("peakStatisticsButton");
+                Assert.Equal(3, window.Do(() => window.Form.peakStatisticsForm.Controls.OfType<DataGridView>().Single().Rows.Count));
+                window.Do(() => { window.Form.peakStatisticsForm.Close(); PeakFindingPopup.minSpacing.Value = 5; });
+                // A sign change lies nearer the smaller of its two samples.
+                Assert.Equal(3 + 2.0 / 3, PeakFinding.getZeroCrossings(new double[] { 5, 4, 3, 2, -1 }).Single(), 9);
 
                 click = ClickLater(window, "calibrateButton");
                 Answer("", box => { Assert.Equal("Fitting requires at least four peaks.", MessageText(box)); box.Close(); });

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -15,6 +16,9 @@ namespace USBCam.Tests
                 Assert.Equal(new[] { "MIGHTEX", "MITY", "ANDOR", "AVANTES", "AVANTES", "AVANTES", "Fli" }, entries.Select(e => e.Split(' ')[2]));
                 Assert.Equal("Camera #1: MIGHTEX " + window.Form.serialNumbers[0], entries[0]);
                 Assert.Equal(entries.Length, window.Form.serialNumbers.Count);
+                // Every start looks for the FLI camera; a look leaves no handle of it open.
+                MethodInfo check = typeof(ZoomReset).Assembly.GetType("USBCam.FLICamera").GetMethod("CheckIfFliIsConnected");
+                Assert.All(Enumerable.Range(0, 65), i => Assert.Equal(0, check.Invoke(null, null)));
             }
         }
 

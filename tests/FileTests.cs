@@ -74,6 +74,7 @@ namespace USBCam.Tests
                 Grab(window);
                 window.Do(() => window.Get<NumericUpDown>("numericUpDownDelta").Value = 3);
                 string target = Path.Combine(folder, filter == 1 ? "series.csv" : "series.spc"), temp = Path.Combine(folder, "temp");
+                Stopwatch watch = Stopwatch.StartNew();
                 Dialogs(window, () => window.Click("buttonMultiSave"), Choose("Save Data", target, filter));
                 ProgressBar progress = window.Get<ProgressBar>("progressBar1");
                 double[][] frames = Enumerable.Range(1, 3).Select(k => f.rawGlobal.Select(v => v * k).ToArray()).ToArray();
@@ -94,7 +95,13 @@ namespace USBCam.Tests
                     SPCHDR header = SPC_Constants.fromBytesSPCHDR(bytes);
                     Assert.Equal(3u, header.fnsub);
                     for (int k = 0; k < 3; k++)
-                        Assert.Equal(k, SPC_Constants.fromBytesSUBHDR(bytes.Skip(SPC_Constants.SPCHSZ + 8192 + k * (SPC_Constants.SUBHSZ + 8192)).ToArray()).subindx);
+                    {
+                        SUBHDR sub = SPC_Constants.fromBytesSUBHDR(bytes.Skip(SPC_Constants.SPCHSZ + 8192 + k * (SPC_Constants.SUBHSZ + 8192)).ToArray());
+                        Assert.Equal(k, sub.subindx);
+                        // Milliseconds from the start of the file, the z unit; each subfile spans its exposure.
+                        Assert.InRange(sub.subtime, 0, watch.ElapsedMilliseconds);
+                        Assert.Equal(f.exposureGlobal, sub.subnext - sub.subtime, 1);
+                    }
                     Log(bytes, header, "NSUBS = 3");
                 }
             }

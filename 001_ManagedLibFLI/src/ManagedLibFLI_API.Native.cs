@@ -81,6 +81,9 @@ public static unsafe class Module1
     public static extern int FLIWriteIOPort(int dev, int ioportset);
 
     [DllImport(FLIDLL)]
+    public static extern int FLIConfigureIOPort(int dev, int ioportset);
+
+    [DllImport(FLIDLL)]
     public static extern int FLIControlShutter(int dev, int shutter);
 
     [DllImport(FLIDLL)]

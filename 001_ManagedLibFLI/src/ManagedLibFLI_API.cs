@@ -480,7 +480,7 @@ public partial class ManagedLibFLI_API : IDisposable
 
     public int _FLIConfigureIOPort(int dev, int ioportset)
     {
-        int result = Module1.FLIWriteIOPort(dev, ioportset);
+        int result = Module1.FLIConfigureIOPort(dev, ioportset);
         return result;
 
     }

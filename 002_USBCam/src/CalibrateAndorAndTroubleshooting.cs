@@ -67,8 +67,8 @@ namespace USBCam
             statuses = AndorTestThread.GetMostRecentImage16(unShortdata, (uint)xpixels);
 
             MakeImageFromData(unShortdata);
-            // The pixels go into unShortdata and the file; the int array data returned here is not
-            // filled by this method.
+            // The pixels go into unShortdata, the file and the int array returned here.
+            System.Array.Copy(unShortdata, data, xpixels);
             return data;
         }
 

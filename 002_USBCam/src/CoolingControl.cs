@@ -7,11 +7,11 @@ namespace USBCam
     {
         public ZoomReset MightexCam;
 
-        public CoolingControl()
+        public CoolingControl(ZoomReset mightexCam)
         {
             InitializeComponent();
-            // MightexCam is only assigned after construction, so it is still null when the
-            // constructor reads it here.
+            // MightexCam is assigned before the constructor reads it.
+            MightexCam = mightexCam;
             numericUpDownCooling.Value = (decimal)MightexCam._globaltemp;
             if (!MightexCam._coolingEnabled) checkBoxCooling.Checked = false;
         }

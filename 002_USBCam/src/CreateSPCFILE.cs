@@ -12,9 +12,10 @@ namespace USBCam
         /// </summary>
         public float[,] loadSPC(string SPCFileName)
         {
+            FileStream inFile = null;
             try
             {
-                FileStream inFile = File.OpenRead(SPCFileName);
+                inFile = File.OpenRead(SPCFileName);
                 SPCHDR hdr = SPC_Constants.readSPCHDR(inFile);
                 if ((hdr.fversn != 0X4B))
                 {
@@ -102,6 +103,12 @@ namespace USBCam
             {
                 MessageBox.Show("Error loading SPC file: " + e.Message);
                 return null;
+            }
+            finally
+            {
+                // The file is released on every path, a failed read included.
+                if (inFile != null)
+                    inFile.Dispose();
             }
         }
 

@@ -139,7 +139,7 @@ namespace USBCam
 
         /// <summary>
         /// This opens the camera through the raw libfli entry point, not the managed wrapper, and
-        /// returns the open status; the handle it gets is not kept or closed.
+        /// returns the open status; the handle it gets is closed again.
         /// </summary>
         public static unsafe int CheckIfFliIsConnected()
         {
@@ -147,7 +147,10 @@ namespace USBCam
             int fli_domain_name = (ManagedLibFLI.ManagedLibFLI_API._FLIDOMAIN_USB | ManagedLibFLI.ManagedLibFLI_API._FLIDEVICE_CAMERA);
             long fli_device = 0;
             long* _fli_device = &fli_device;
-            return FLIOpen(_fli_device, fli_device_name, fli_domain_name);
+            int status = FLIOpen(_fli_device, fli_device_name, fli_domain_name);
+            if (status == 0)
+                FLIClose(fli_device);
+            return status;
         }
 
         public int SetDefaultParameterForFli(int exposure)
@@ -160,14 +163,13 @@ namespace USBCam
 
         public int SetDefaultParameterForFli()
         {
-            // Each call overwrites Success, so only the result of SetVBin is returned; earlier
-            // failures are lost.
+            // Return codes are OR-ed together, so a failure of any call is returned as nonzero.
             Success = managedLibFlI_API._FLILockDevice(Device);
-            Success = managedLibFlI_API._FLISetFrameType(Device, ManagedLibFLI.ManagedLibFLI_API._FLI_FRAME_TYPE_NORMAL);
-            Success = managedLibFlI_API._FLISetHBin(Device, 1);
+            Success |= managedLibFlI_API._FLISetFrameType(Device, ManagedLibFLI.ManagedLibFLI_API._FLI_FRAME_TYPE_NORMAL);
+            Success |= managedLibFlI_API._FLISetHBin(Device, 1);
             // Vertical binning of 255 sums up to 255 sensor rows into each read row, so a single
             // grabbed row holds the whole spectrum.
-            Success = managedLibFlI_API._FLISetVBin(Device, 255);
+            Success |= managedLibFlI_API._FLISetVBin(Device, 255);
             return Success;
         }
 
@@ -198,22 +200,22 @@ namespace USBCam
             // The wait is the exposure plus 100 ms, so with an exposure of 500 the thread sleeps
             // 600 ms before the row is read.
             SleepThread(exposure);
-            // The managed wrapper takes the array itself, so no pinned pointer is needed here; the
-            // return code is kept but not checked.
+            // The managed wrapper takes the array itself, so no pinned pointer is needed here. A
+            // failed grab returns null rather than a row of zeros.
             Success = managedLibFlI_API._FLIGrabRow(Device, pixel_array, (uint)BUFF_ROW);
             // The returned array is pixel_array, so this copy does not reach the caller.
             Array.Copy(pixel_array, pixel_array1, 2048);
-            return pixel_array;
+            return Success == 0 ? pixel_array : null;
         }
 
         public void SleepThread(int Sleep)
         {
             try
             {
-                // Sleep runs only when the current thread is in the Running state; any exception
-                // from the check or the sleep is swallowed, so the grab can go ahead without the
-                // wait.
-                if (System.Threading.Thread.CurrentThread.ThreadState == System.Threading.ThreadState.Running)
+                // Sleep runs only when the current thread is in the Running state, background or
+                // not; any exception from the check or the sleep is swallowed, so the grab can go
+                // ahead without the wait.
+                if ((System.Threading.Thread.CurrentThread.ThreadState & ~System.Threading.ThreadState.Background) == System.Threading.ThreadState.Running)
                 {
                     System.Threading.Thread.Sleep(100 + Sleep);
                 }
@@ -247,6 +249,7 @@ namespace USBCam
             openSuccess = FLISetVBin(fli_device, 1);
             openSuccess = FLIGetTemperature(fli_device, _pixel_x1);
             openSuccess = FLIExposeFrame(fli_device);
+            openSuccess = FLIClose(fli_device);
         }
     }
 }

@@ -49,6 +49,9 @@ namespace USBCam
                 mainThread.cameraStarted[mainThread.selectedCameraIndex] = true;
                 mainThread.cameraEnabled[mainThread.selectedCameraIndex] = true;
                 frameCapture = flicam.GrabRowForFliCamera(mainThread.exposureGrab());
+                // A failed grab passes no frame on; the next pass exposes again.
+                if (frameCapture == null)
+                    continue;
                 // Counts are copied to doubles because the display callback takes a double array.
                 // The camera's counts are unsigned 16-bit values.
                 frameCapture2 = Array.ConvertAll(frameCapture, count => (double)(ushort)count);

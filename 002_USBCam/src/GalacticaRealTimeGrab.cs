@@ -296,9 +296,8 @@ namespace USBCam
 
             for (int i = 0; i < 3; i++)
             {
-                // A starting minimum of 1000 assumes every calibrated wavelength is below 1000;
-                // max starts at 0.
-                min[i] = 1000;
+                // The minimum starts above any wavelength; max starts at 0.
+                min[i] = double.MaxValue;
                 for (int j = 0; j < 2048; j++)
                 {
                     Gal_plot[i][j] = ((mainThread.Gal_C[i] * (j * j)) + (mainThread.Gal_B[i] * j) + (mainThread.Gal_A[i]) * 1);
@@ -324,6 +323,11 @@ namespace USBCam
                         maxArrayNum = 2;
                         run = 1;
                     }
+                    else
+                    {
+                        maxArrayNum = 1;
+                        run = 2;
+                    }
                 }
                 else
                 {
@@ -343,7 +347,11 @@ namespace USBCam
                 if (max[0] > max[2])
                 {
                     maxArrayNum = 2;
-                    run = 3;
+                    run = 0;
+                }
+                else
+                {
+                    run = 2;
                 }
             }
             else
@@ -353,7 +361,7 @@ namespace USBCam
                 if (max[0] > max[1])
                 {
                     maxArrayNum = 1;
-                    run = 3;
+                    run = 0;
                 }
             }
 
@@ -400,6 +408,10 @@ namespace USBCam
             System.Array.Reverse(TPData[maxArrayNum]);
             System.Array.Reverse(Gal_plot[minArrayNum]);
             System.Array.Reverse(TPData[minArrayNum]);
+            // Their throughput is reversed with them, so each value stays with its own pixel.
+            double[][] Gal_TP = { mainThread.Gal_TP[0], mainThread.Gal_TP[1], mainThread.Gal_TP[2] };
+            Gal_TP[maxArrayNum] = Gal_TP[maxArrayNum].Reverse().ToArray();
+            Gal_TP[minArrayNum] = Gal_TP[minArrayNum].Reverse().ToArray();
 
             double[] stitchedSpec = new double[3 * 2048];
 
@@ -442,7 +454,7 @@ namespace USBCam
             {
                 for (int i = 0; i < crossArray0[0]; i++)                            //fill the first part of the overlapping zone
                 {
-                    bothSpec[0][i] = (TPData[run][i] * mainThread.Gal_TP[run][i]);
+                    bothSpec[0][i] = (TPData[run][i] * Gal_TP[run][i]);
                 }
                 for (int i = 0; i < crossArray0[0]; i++)                                //Go into overlapping zone calculating the new spectrum
                 {
@@ -457,9 +469,9 @@ namespace USBCam
 
                     // Linear interpolation between x and x1. For example, x=500, x1=501, xh=500.25
                     // gives weights 0.25 on y1 and 0.75 on y.
-                    bothSpec[0][i] = bothSpec[0][i] + (((xh - x) / (x1 - x) * y1 + (x1 - xh) / (x1 - x) * y) * mainThread.Gal_TP[maxArrayNum][c + intDiff[0]]);
-                    bothSpec[0][i] *= 1 / ((mainThread.Gal_TP[maxArrayNum][c + intDiff[0]] * mainThread.Gal_TP[maxArrayNum][c + intDiff[0]]) +
-                                    (mainThread.Gal_TP[run][i] * mainThread.Gal_TP[run][i]));
+                    bothSpec[0][i] = bothSpec[0][i] + (((xh - x) / (x1 - x) * y1 + (x1 - xh) / (x1 - x) * y) * Gal_TP[maxArrayNum][c + intDiff[0]]);
+                    bothSpec[0][i] *= 1 / ((Gal_TP[maxArrayNum][c + intDiff[0]] * Gal_TP[maxArrayNum][c + intDiff[0]]) +
+                                    (Gal_TP[run][i] * Gal_TP[run][i]));
 
                     //Start of the overlap loop that goes through and calculates the new spectrum portion
                     if (bq < zx)//Goes thru the second wavelength axis
@@ -479,14 +491,14 @@ namespace USBCam
             {
                 for (int i = 0; i < 2048 - intDiff[1]; i++)
                 {
-                    bothSpec[1][i] = (TPData[run][i + intDiff[1]] / mainThread.Gal_TP[run][i + intDiff[1]]);
+                    bothSpec[1][i] = (TPData[run][i + intDiff[1]] / Gal_TP[run][i + intDiff[1]]);
                 }
             }
             else
             {
                 for (int i = 0; i < crossArray0[1]; i++)
                 {
-                    bothSpec[1][i] = TPData[minArrayNum][i] * mainThread.Gal_TP[minArrayNum][i];
+                    bothSpec[1][i] = TPData[minArrayNum][i] * Gal_TP[minArrayNum][i];
                 }
                 for (int i = 0; i < crossArray0[1]; i++)
                 {
@@ -501,8 +513,8 @@ namespace USBCam
                     bq = Gal_plot[run][qq3];
                     zx = Gal_plot[minArrayNum][i];
 
-                    bothSpec[1][i] = bothSpec[1][i] + ((((xh - x) / (x1 - x) * y1) + (x1 - xh) / (x1 - x) * y)) * mainThread.Gal_TP[run][c + intDiff[1]];
-                    bothSpec[1][i] *= 1 / (mainThread.Gal_TP[run][c + intDiff[1]] * mainThread.Gal_TP[run][c + intDiff[1]] + (mainThread.Gal_TP[minArrayNum][i] * mainThread.Gal_TP[minArrayNum][i]));
+                    bothSpec[1][i] = bothSpec[1][i] + ((((xh - x) / (x1 - x) * y1) + (x1 - xh) / (x1 - x) * y)) * Gal_TP[run][c + intDiff[1]];
+                    bothSpec[1][i] *= 1 / (Gal_TP[run][c + intDiff[1]] * Gal_TP[run][c + intDiff[1]] + (Gal_TP[minArrayNum][i] * Gal_TP[minArrayNum][i]));
 
                     if (bq < zx)
                     {
@@ -527,8 +539,8 @@ namespace USBCam
             {
                 mainThread.Gal_plotGlobal[c] = Gal_plot[maxArrayNum][i];        //Sets up Line X values ("Stitched Data should be all 'Up to' this point")
 
-                if (mainThread.Gal_TP[maxArrayNum][i] > threshValue)            //Threshold Switch to confirm that the Y value is ready
-                    mainThread.currentPlotGlobal[c] = (stitchedSpec[i] / mainThread.Gal_TP[maxArrayNum][i]) * threshValue;
+                if (Gal_TP[maxArrayNum][i] > threshValue)            //Threshold Switch to confirm that the Y value is ready
+                    mainThread.currentPlotGlobal[c] = (stitchedSpec[i] / Gal_TP[maxArrayNum][i]) * threshValue;
                 else mainThread.currentPlotGlobal[i] = 0;
                 c++;
             }
@@ -544,8 +556,8 @@ namespace USBCam
             {
                 mainThread.Gal_plotGlobal[c] = Gal_plot[run][i];
 
-                if (mainThread.Gal_TP[run][i] > threshValue)
-                    mainThread.currentPlotGlobal[c] = (stitchedSpec[i + (2048)] / mainThread.Gal_TP[run][i]) * threshValue;
+                if (Gal_TP[run][i] > threshValue)
+                    mainThread.currentPlotGlobal[c] = (stitchedSpec[i + (2048)] / Gal_TP[run][i]) * threshValue;
                 else mainThread.currentPlotGlobal[c] = 0;
                 c++;
             }
@@ -561,8 +573,8 @@ namespace USBCam
             {
                 mainThread.Gal_plotGlobal[c] = Gal_plot[minArrayNum][i];
 
-                if (mainThread.Gal_TP[minArrayNum][i] > threshValue)
-                    mainThread.currentPlotGlobal[c] = (stitchedSpec[i + (2048 * 2)] / mainThread.Gal_TP[minArrayNum][i]) * threshValue;
+                if (Gal_TP[minArrayNum][i] > threshValue)
+                    mainThread.currentPlotGlobal[c] = (stitchedSpec[i + (2048 * 2)] / Gal_TP[minArrayNum][i]) * threshValue;
                 else mainThread.currentPlotGlobal[c] = 0;
 
                 c++;

@@ -39,11 +39,12 @@ namespace USBCam
 					continue;
 				}
 			
-				// Example: 2 at index 3 and -1 at index 4 give 4*1/3 + 3*2/3 = 3.333.
-				if (Math.Sign(input[i]) != Math.Sign(input[i-1])) {
+				// Example: 2 at index 3 and -1 at index 4 give 4*2/3 + 3*1/3 = 3.667. A zero before
+				// this sample was reported at its own index already.
+				if (Math.Sign(input[i]) == -Math.Sign(input[i-1])) {
 					//linear interpolation for zero crossing
-					zc.Add( (i)*Math.Abs(input[i])/(Math.Abs(input[i])+Math.Abs(input[i-1]))
-					       +(i-1)*Math.Abs(input[i-1])/(Math.Abs(input[i])+Math.Abs(input[i-1])) );
+					zc.Add( (i)*Math.Abs(input[i-1])/(Math.Abs(input[i])+Math.Abs(input[i-1]))
+					       +(i-1)*Math.Abs(input[i])/(Math.Abs(input[i])+Math.Abs(input[i-1])) );
 				}				
 			}
 			return zc.ToArray();

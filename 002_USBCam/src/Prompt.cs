@@ -50,7 +50,7 @@ public static class Prompt
 		prompt.Controls.Add(CInput);
 		prompt.Controls.Add(offsetUpDown);
 		// A form closed after ShowDialog is hidden rather than disposed. After invalid input the
-		// same form reopens with the typed text kept.
+		// same form reopens with the typed text kept; it is disposed once the values are read.
 		while(true) {
 			prompt.ShowDialog();
 			if (prompt.DialogResult == DialogResult.OK) {
@@ -74,6 +74,7 @@ public static class Prompt
 			}
 			break;
 		}
+		prompt.Dispose();
 		return returnVal;
     }
 }

@@ -31,7 +31,7 @@ namespace USBCam
             inputBox.Maximum = 25;
             CheckBox enableBox = new CheckBox() { Left = 25, Top = 80};
             Label coolLabel = new Label() { Left = 50, Top = 80, Width = 200, Text = "Cooling Enabled" };
-            ComboBox gainSelector = new ComboBox() { Left = 25, Top = 20, Width = 100 };
+            ComboBox gainSelector = new ComboBox() { Left = 25, Top = 20, Width = 100, DropDownStyle = ComboBoxStyle.DropDownList };
             Label gainLabel = new Label() { Left = 125, Top = 20, Width = 140, Text = "Gain" };
             int numGains = 0;
             // The gain list is read from the camera held in mainThread.andor, so the items follow
@@ -73,6 +73,7 @@ namespace USBCam
             else
                 result[1] = 0;
             result[2] = gainSelector.SelectedIndex;
+            prompt.Dispose();
             return result;
         }
     }

@@ -30,7 +30,7 @@ namespace USBCam
 
             CheckBox coolingEnabled = new CheckBox() { Left = 25, Top = 80 };
             Label coolingLabel = new Label() { Left = 50, Top = 80, Width = 200, Text = "Cooling Enabled" };
-            ComboBox quantumStatus = new ComboBox() { Left = 25, Top = 20, Width = 100 };
+            ComboBox quantumStatus = new ComboBox() { Left = 25, Top = 20, Width = 100, DropDownStyle = ComboBoxStyle.DropDownList };
             Label quantumLabel = new Label() { Left = 125, Top = 20, Width = 140, Text = "Gain" };
             quantumStatus.Items.Add("1x");
             quantumStatus.Items.Add("3x");
@@ -58,6 +58,7 @@ namespace USBCam
             else returnTemp[1] = 0;
             if (quantumStatus.SelectedIndex == 0) returnTemp[2] = 0;
             else returnTemp[2] = 1;
+            prompt.Dispose();
             return returnTemp;
         }
     }

@@ -15,25 +15,25 @@ namespace USBCam
         /// The native library is loaded from this path when the first call is made. If it is
         /// missing, every call fails with DllNotFoundException.
         /// </summary>
-        [DllImport(@"/Resources/Jan15Dll.dll")]
+        [DllImport(@"Resources/Jan15Dll.dll")]
         public static extern Int32 Fx3SglRegWrite(UInt32 addr, UInt32 data);
 
-        [DllImport(@"/Resources/Jan15Dll.dll")]
+        [DllImport(@"Resources/Jan15Dll.dll")]
         public static extern Int32 Fx3SglRegRead(UInt32 addr, byte[] databuf);
 
-        [DllImport(@"/Resources/Jan15Dll.dll")]
+        [DllImport(@"Resources/Jan15Dll.dll")]
         public static extern Int32 getNumDevice();
 
-        [DllImport(@"/Resources/Jan15Dll.dll")]
+        [DllImport(@"Resources/Jan15Dll.dll")]
         public static extern Int32 GetFx3Device();
 
-        [DllImport(@"/Resources/Jan15Dll.dll")]
+        [DllImport(@"Resources/Jan15Dll.dll")]
         public static extern void Close();
 
-        [DllImport(@"/Resources/Jan15Dll.dll")]
+        [DllImport(@"Resources/Jan15Dll.dll")]
         public static extern UInt32 OnBnClickedButtonSglRead(UInt32 addr, UInt32 data);
 
-        [DllImport(@"/Resources/Jan15Dll.dll")]
+        [DllImport(@"Resources/Jan15Dll.dll")]
         public static extern IntPtr BurstRead(uint address, ref int result);
 
         /// <summary>

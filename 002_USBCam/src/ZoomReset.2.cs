@@ -522,6 +522,11 @@ namespace USBCam
                     }
                 }
             } 
+            else
+            {
+                // Without averaging, each stitched frame counts as one.
+                framecountGlobal++;
+            }
 
             // TSS Save full spectrum
             if (TSSSaveNum)

@@ -159,10 +159,10 @@ namespace USBCam {
             subheader.subflgs = 0;
             subheader.subexp = 128;
             subheader.subindx = index;
-            // subtime is the time since spcStart in DateTime ticks divided by (1e7 - exposure).
-            // subnext adds the exposure times 1e7 to subtime.
-            subheader.subtime = (DateTime.Now.ToBinary() - spcStart.ToBinary()) / (10000000.0f - exposureGlobal);
-            subheader.subnext = subheader.subtime + (exposureGlobal) * 10000000.0f;
+            // subtime is the time since spcStart in milliseconds, the z unit (fztype 23). subnext
+            // adds the exposure in milliseconds to subtime.
+            subheader.subtime = (float)(DateTime.Now - spcStart).TotalMilliseconds;
+            subheader.subnext = subheader.subtime + exposureGlobal;
             subheader.subnois = 0;
             subheader.subnpts = 0;
             // subscan records the number of exposures averaged into this subfile.
@@ -785,8 +785,6 @@ namespace USBCam {
                     perm[maxIndex] = perm[i];
                     perm[i] = tempVal;
                 }
-                // The last diagonal element is never checked for size, so a matrix that is
-                // singular only in its last pivot passes this check.
                 if (Math.Abs(luMatrix[i][i]) < 1E-20)
                     return null; //matrix is degenrate
                 for (int j = i + 1; j < a.Length; j++) {
@@ -796,6 +794,9 @@ namespace USBCam {
                     }
                 }
             }
+            // The last pivot is checked too, so a matrix singular only there is refused.
+            if (Math.Abs(luMatrix[a.Length - 1][a.Length - 1]) < 1E-20)
+                return null;
 
             return luMatrix;
         }

@@ -133,6 +133,7 @@ namespace USBCam {
 
                     if (temphess == null) {
                         // can't perform optimization!
+                        newparm = curparm;
                         yh = oldyh;
                         h = olsigmahmult;
                         chisq = oldchisq;
@@ -185,6 +186,7 @@ namespace USBCam {
                     // that still fail to lower chi-square.
                     if (double.IsInfinity(chisq) || double.IsNaN(chisq) || (initer > 30 && chisq >= oldchisq)) {
                         // can't perform optimization!
+                        newparm = curparm;
                         yh = oldyh;
                         h = olsigmahmult;
                         chisq = oldchisq;
@@ -325,9 +327,9 @@ namespace USBCam {
                 }
 
                 // LMEst returns null when the window has no more points than there are free
-                // parameters (minSpacing of 2 or less here), and indexing finalParms would then
-                // throw.
+                // parameters (minSpacing of 2 or less here); that peak's row then keeps its ID only.
                 double[] finalParms = LMEst(x, y, mathForPeakStatistics.fitGaussian, parms, 10000, 0.000001, fixedParms, minParms, maxParms);
+                if (finalParms == null) continue;
 
                 // assign values to output tables
                 table[1, i].Value = finalParms[1];

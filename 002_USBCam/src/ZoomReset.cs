@@ -750,8 +750,8 @@ namespace USBCam
                 builder.Append(Environment.NewLine);
                 if (checkBoxBaseCor.Checked)
                 {
-                    // This baseline row starts at index 1 with a leading comma, so index 0 is not
-                    // written here.
+                    // The baseline row is written like the x row above it.
+                    builder.Append(baselineCorrectionGlobal[0]);
                     for (int i = 1; i < xaxisGlobal.Length; i++)
                     {
                         builder.Append(",");

@@ -22,7 +22,7 @@ namespace USBCam
 
         private bool leave = false;
         private ZoomReset mainThread;
-        private long m_DeviceHandle;
+        private long m_DeviceHandle = AVS5216.INVALID_AVS_HANDLE_VALUE;
         private long[] m_DeviceHandleG = new long[3];
 
         /*

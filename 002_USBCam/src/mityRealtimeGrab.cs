@@ -83,7 +83,7 @@ namespace USBCam
                         MessageBox.Show("Unpowered Mity camera detected--please power on, wait a few seconds and try again.");
                         // dual threaded so access to .net is not possible, must access via the "parent" form
 
-                        if (mainThread.IsAccessible)
+                        if (mainThread.IsHandleCreated)
                         {
                             mainThread.Invoke((Action)(() =>
                             {
@@ -236,11 +236,11 @@ namespace USBCam
                                 {
                                     oldTemp = mainThread._globaltemp;
                                     errorCheck |= Mity.CLCloseCamera(cameraHandle);
-                                    errorCheck |= Mity.CLSetCCDOffset(cameraHandle, 400, false);
                                     // The reopened handle replaces the old one. A failed reopen
                                     // gives a negative value, which the check below catches before
                                     // any read.
                                     cameraHandle = Mity.CLOpenHSUSBCamera(selectedDeviceIndex);
+                                    errorCheck |= Mity.CLSetCCDOffset(cameraHandle, 400, false);
                                     errorCheck |= Mity.CLSetCCDTargetTemp(cameraHandle, oldTemp);
                                 }
                             }
@@ -254,8 +254,8 @@ namespace USBCam
                             {
                                 oldFlSensExposure = mainThread.exposureGrab();
                                 errorCheck |= Mity.CLCloseCamera(cameraHandle);
-                                errorCheck |= Mity.CLSetCCDOffset(cameraHandle, 400, false);
                                 cameraHandle = Mity.CLOpenHSUSBCamera(selectedDeviceIndex);
+                                errorCheck |= Mity.CLSetCCDOffset(cameraHandle, 400, false);
                                 errorCheck |= Mity.CLSetExposure(cameraHandle, oldFlSensExposure);
                             }
                             // Exit loop conditions.

@@ -571,6 +571,7 @@ static int check_handle(int dev)
 int FLISetNFlushes(int dev, int nflushes) { (void)nflushes; return check_handle(dev); }
 int FLIFlushRow(int dev, int rows, int repeat) { (void)rows; (void)repeat; return check_handle(dev); }
 int FLIWriteIOPort(int dev, int ioportset) { (void)ioportset; return check_handle(dev); }
+int FLIConfigureIOPort(int dev, int ioportset) { (void)ioportset; return check_handle(dev); }
 int FLIControlShutter(int dev, int shutter) { (void)shutter; return check_handle(dev); }
 int FLIControlBackgroundFlush(int dev, int bgflush) { (void)bgflush; return check_handle(dev); }
 int FLISetDAC(int dev, unsigned int dacset) { (void)dacset; return check_handle(dev); }
