@@ -14,7 +14,7 @@ namespace USBCam
         private System.Windows.Forms.DataVisualization.Charting.Chart CalibrationChart;
         private System.ComponentModel.IContainer components = null;
 
-        ZoomReset MainThread;
+        ZoomReset mainWindow;
 
         public CalibrateCam()
         {   

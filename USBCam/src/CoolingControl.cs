@@ -5,15 +5,15 @@ namespace USBCam
 {
     public class CoolingControl : Form
     {
-        public ZoomReset MightexCam;
+        public ZoomReset MainWindow;
 
-        public CoolingControl(ZoomReset mightexCam)
+        public CoolingControl(ZoomReset mainWindow)
         {
             InitializeComponent();
-            // MightexCam is assigned before the constructor reads it.
-            MightexCam = mightexCam;
-            numericUpDownCooling.Value = (decimal)MightexCam._globaltemp;
-            if (!MightexCam._coolingEnabled) checkBoxCooling.Checked = false;
+            // MainWindow is assigned before the constructor reads it.
+            MainWindow = mainWindow;
+            numericUpDownCooling.Value = MainWindow._globaltemp;
+            if (!MainWindow._coolingEnabled) checkBoxCooling.Checked = false;
         }
 
         private System.ComponentModel.IContainer components = null;
@@ -24,17 +24,17 @@ namespace USBCam
 
         private void checkBoxCooling_CheckedChanged(object sender, EventArgs e)
         {
-            // The cooling state and target are written to the shared camera object straight away,
+            // The cooling state and target are written to the main window straight away,
             // with no confirm step in this dialog.
-            if (checkBoxCooling.Checked)     MightexCam._coolingEnabled = true;
-            else  MightexCam._coolingEnabled = false;
+            if (checkBoxCooling.Checked)     MainWindow._coolingEnabled = true;
+            else  MainWindow._coolingEnabled = false;
         }
 
         private void numericUpDownCooling_ValueChanged(object sender, EventArgs e)
         {
             // The value is cast to int; the control's range, set in InitializeComponent, runs from
             // -15 to 25 °C.
-            MightexCam._globaltemp = (int)numericUpDownCooling.Value;
+            MainWindow._globaltemp = (int)numericUpDownCooling.Value;
         }
 
         protected override void Dispose(bool disposing)
