@@ -14,7 +14,7 @@ namespace USBCam
         /// Returns three values: result[0] is the target temperature, result[1] is 1 when cooling
         /// is enabled and 0 otherwise, and result[2] is the gain index.
         /// </summary>
-        public static double[] ShowDialog(double temp, bool check, int gain, ZoomReset mainThread)
+        public static double[] ShowDialog(double temp, bool coolingOn, int gain, ZoomReset mainThread)
         {
             Form prompt = new Form();
 
@@ -37,11 +37,11 @@ namespace USBCam
             // The gain list is read from the camera held in mainThread.andor, so the items follow
             // that camera's own preamp gains.
             mainThread.andor.GetNumberPreAmpGains(ref numGains);
-            float gainTemp = 0;
+            float gainFactor = 0;
             for (int i = 0; i < numGains; i++)
             {
-                mainThread.andor.GetPreAmpGain(i, ref gainTemp);
-                gainSelector.Items.Add(gainTemp.ToString("F2")+"x");
+                mainThread.andor.GetPreAmpGain(i, ref gainFactor);
+                gainSelector.Items.Add(gainFactor.ToString("F2")+"x");
             }
             // The gain index must be within the list read above, or setting SelectedIndex throws.
             gainSelector.SelectedIndex = gain;
@@ -51,8 +51,8 @@ namespace USBCam
             Button confirmation = new Button() { Text = "OK", Top = 140, Left = 25};
             // The temperature is cut to a whole number, and it must lie between -80 and 25 or
             // assigning Value throws.
-            inputBox.Value = (decimal)((int)temp);
-            if (check) enableBox.Checked = true; else enableBox.Checked = false;
+            inputBox.Value = (int)temp;
+            if (coolingOn) enableBox.Checked = true; else enableBox.Checked = false;
 
             confirmation.Click += (sender, e) => { prompt.Close(); };
             prompt.Controls.Add(confirmation);
@@ -62,7 +62,7 @@ namespace USBCam
             prompt.Controls.Add(enableBox);
             prompt.Controls.Add(gainSelector);
             prompt.Controls.Add(gainLabel);
-            if (check) enableBox.Checked = true; else enableBox.Checked = false;
+            if (coolingOn) enableBox.Checked = true; else enableBox.Checked = false;
             // ShowDialog blocks until the window is closed, whether by OK or by the close box, and
             // the values are read either way.
             prompt.ShowDialog();
