@@ -17,10 +17,10 @@ namespace USBCam {
             // A multi-subfile header is written only when multi is requested and the Delta count
             // is above 1; otherwise the file holds a single subfile and fnsub is 1.
             if (multi && ((uint)this.numericUpDownDelta.Value > 1)) {
-                spcheader.ftflgs = 148;
+                spcheader.ftflgs = SPC_Constants.TMULTI | SPC_Constants.TORDRD | SPC_Constants.TXVALS;
                 spcheader.fnsub = (uint)this.numericUpDownDelta.Value;
             } else {
-                spcheader.ftflgs = 128;
+                spcheader.ftflgs = SPC_Constants.TXVALS;
                 spcheader.fnsub = 1;
             }
             spcheader.fversn = 75;
@@ -32,16 +32,16 @@ namespace USBCam {
             spcheader.ffirst = xaxisGlobal[0];
             spcheader.flast = xaxisGlobal[xaxisGlobal.Length - 1];
             if (showPixels) {
-                spcheader.fxtype = 17;   // x-axis type
+                spcheader.fxtype = SPC_Constants.XCHANL;   // x-axis type
             } else {
                 if (this.checkBoxWaveNumber.Checked) {
-                    spcheader.fxtype = 13;
+                    spcheader.fxtype = SPC_Constants.XRAMANS;
                 } else {
-                    spcheader.fxtype = 3;
+                    spcheader.fxtype = SPC_Constants.XNMETR;
                 }
             }
-            spcheader.fytype = 4; // y-axis unit
-            spcheader.fztype = 23; // z-axis unit
+            spcheader.fytype = SPC_Constants.YCOUNT; // y-axis unit
+            spcheader.fztype = SPC_Constants.XMSEC; // z-axis unit
             spcheader.fpost = 0;
 
             // spcStart is kept on the form because createSPCSubfileHeader measures each subfile's
@@ -180,21 +180,21 @@ namespace USBCam {
             // matched by index.
             int numTextEntries = 9;
             String[] logEntries = new String[numTextEntries];
-            String[] logLogSentenceEntries = new String[numTextEntries];
-            logEntries[0] = "MODEL"; logLogSentenceEntries[0] = toolStripStatusCamera.Text == null ? "" : toolStripStatusCamera.Text;
-            logEntries[1] = "EXPOSURE_MS"; logLogSentenceEntries[1] = exposureGlobal + "";
-            logEntries[2] = "AVERAGES"; logLogSentenceEntries[2] = numericUpDownNumExp.Value + "";
-            logEntries[3] = "NSUBS"; if (isMulti) { logLogSentenceEntries[3] = numericUpDownDelta.Value + ""; } else { logLogSentenceEntries[3] = "1"; }
-            logEntries[4] = "COEF_A"; logLogSentenceEntries[4] = A + "";
-            logEntries[5] = "COEF_B"; logLogSentenceEntries[5] = B + "";
-            logEntries[6] = "COEF_C"; logLogSentenceEntries[6] = C + "";
-            logEntries[7] = "RAMANWL"; logLogSentenceEntries[7] = globalOffset + "";
+            String[] logValues = new String[numTextEntries];
+            logEntries[0] = "MODEL"; logValues[0] = toolStripStatusCamera.Text == null ? "" : toolStripStatusCamera.Text;
+            logEntries[1] = "EXPOSURE_MS"; logValues[1] = exposureGlobal + "";
+            logEntries[2] = "AVERAGES"; logValues[2] = numericUpDownNumExp.Value + "";
+            logEntries[3] = "NSUBS"; if (isMulti) { logValues[3] = numericUpDownDelta.Value + ""; } else { logValues[3] = "1"; }
+            logEntries[4] = "COEF_A"; logValues[4] = A + "";
+            logEntries[5] = "COEF_B"; logValues[5] = B + "";
+            logEntries[6] = "COEF_C"; logValues[6] = C + "";
+            logEntries[7] = "RAMANWL"; logValues[7] = globalOffset + "";
             // In multi mode the logged frame count has the Delta count subtracted from
             // framecountGlobal; in single mode it is logged as is.
-            if (isMulti) { logEntries[8] = "FRAMECOUNT"; logLogSentenceEntries[8] = (framecountGlobal - numericUpDownDelta.Value) + ""; } else { logEntries[8] = "FRAMECOUNT"; logLogSentenceEntries[8] = framecountGlobal + ""; }
+            if (isMulti) { logEntries[8] = "FRAMECOUNT"; logValues[8] = (framecountGlobal - numericUpDownDelta.Value) + ""; } else { logEntries[8] = "FRAMECOUNT"; logValues[8] = framecountGlobal + ""; }
 
-            byte[] logsentence = SPC_Constants.getLogTextBytes(logEntries, logLogSentenceEntries);
-            logstc.logsizd = (uint)(SPC_Constants.LOGHSZ + logsentence.Length);
+            byte[] logTextBytes = SPC_Constants.getLogTextBytes(logEntries, logValues);
+            logstc.logsizd = (uint)(SPC_Constants.LOGHSZ + logTextBytes.Length);
             // logsizm is logsizd rounded up to the next multiple of 4096. For example 4100 becomes
             // 8192, and 4096 stays 4096.
             if ((logstc.logsizd & 4095) != 0) {
@@ -213,15 +213,15 @@ namespace USBCam {
             byte[] logstc_bytes = SPC_Constants.getLOGSTCBytes(logstc);
             // The returned segment is the log header bytes followed directly by the text bytes. It
             // is not padded out to logsizm.
-            byte[] logSegment = new byte[logstc_bytes.Length + logsentence.Length];
+            byte[] logSegment = new byte[logstc_bytes.Length + logTextBytes.Length];
             int ind = 0;
 
             for (int i = 0; i < logstc_bytes.Length; i++) {
                 logSegment[ind++] = logstc_bytes[i];
             }
 
-            for (int i = 0; i < logsentence.Length; i++) {
-                logSegment[ind++] = logsentence[i];
+            for (int i = 0; i < logTextBytes.Length; i++) {
+                logSegment[ind++] = logTextBytes[i];
             }
             return logSegment;
         }
@@ -295,7 +295,6 @@ namespace USBCam {
                         "C, " + C + "\n" +
                         "Offset, " + globalOffset);
                     // The CSV temp file is marked Hidden while it is being written.
-                    FileAttributes attribs = File.GetAttributes(filePathSaveTemp);
                     File.SetAttributes(filePathSaveTemp, File.GetAttributes(filePathSaveTemp) | FileAttributes.Hidden);
 
                     StringBuilder sb = new StringBuilder();
@@ -448,23 +447,23 @@ namespace USBCam {
         }
 
         private void loadBaselineButton_Click(object sender, EventArgs e) {
-            OpenFileDialog BaselineLoadDialog = new OpenFileDialog();
-            BaselineLoadDialog.Filter = "TSS Comma Separated Variable|*.csv|Galactic SPC|*.spc";
+            OpenFileDialog baselineLoadDialog = new OpenFileDialog();
+            baselineLoadDialog.Filter = "TSS Comma Separated Variable|*.csv|Galactic SPC|*.spc";
             if (useSPC) {
-                BaselineLoadDialog.FilterIndex = 2;
+                baselineLoadDialog.FilterIndex = 2;
             } else {
-                BaselineLoadDialog.FilterIndex = 1;
+                baselineLoadDialog.FilterIndex = 1;
             }
-            BaselineLoadDialog.Title = "Load Baseline";
+            baselineLoadDialog.Title = "Load Baseline";
             if (filePathSave != null)
-                BaselineLoadDialog.FileName = Path.GetExtension(filePathSave);
-            if (BaselineLoadDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                if (BaselineLoadDialog.FilterIndex == 1) {
+                baselineLoadDialog.FileName = Path.GetExtension(filePathSave);
+            if (baselineLoadDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+                if (baselineLoadDialog.FilterIndex == 1) {
                     useSPC = false;
-                } else if (BaselineLoadDialog.FilterIndex == 2) {
+                } else if (baselineLoadDialog.FilterIndex == 2) {
                     useSPC = true;
                 }
-                String file = BaselineLoadDialog.FileName; // get name of file
+                String file = baselineLoadDialog.FileName; // get name of file
                 float[,] data;
                 if (useSPC) {
                     data = createSPCFile.loadSPC(file);
@@ -500,23 +499,23 @@ namespace USBCam {
         }
 
         private void loadOverlayButton_Click(object sender, EventArgs e) {
-            OpenFileDialog BaselineLoadDialog = new OpenFileDialog();
-            BaselineLoadDialog.Filter = "TSS Comma Separated Variable|*.csv|Galactic SPC|*.spc";
+            OpenFileDialog overlayLoadDialog = new OpenFileDialog();
+            overlayLoadDialog.Filter = "TSS Comma Separated Variable|*.csv|Galactic SPC|*.spc";
             if (useSPC) {
-                BaselineLoadDialog.FilterIndex = 2;
+                overlayLoadDialog.FilterIndex = 2;
             } else {
-                BaselineLoadDialog.FilterIndex = 1;
+                overlayLoadDialog.FilterIndex = 1;
             }
-            BaselineLoadDialog.Title = "Load Overplot Spectrum";
+            overlayLoadDialog.Title = "Load Overplot Spectrum";
             if (filePathSave != null)
-                BaselineLoadDialog.FileName = Path.GetExtension(filePathSave);
-            if (BaselineLoadDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                if (BaselineLoadDialog.FilterIndex == 1) {
+                overlayLoadDialog.FileName = Path.GetExtension(filePathSave);
+            if (overlayLoadDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+                if (overlayLoadDialog.FilterIndex == 1) {
                     useSPC = false;
-                } else if (BaselineLoadDialog.FilterIndex == 2) {
+                } else if (overlayLoadDialog.FilterIndex == 2) {
                     useSPC = true;
                 }
-                String file = BaselineLoadDialog.FileName; // get name of file
+                String file = overlayLoadDialog.FileName; // get name of file
                 float[,] data;
                 if (useSPC) {
                     data = createSPCFile.loadSPC(file);
@@ -544,7 +543,7 @@ namespace USBCam {
 
                 // Pixel Number data is plotted against this detector's x-axis, so the pixel counts
                 // must be equal.
-                if ((string)OverlayLoadOptions.xAxisType.Items[(int)OverlayLoadOptions.xAxisType.SelectedIndex] == "Pixel Number") {
+                if ((string)OverlayLoadOptions.xAxisType.Items[OverlayLoadOptions.xAxisType.SelectedIndex] == "Pixel Number") {
                     if (data.GetLength(1) != xaxisGlobal.Length) {
                         MessageBox.Show("Pixel counts must match when overlaying Pixel Number data.");
                         return;
@@ -553,7 +552,7 @@ namespace USBCam {
                     overplotCounts = new double[data.GetLength(1)];
                     for (int i = 0; i < overplotCounts.Length; i++) {
                         double temp = 0;
-                        if ((bool)OverlayLoadOptions.averageExposures.Checked) {
+                        if (OverlayLoadOptions.averageExposures.Checked) {
                             for (int j = 1; j < data.GetLength(0); j++) {
                                 temp += data[j, i];
                             }
@@ -565,7 +564,7 @@ namespace USBCam {
                         }
                         overplotCounts[i] = temp;
                     }
-                } else if ((string)OverlayLoadOptions.xAxisType.Items[(int)OverlayLoadOptions.xAxisType.SelectedIndex] == "Wavelength") {
+                } else if ((string)OverlayLoadOptions.xAxisType.Items[OverlayLoadOptions.xAxisType.SelectedIndex] == "Wavelength") {
                     overplotSameX = false;
                     overplotWL = new double[data.GetLength(1)];
                     overplotWN = new double[data.GetLength(1)];
@@ -574,7 +573,7 @@ namespace USBCam {
                     double wlOffsetRun = (double)OverlayLoadOptions.wlOffset.Value;
                     for (int i = 0; i < overplotCounts.Length; i++) {
                         double temp = 0;
-                        if ((bool)OverlayLoadOptions.averageExposures.Checked) {
+                        if (OverlayLoadOptions.averageExposures.Checked) {
                             for (int j = 1; j < data.GetLength(0); j++) {
                                 temp += data[j, i];
                             }
@@ -598,7 +597,7 @@ namespace USBCam {
                     double wlOffsetRun = (double)OverlayLoadOptions.wlOffset.Value;
                     for (int i = 0; i < overplotCounts.Length; i++) {
                         double temp = 0;
-                        if ((bool)OverlayLoadOptions.averageExposures.Checked) {
+                        if (OverlayLoadOptions.averageExposures.Checked) {
                             for (int j = 1; j < data.GetLength(0); j++) {
                                 temp += data[j, i];
                             }
@@ -613,7 +612,7 @@ namespace USBCam {
                         overplotWL[i] = 1.0 / ((1.0 / wlOffsetRun) - data[0, i] * 10e-8);
                     }
                 }
-                if ((bool)OverlayLoadOptions.rescale.Checked) {
+                if (OverlayLoadOptions.rescale.Checked) {
                     double maxValue = double.NegativeInfinity;
                     double minValue = double.PositiveInfinity;
                     for (int i = 0; i < overplotCounts.Length; i++) {
