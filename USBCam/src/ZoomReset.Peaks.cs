@@ -48,7 +48,7 @@ namespace USBCam {
             }
 
             double[] h = new double[fpc];
-            double[] olsigmahmult = new double[fpc];
+            double[] oldh = new double[fpc];
 
             // optimization loop
             for (int it = 0; it < maxiter; it++) {
@@ -82,7 +82,7 @@ namespace USBCam {
                     // Inverse root of each diagonal term, kept as the fallback per-parameter scale
                     // if the step cannot be taken.
                     h[i] = 1 / Math.Sqrt(hessian[i][i]);
-                    olsigmahmult[i] = h[i];
+                    oldh[i] = h[i];
                 }
 
                 double chisq = 0;
@@ -129,27 +129,27 @@ namespace USBCam {
 
                     // Invert returns null for a singular matrix; the fit then stops and keeps the
                     // last accepted parameters.
-                    double[][] temphess = Invert(normhess);
+                    double[][] invhess = Invert(normhess);
 
-                    if (temphess == null) {
+                    if (invhess == null) {
                         // can't perform optimization!
                         newparm = curparm;
                         yh = oldyh;
-                        h = olsigmahmult;
+                        h = oldh;
                         chisq = oldchisq;
                         // Setting it to maxiter makes the outer loop end after this pass, since
                         // break only leaves the inner loop.
                         it = maxiter; // ends top level loop
                         break;
                     }
-                    double[][] stephess = new double[temphess.Length][];
+                    double[][] stephess = new double[invhess.Length][];
 
-                    for (int i = 0; i < temphess.Length; i++) {
-                        stephess[i] = new double[temphess[i].Length];
-                        for (int k = 0; k < temphess[i].Length; k++) {
+                    for (int i = 0; i < invhess.Length; i++) {
+                        stephess[i] = new double[invhess[i].Length];
+                        for (int k = 0; k < invhess[i].Length; k++) {
                             // Undoes the normalisation so the step is back in the units of each
                             // parameter.
-                            stephess[i][k] = temphess[i][k] / hessdiag[i][k];
+                            stephess[i][k] = invhess[i][k] / hessdiag[i][k];
                         }
                     }
 
@@ -180,7 +180,7 @@ namespace USBCam {
                     for (int i = 0; i < fpc; i++) {
                         // Square root of the ratio of the inverse diagonal to the Hessian
                         // diagonal: a per-parameter spread estimate from this step.
-                        h[i] = Math.Sqrt(temphess[i][i] / hessian[i][i]);
+                        h[i] = Math.Sqrt(invhess[i][i] / hessian[i][i]);
                     }
                     // Gives up on an overflowing or NaN model, or after more than 30 damping tries
                     // that still fail to lower chi-square.
@@ -188,7 +188,7 @@ namespace USBCam {
                         // can't perform optimization!
                         newparm = curparm;
                         yh = oldyh;
-                        h = olsigmahmult;
+                        h = oldh;
                         chisq = oldchisq;
                         it = maxiter; // ends top level loop
                         break;
