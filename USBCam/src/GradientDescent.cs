@@ -23,8 +23,8 @@ namespace USBCam
         {
             // setup
             double[] nextparm = (double[])parms.Clone();
-            double[] tmpparms;
-            double[] tmpgrad;
+            double[] prevparm;
+            double[] prevgrad;
             double[] currgrad = new double[nextparm.Length];
             double gradsum;
             double[] diffarg = new double[nextparm.Length];
@@ -57,11 +57,11 @@ namespace USBCam
                 }
 
                 // update current parameters for next iteration
-                tmpparms = nextparm;
-                nextparm = new double[tmpparms.Length];
-                tmpgrad = currgrad;
-                currgrad = new double[tmpparms.Length];
-                double[] diffgrad = new double[tmpparms.Length];
+                prevparm = nextparm;
+                nextparm = new double[prevparm.Length];
+                prevgrad = currgrad;
+                currgrad = new double[prevparm.Length];
+                double[] diffgrad = new double[prevparm.Length];
 
                 // compute new gradient
                 gradsum = 0;
@@ -74,7 +74,7 @@ namespace USBCam
                     }
                     gradsum += currgrad[i] * currgrad[i];
 
-                    diffgrad[i] = currgrad[i] - tmpgrad[i];
+                    diffgrad[i] = currgrad[i] - prevgrad[i];
                 }
                 gradsum = Math.Sqrt(gradsum);
 
@@ -99,12 +99,12 @@ namespace USBCam
                     if (Double.IsInfinity(deltak) || Double.IsNaN(deltak))
                         nextparm[i] = parms[i];
                     else
-                        nextparm[i] = tmpparms[i] - (fixparm[i] ? 0 : 1) * deltak;
+                        nextparm[i] = prevparm[i] - (fixparm[i] ? 0 : 1) * deltak;
                     if (nextparm[i] < minparm[i])
                         nextparm[i] = minparm[i];
                     if (nextparm[i] > maxparm[i])
                         nextparm[i] = maxparm[i];
-                    diffarg[i] = nextparm[i] - tmpparms[i];
+                    diffarg[i] = nextparm[i] - prevparm[i];
                 }
             }
 
