@@ -25,20 +25,20 @@ namespace USBCam
                 float[,] spectra = new float[hdr.fnsub + 1, hdr.fnpts];
 
                 #region read x columns
-                byte[] higherRes = new byte[hdr.fnpts * 4];
+                byte[] blockBytes = new byte[hdr.fnpts * 4];
                 // With flag 0x80, the x values follow the header as fnpts 4-byte floats.
-                if ((hdr.ftflgs & 0x80) != 0)
+                if ((hdr.ftflgs & SPC_Constants.TXVALS) != 0)
                 {
-                    if ((hdr.ftflgs & 0x40) != 0)
+                    if ((hdr.ftflgs & SPC_Constants.TXYXYS) != 0)
                     {
                         throw new Exception("Unique X Arrays not supported for SPC read in.");
                     }
                     else
                     {
-                        inFile.Read(higherRes, 0, higherRes.Length);
+                        inFile.Read(blockBytes, 0, blockBytes.Length);
                         for (int j = 0; j < spectra.GetLength(1); j++)
                         {
-                            spectra[0, j] = BitConverter.ToSingle(higherRes, j * 4);
+                            spectra[0, j] = BitConverter.ToSingle(blockBytes, j * 4);
                         }
                     }
                 }
@@ -61,24 +61,24 @@ namespace USBCam
                     for (int i = 0; i < hdr.fnsub; i++)
                     {
                         sub = SPC_Constants.readSUBHDR(inFile);
-                        inFile.Read(higherRes, 0, higherRes.Length);
+                        inFile.Read(blockBytes, 0, blockBytes.Length);
                         for (int j = 0; j < spectra.GetLength(1); j++)
                         {
-                            spectra[i + 1, j] = BitConverter.ToSingle(higherRes, j * 4);
+                            spectra[i + 1, j] = BitConverter.ToSingle(blockBytes, j * 4);
                         }
                     }
                 }
-                else if ((hdr.ftflgs & 0x01) != 0)
+                else if ((hdr.ftflgs & SPC_Constants.TSPREC) != 0)
                 {
                     for (int i = 0; i < hdr.fnsub; i++)
                     {
                         sub = SPC_Constants.readSUBHDR(inFile);
-                        inFile.Read(higherRes, 0, higherRes.Length / 2);
+                        inFile.Read(blockBytes, 0, blockBytes.Length / 2);
                         for (int j = 0; j < spectra.GetLength(1); j++)
                         {
                             // A 16-bit value is scaled by 2^subexp / 2^16. With subexp 16, a
                             // stored 1000 stays 1000.
-                            spectra[i + 1, j] = (float)(Math.Pow(2, sub.subexp) * BitConverter.ToInt16(higherRes, j * 2) / Math.Pow(2, 16));
+                            spectra[i + 1, j] = (float)(Math.Pow(2, sub.subexp) * BitConverter.ToInt16(blockBytes, j * 2) / Math.Pow(2, 16));
                         }
                     }
                 }
@@ -87,11 +87,11 @@ namespace USBCam
                     for (int i = 0; i < hdr.fnsub; i++)
                     {
                         sub = SPC_Constants.readSUBHDR(inFile);
-                        inFile.Read(higherRes, 0, higherRes.Length);
+                        inFile.Read(blockBytes, 0, blockBytes.Length);
                         for (int j = 0; j < spectra.GetLength(1); j++)
                         {
                             // A 32-bit value is scaled by 2^subexp / 2^32.
-                            spectra[i + 1, j] = (float)(Math.Pow(2, sub.subexp) * BitConverter.ToInt32(higherRes, j * 4) / Math.Pow(2, 32));
+                            spectra[i + 1, j] = (float)(Math.Pow(2, sub.subexp) * BitConverter.ToInt32(blockBytes, j * 4) / Math.Pow(2, 32));
                         }
                     }
                 }
@@ -120,12 +120,12 @@ namespace USBCam
         {
             try
             {
-                string[] inStr = File.ReadAllLines(CSVFileName);
-                string[] splitStr = inStr[8].Split(",".ToCharArray());
+                string[] csvLines = File.ReadAllLines(CSVFileName);
+                string[] csvFields = csvLines[8].Split(",".ToCharArray());
                 int startIndex = 0;
-                for (; startIndex < inStr.Length; startIndex++)
+                for (; startIndex < csvLines.Length; startIndex++)
                 {
-                    if (inStr[startIndex].Length == 0)
+                    if (csvLines[startIndex].Length == 0)
                     {
                         startIndex++;
                         break;
@@ -133,18 +133,18 @@ namespace USBCam
                 }
                 // The row count is one x row plus the data rows. With 20 lines and a blank at
                 // index 10, startIndex is 11, giving 9 + 1 = 10 rows.
-                float[,] spectra = new float[inStr.Length - startIndex + 1, splitStr.Length];
-                for (int i = 0; i < splitStr.Length; i++)
+                float[,] spectra = new float[csvLines.Length - startIndex + 1, csvFields.Length];
+                for (int i = 0; i < csvFields.Length; i++)
                 {
-                    spectra[0, i] = float.Parse(splitStr[i]);
+                    spectra[0, i] = float.Parse(csvFields[i]);
                 }
-                for (int i = startIndex; i < inStr.Length; i++)
+                for (int i = startIndex; i < csvLines.Length; i++)
                 {
-                    splitStr = inStr[i].Split(",".ToCharArray());
+                    csvFields = csvLines[i].Split(",".ToCharArray());
                     // The last field of every data row is not parsed.
-                    for (int j = 0; j < splitStr.Length - 1; j++)
+                    for (int j = 0; j < csvFields.Length - 1; j++)
                     {
-                        spectra[i - startIndex + 1, j] = float.Parse(splitStr[j]);
+                        spectra[i - startIndex + 1, j] = float.Parse(csvFields[j]);
                     }
                 }
                 return spectra;
