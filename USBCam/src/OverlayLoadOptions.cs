@@ -61,19 +61,19 @@ namespace USBCam
                 xAxisType.SelectedIndex = 2;
             }
 
-            Label label1 = new Label() { Text = "Loaded X Axis Type (" + Math.Round(minX, 1) + " - " +
+            Label labelXAxisType = new Label() { Text = "Loaded X Axis Type (" + Math.Round(minX, 1) + " - " +
                 Math.Round(maxX, 1) + "): ", Top = 10, Left = 10 };
-            label1.AutoSize = true;
+            labelXAxisType.AutoSize = true;
 
             // PerformLayout makes the AutoSize label compute its width, so the control beside it
             // can be placed right after it.
-            label1.PerformLayout();
-            prompt.Controls.Add(label1);
-            xAxisType.Left = label1.Width + 10;
+            labelXAxisType.PerformLayout();
+            prompt.Controls.Add(labelXAxisType);
+            xAxisType.Left = labelXAxisType.Width + 10;
             prompt.Controls.Add(xAxisType);
             // The form width is set from the first row, and the OK button is later right-aligned
             // to this width.
-            prompt.Width = label1.Width + xAxisType.Width + 20;
+            prompt.Width = labelXAxisType.Width + xAxisType.Width + 20;
 
             Label labelWlOffset = new Label() { Text = "Wavelength Offset: ", Top = 40, Left = 10 };
             labelWlOffset.AutoSize = true;
@@ -107,7 +107,7 @@ namespace USBCam
             rescaleMinValue = new NumericUpDown()
             {
                 Minimum = 0,
-                Maximum = (decimal)(0xFFFE),
+                Maximum = 0xFFFE,
                 DecimalPlaces = 0,
                 Width = 80,
                 Value = 0,
@@ -120,7 +120,7 @@ namespace USBCam
             rescaleMaxValue = new NumericUpDown()
             {
                 Minimum = 1,
-                Maximum = (decimal)(0xFFFF),
+                Maximum = 0xFFFF,
                 DecimalPlaces = 0,
                 Width = 80,
                 Value = 0xFFFF,

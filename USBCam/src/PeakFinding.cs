@@ -139,7 +139,7 @@ namespace USBCam
 				if (zvals[i] < min) min = zvals[i];
 			}
 			for(int i=0;i<zeroes.Length;i++) {
-				if ( ((int)types & (int)PeakTypes.additive) != 0 && zvalsd2[i] < -typeThresh ) {
+				if ( (types & (int)PeakTypes.additive) != 0 && zvalsd2[i] < -typeThresh ) {
 					if (zvals[i] >= (max-min)*thresh + min) {
 						//snap to local maximum
 						int ind = (int) Math.Round(zeroes[i]);
@@ -162,7 +162,7 @@ namespace USBCam
 						valsd2.Add(newD2);
 					}
 				}
-				if (((int)types & (int)PeakTypes.subtractive) != 0 && zvalsd2[i] > typeThresh) {
+				if ((types & (int)PeakTypes.subtractive) != 0 && zvalsd2[i] > typeThresh) {
 					if (zvals[i] <= max - (max-min)*thresh) {
 						//snap to local minimum
 						int ind = (int) Math.Round(zeroes[i]);
@@ -183,7 +183,7 @@ namespace USBCam
 						valsd2.Add(newD2);
 					}				
 				}
-				if (((int)types & (int)PeakTypes.saddle) != 0 && Math.Abs(zvalsd2[i]) < typeThresh ) {
+				if ((types & (int)PeakTypes.saddle) != 0 && Math.Abs(zvalsd2[i]) < typeThresh ) {
 					samples.Add(zeroes[i]);
 					vals.Add(zvals[i]);
 					valsd1.Add(zvalsd1[i]);
