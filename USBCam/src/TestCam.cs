@@ -12,7 +12,7 @@ namespace USBCam
         /// <summary>
         /// All camera tests append to this one log in the user's application data folder.
         /// </summary>
-        private string path = "" + Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\TestCam.log";
+        private string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\TestCam.log";
 
         public TestCam() {
             if (File.Exists(path)) {
