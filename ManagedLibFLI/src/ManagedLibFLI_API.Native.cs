@@ -8,7 +8,7 @@ namespace ManagedLibFLI
 /// and widths are passed as the wrappers in ManagedLibFLI_API pass them. Every function returns 0
 /// on success and a negative error code otherwise.
 /// </summary>
-public static unsafe class Module1
+public static unsafe class FliNativeMethods
 {
     private const string FLIDLL = "libfli.dll";
 
@@ -137,31 +137,31 @@ public partial class ManagedLibFLI_API
     /// </summary>
     public int _FLIOpen(ref int dev, string name, int domain)
     {
-        int result = Module1.FLIOpen(ref dev, name, domain);
+        int result = FliNativeMethods.FLIOpen(ref dev, name, domain);
         return result;
     }
 
     private int _FLIListFirst(ref int domain, sbyte[] filename, int fnlen, sbyte[] name, int namelen)
     {
-        int result = Module1.FLIListFirst(ref domain, filename, fnlen, name, namelen);
+        int result = FliNativeMethods.FLIListFirst(ref domain, filename, fnlen, name, namelen);
         return result;
     }
 
     private int _FLIListNext(ref int domain, sbyte[] filename, int fnlen, sbyte[] name, int namelen)
     {
-        int result = Module1.FLIListNext(ref domain, filename, fnlen, name, namelen);
+        int result = FliNativeMethods.FLIListNext(ref domain, filename, fnlen, name, namelen);
         return result;
     }
 
     private int _FLIGetLibVersion(sbyte[] ver, int len)
     {
-        int result = Module1.FLIGetLibVersion(ver, len);
+        int result = FliNativeMethods.FLIGetLibVersion(ver, len);
         return result;
     }
 
     private int _FLIGetModel(int dev, sbyte[] model, int len)
     {
-        int result = Module1.FLIGetModel(dev, model, len);
+        int result = FliNativeMethods.FLIGetModel(dev, model, len);
         return result;
     }
 }

@@ -48,7 +48,7 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLICreateList(int domain)
     {
         // create a list of devices of type domain
-        int result = Module1.FLICreateList(domain);
+        int result = FliNativeMethods.FLICreateList(domain);
         return result;
     }
 
@@ -218,7 +218,7 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLIDeleteList()
     {
         // deletes the current list of devices
-        int result = Module1.FLIDeleteList();
+        int result = FliNativeMethods.FLIDeleteList();
         return result;
 
     }
@@ -338,7 +338,7 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLISetExposureTime(int dev, int exptime)
     {
 
-        int result = Module1.FLISetExposureTime(dev, exptime);
+        int result = FliNativeMethods.FLISetExposureTime(dev, exptime);
         return result;
 
 
@@ -348,7 +348,7 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLIClose(int dev)
     {
         // closes device
-        int result = Module1.FLIClose(dev);
+        int result = FliNativeMethods.FLIClose(dev);
         return result;
 
     }
@@ -369,7 +369,7 @@ public partial class ManagedLibFLI_API : IDisposable
 
         try
         {
-            result = Module1.FLIGrabRow(dev, memory.ToPointer(), width);
+            result = FliNativeMethods.FLIGrabRow(dev, memory.ToPointer(), width);
 
             // buff is written only on success, so on a nonzero code it keeps its earlier contents.
             if ((result == 0))
@@ -394,7 +394,7 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLILockDevice(int dev)
     {
         // lock device so no other app can capture/control it
-        int result = Module1.FLILockDevice(dev);
+        int result = FliNativeMethods.FLILockDevice(dev);
         return result;
 
     }
@@ -405,7 +405,7 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLISetFrameType(int dev, int frametype)
     {
         // set frametype to normal or dark
-        int result = Module1.FLISetFrameType(dev, frametype);
+        int result = FliNativeMethods.FLISetFrameType(dev, frametype);
         return result;
 
     }
@@ -413,7 +413,7 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLISetHBin(int dev, int hbin)
     {
         // sets horizontal binning factor
-        int result = Module1.FLISetHBin(dev, hbin);
+        int result = FliNativeMethods.FLISetHBin(dev, hbin);
         return result;
 
     }
@@ -421,7 +421,7 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLISetVBin(int dev, int vbin)
     {
         // set vertical binning factor
-        int result = Module1.FLISetVBin(dev, vbin);
+        int result = FliNativeMethods.FLISetVBin(dev, vbin);
         return result;
 
     }
@@ -429,14 +429,14 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLISetImageArea(int dev, int ul_x, int ul_y, int lr_x, int lr_y)
     {
         // sets the image area on the CCD
-        int result = Module1.FLISetImageArea(dev, ul_x, ul_y, lr_x, lr_y);
+        int result = FliNativeMethods.FLISetImageArea(dev, ul_x, ul_y, lr_x, lr_y);
         return result;
     }
 
     public int _FLISetNFlushes(int dev, int nflushes)
     {
         // set number of *pre-exposure* CCD flushes
-        int result = Module1.FLISetNFlushes(dev, nflushes);
+        int result = FliNativeMethods.FLISetNFlushes(dev, nflushes);
         return result;
 
     }
@@ -444,7 +444,7 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLIExposeFrame(int dev)
     {
         // start exposure
-        int result = Module1.FLIExposeFrame(dev);
+        int result = FliNativeMethods.FLIExposeFrame(dev);
         return result;
 
     }
@@ -452,7 +452,7 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLICancelExposure(int dev)
     {
         // cancel the current exposure, no image is taken
-        int result = Module1.FLICancelExposure(dev);
+        int result = FliNativeMethods.FLICancelExposure(dev);
         return result;
 
     }
@@ -460,27 +460,27 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLISetTemperature(int dev, double temperature)
     {
         // set CCD temperature in degrees Celcius
-        int result = Module1.FLISetTemperature(dev, temperature);
+        int result = FliNativeMethods.FLISetTemperature(dev, temperature);
         return result;
     }
 
     public int _FLIFlushRow(int dev, int rows, int repeat)
     {
         // flush specified rows the repeat specified times
-        int result = Module1.FLIFlushRow(dev, rows, repeat);
+        int result = FliNativeMethods.FLIFlushRow(dev, rows, repeat);
         return result;
     }
 
     public int _FLIWriteIOPort(int dev, int ioportset)
     {
         // set state of I/O at output pin
-        int result = Module1.FLIWriteIOPort(dev, ioportset);
+        int result = FliNativeMethods.FLIWriteIOPort(dev, ioportset);
         return result;
     }
 
     public int _FLIConfigureIOPort(int dev, int ioportset)
     {
-        int result = Module1.FLIConfigureIOPort(dev, ioportset);
+        int result = FliNativeMethods.FLIConfigureIOPort(dev, ioportset);
         return result;
 
     }
@@ -488,14 +488,14 @@ public partial class ManagedLibFLI_API : IDisposable
     public int _FLIUnlockDevice(int dev)
     {
         // unlock device so other apps can capture.control it
-        int result = Module1.FLIUnlockDevice(dev);
+        int result = FliNativeMethods.FLIUnlockDevice(dev);
         return result;
     }
 
     public int _FLIControlShutter(int dev, int shutter)
     {
         // control shutter
-        int result = Module1.FLIControlShutter(dev, shutter);
+        int result = FliNativeMethods.FLIControlShutter(dev, shutter);
         return result;
     }
 
@@ -503,63 +503,63 @@ public partial class ManagedLibFLI_API : IDisposable
     {
         // control the background flushing of the camera
 
-        int result = Module1.FLIControlBackgroundFlush(dev, bgflush);
+        int result = FliNativeMethods.FLIControlBackgroundFlush(dev, bgflush);
         return result;
     }
 
     public int _FLISetDAC(int dev, uint dacset)
     {
         // set debug dac output
-        int result = Module1.FLISetDAC(dev, dacset);
+        int result = FliNativeMethods.FLISetDAC(dev, dacset);
         return result;
     }
 
     public int _FLISetFilterPos(int dev, int filter)
     {
         // set filter wheel position
-        int result = Module1.FLISetFilterPos(dev, filter);
+        int result = FliNativeMethods.FLISetFilterPos(dev, filter);
         return result;
     }
 
     public int _FLIStepMotor(int dev, int steps)
     {
         // move focusser by the given number of steps
-        int result = Module1.FLIStepMotor(dev, steps);
+        int result = FliNativeMethods.FLIStepMotor(dev, steps);
         return result;
     }
 
     public int _FLIStepMotorAsync(int dev, int steps)
     {
         // move focusser by the given number of steps, don't wait until we get there
-        int result = Module1.FLIStepMotorAsync(dev, steps);
+        int result = FliNativeMethods.FLIStepMotorAsync(dev, steps);
         return result;
     }
 
     public int _FLIHomeFocuser(int dev)
     {
         // park or home focusser
-        int result = Module1.FLIHomeFocuser(dev);
+        int result = FliNativeMethods.FLIHomeFocuser(dev);
         return result;
     }
 
     public int _FLISetCameraMode(int dev, int mode_index)
     {
         // select camera mode of operation
-        int result = Module1.FLISetCameraMode(dev, mode_index);
+        int result = FliNativeMethods.FLISetCameraMode(dev, mode_index);
         return result;
     }
 
     public int _FLIHomeDevice(int dev)
     {
         // homes Device
-        int result = Module1.FLIHomeDevice(dev);
+        int result = FliNativeMethods.FLIHomeDevice(dev);
         return result;
     }
 
     public int _FLISetTDI(int dev, int tdi_rate, int flags)
     {
         // set TDI rate and image output flip state
-        int result = Module1.FLISetTDI(dev, tdi_rate, flags);
+        int result = FliNativeMethods.FLISetTDI(dev, tdi_rate, flags);
         return result;
     }
 
@@ -576,7 +576,7 @@ public partial class ManagedLibFLI_API : IDisposable
 
         try
         {
-            result = Module1.FLIGrabVideoFrame(dev, memory.ToPointer(), size);
+            result = FliNativeMethods.FLIGrabVideoFrame(dev, memory.ToPointer(), size);
 
             if ((result == 0))
             {
@@ -600,14 +600,14 @@ public partial class ManagedLibFLI_API : IDisposable
     {
         // stop video mode
 
-        int result = Module1.FLIStopVideoMode(dev);
+        int result = FliNativeMethods.FLIStopVideoMode(dev);
         return result;
     }
 
     public int _FLIStartVideoMode(int dev)
     {
         // start video mode
-        int result = Module1.FLIStartVideoMode(dev);
+        int result = FliNativeMethods.FLIStartVideoMode(dev);
         return result;
     }
 
