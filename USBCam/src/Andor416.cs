@@ -16,19 +16,19 @@ namespace USBCam
     public class Andor416
     {
         /// <summary>
-        /// Each method builds its own AndorSDK instance and stores it in AndorThread, so the last
+        /// Each method builds its own AndorSDK instance and stores it in andorSdk, so the last
         /// method started owns the field; the camera settings come from the ZoomReset passed in.
         /// </summary>
         public class AndorGrab
         {
-            AndorSDK AndorThread;
+            AndorSDK andorSdk;
             public FrameCallbackDelegate frameDelegate2;
             ZoomReset mainThread;
             
 
-            public AndorGrab(ZoomReset mightexCamera)
+            public AndorGrab(ZoomReset mainWindow)
             {
-                mainThread = mightexCamera;
+                mainThread = mainWindow;
             }
             /*startAndorCooling does the same task as andorWorkloop
              * except it only cools the cam to the designated temp
@@ -37,46 +37,46 @@ namespace USBCam
              * */
             public void startAndorCooling()
             {
-                AndorThread = new AndorSDK();
+                andorSdk = new AndorSDK();
                 int intHandle = 0;
                 
                 int numCams = -1;
-                uint response = AndorThread.GetAvailableCameras(ref numCams);
+                uint response = andorSdk.GetAvailableCameras(ref numCams);
                 if (numCams < 1) return; //no andor cameras connected
 
                 //get camera handle
-                int iCnt, cameraSelected = 0, iH;
-                for (iCnt = 0; iCnt < numCams; iCnt++)
+                int deviceNumber, cameraSelected = 0, serialNumber;
+                for (deviceNumber = 0; deviceNumber < numCams; deviceNumber++)
                 {
-                    iH = -1;
-                    AndorThread.SelectDevice(iCnt);
+                    serialNumber = -1;
+                    andorSdk.SelectDevice(deviceNumber);
                     // Unlike andorWorkLoop, this loop initializes every device it visits, not only
                     // the one finally chosen.
-                    AndorThread.Initialize("");
-                    response = AndorThread.GetCameraSerialNumber(ref iH);
+                    andorSdk.Initialize("");
+                    response = andorSdk.GetCameraSerialNumber(ref serialNumber);
                     // The SDK serial number is an int, so it is turned into a string to compare
                     // with the entry in serialNumbers at selectedCameraIndex.
-                    if ((iH + "").Equals(mainThread.serialNumbers[mainThread.selectedCameraIndex]))
+                    if ((serialNumber + "").Equals(mainThread.serialNumbers[mainThread.selectedCameraIndex]))
                     {
                         // If no serial matches, cameraSelected stays 0 and the first camera is
                         // used.
-                        cameraSelected = iCnt;
+                        cameraSelected = deviceNumber;
                         break;
                     }
                 }
 
                 // The handle is looked up by the index found above, and SetCurrentCamera makes
                 // later SDK calls go to that camera.
-                AndorThread.GetCameraHandle(cameraSelected, ref intHandle);
-                AndorThread.SetCurrentCamera(intHandle);
+                andorSdk.GetCameraHandle(cameraSelected, ref intHandle);
+                andorSdk.SetCurrentCamera(intHandle);
 
                 //set temp
-                AndorThread.SetTemperature(mainThread._globaltemp);
+                andorSdk.SetTemperature(mainThread._globaltemp);
                 //possibly cool down
                 if (mainThread._coolingEnabled)
-                    AndorThread.CoolerON();
+                    andorSdk.CoolerON();
                 else
-                    AndorThread.CoolerOFF();
+                    andorSdk.CoolerOFF();
             }
 
             /*
@@ -86,66 +86,66 @@ namespace USBCam
              * */
             public void andorWorkLoop()
             {
-                AndorThread = new AndorSDK();
+                andorSdk = new AndorSDK();
                 int intHandle = 0;
                 float temp=0;
                 int numCams = -1;
-                uint response = AndorThread.GetAvailableCameras(ref numCams);
+                uint response = andorSdk.GetAvailableCameras(ref numCams);
                 if (numCams < 1) return; //no andor cameras connected
 
                 //get camera handle
-                int iCnt, cameraSelected = 0, iH;
-                for (iCnt = 0; iCnt < numCams; iCnt++)
+                int deviceNumber, cameraSelected = 0, serialNumber;
+                for (deviceNumber = 0; deviceNumber < numCams; deviceNumber++)
                 {
-                    iH = -1;
-                    AndorThread.SelectDevice(iCnt);
-                    response = AndorThread.GetCameraSerialNumber(ref iH);
-                    if ((iH + "").Equals(mainThread.serialNumbers[mainThread.selectedCameraIndex]))
+                    serialNumber = -1;
+                    andorSdk.SelectDevice(deviceNumber);
+                    response = andorSdk.GetCameraSerialNumber(ref serialNumber);
+                    if ((serialNumber + "").Equals(mainThread.serialNumbers[mainThread.selectedCameraIndex]))
                     {
-                        cameraSelected = iCnt;
+                        cameraSelected = deviceNumber;
                         break;
                     }
                 }
 
-                AndorThread.GetCameraHandle(cameraSelected, ref intHandle);
-                AndorThread.SetCurrentCamera(intHandle);
+                andorSdk.GetCameraHandle(cameraSelected, ref intHandle);
+                andorSdk.SetCurrentCamera(intHandle);
 
                 //get detector sizes
                 int xpixels = 0, ypixels = 0;
                 int status = -5;
                 
-                AndorThread.GetDetector(ref xpixels, ref ypixels);
+                andorSdk.GetDetector(ref xpixels, ref ypixels);
                 // Buffers hold one value per detector column, so each read gives a single line
                 // spectrum xpixels long.
-                int[] arr = new int[xpixels];
-                double[] darr = new double[xpixels];
+                int[] detectorCounts = new int[xpixels];
+                double[] spectrumValues = new double[xpixels];
                 //setting for quick ABS Values
-                AndorThread.SetHSSpeed(1, 0); //1mhz
+                andorSdk.SetHSSpeed(1, 0); //1mhz
                 // Read mode 0 is set once before the loop and is not changed inside it.
-                AndorThread.SetReadMode(0);
+                andorSdk.SetReadMode(0);
                 while (!mainThread.TSSpause)//looping 
                 {                    
                     
                     // Temperature, cooler, gain and exposure are sent again on every pass, so
                     // edits made in the main window take effect on the next acquisition.
-                    AndorThread.SetTemperature(mainThread._globaltemp);
+                    andorSdk.SetTemperature(mainThread._globaltemp);
                     if (mainThread._coolingEnabled)
                     {
-                        AndorThread.CoolerON();
+                        andorSdk.CoolerON();
                     }
                     else
                     {
-                        AndorThread.CoolerOFF();
+                        andorSdk.CoolerOFF();
                     }
-                    AndorThread.SetPreAmpGain(mainThread._globalGain);
+                    andorSdk.SetPreAmpGain(mainThread._globalGain);
                     // For example, exposureGlobal 250 gives 0.25 seconds.
                     float exposureTime = mainThread.exposureGlobal / 1000f; //convert exposure from ms to sec
-                    AndorThread.SetExposureTime(exposureTime);
+                    andorSdk.SetExposureTime(exposureTime);
                     
                     mainThread.cameraStarted[mainThread.selectedCameraIndex] = true;
                     mainThread.cameraEnabled[mainThread.selectedCameraIndex] = true;
-                    AndorThread.StartAcquisition();                    
-                    uint wait = AndorThread.GetStatus(ref status); 
+                    andorSdk.StartAcquisition();                    
+                    uint wait = andorSdk.GetStatus(ref status); 
                     // Polls while the status code equals 20072; TSSpause is checked on each pass
                     // so a pause can end the wait before data is read.
                     while (status == 20072)
@@ -153,7 +153,7 @@ namespace USBCam
                         if (mainThread.TSSpause){
                             break;
                     }
-                        AndorThread.GetStatus(ref status);
+                        andorSdk.GetStatus(ref status);
                         Thread.Sleep(0);
                     }
                     // Leaving here skips GetAcquiredData, so a paused acquisition never reaches
@@ -162,13 +162,13 @@ namespace USBCam
                     {
                         break;
                     }
-                    AndorThread.GetAcquiredData(arr, (uint)xpixels);
-                    darr = Array.ConvertAll<int, double>(arr, Convert.ToDouble);
+                    andorSdk.GetAcquiredData(detectorCounts, (uint)xpixels);
+                    spectrumValues = Array.ConvertAll<int, double>(detectorCounts, Convert.ToDouble);
                     // andorReady is cleared before the callback gets the new spectrum.
                     mainThread.andorReady= false;
-                    mainThread.mainThreadCallback(darr);
+                    mainThread.mainThreadCallback(spectrumValues);
 
-                    AndorThread.GetTemperatureF(ref temp);
+                    andorSdk.GetTemperatureF(ref temp);
                     mainThread.setTemp(Math.Round(temp));
 
                     // With one exposure per grab the chart is redrawn on every pass; otherwise

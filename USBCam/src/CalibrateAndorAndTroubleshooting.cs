@@ -12,26 +12,26 @@ namespace USBCam
     class CalibrateAndorAndTroubleshooting
     {
         int camerahandle = 0;
-        AndorSDK AndorTestThread = new AndorSDK();
-        uint statuses;
+        AndorSDK andorSdk = new AndorSDK();
+        uint sdkResult;
         int status = -5;
-        int xpixels = 512000;
+        int imagePixelCount = 512000;
         /// <summary>
         /// 512000 equals 2000 times 256, the area asked for in SetImage.
         /// </summary>
         int[] data = new int[512000];
-        ushort[] unShortdata = new ushort[512000];
+        ushort[] rawImage = new ushort[512000];
 
         public void InitializeCamera()
         {
-            AndorTestThread.SelectDevice(0);
-            AndorTestThread.GetCameraHandle(0, ref camerahandle);
-            AndorTestThread.SetCurrentCamera(camerahandle);
+            andorSdk.SelectDevice(0);
+            andorSdk.GetCameraHandle(0, ref camerahandle);
+            andorSdk.SetCurrentCamera(camerahandle);
 
             // Read mode 4 with SetImage(1, 1, 1, 2000, 1, 256) asks for unbinned pixels 1 to 2000
             // across and 1 to 256 down.
-            AndorTestThread.SetReadMode(4);
-            statuses = AndorTestThread.SetImage(1, 1, 1, 2000, 1, 256);
+            andorSdk.SetReadMode(4);
+            sdkResult = andorSdk.SetImage(1, 1, 1, 2000, 1, 256);
         }
 
         /*
@@ -40,13 +40,13 @@ namespace USBCam
         public int[] GetFullImage(ZoomReset mainThread)
         {
             InitializeCamera();
-            AndorTestThread.SetTemperature(mainThread._globaltemp);
-            AndorTestThread.SetPreAmpGain(mainThread._globalGain);
+            andorSdk.SetTemperature(mainThread._globaltemp);
+            andorSdk.SetPreAmpGain(mainThread._globalGain);
             float exposureTime = mainThread.exposureGlobal / 1000f; //convert exposure from ms to sec
-            AndorTestThread.SetExposureTime(exposureTime);
+            andorSdk.SetExposureTime(exposureTime);
 
-            AndorTestThread.StartAcquisition();
-            uint wait = AndorTestThread.GetStatus(ref status);
+            andorSdk.StartAcquisition();
+            uint wait = andorSdk.GetStatus(ref status);
             // If TSSpause stops the wait, the most recent image is read anyway.
             while (status == 20072)
             {
@@ -54,21 +54,21 @@ namespace USBCam
                 {
                     break;
                 }
-                AndorTestThread.GetStatus(ref status);
+                andorSdk.GetStatus(ref status);
                 Thread.Sleep(0);
             }
 
             int bitdepth = 0;
             int minimumImageLength = 0;
 
-            statuses = AndorTestThread.GetMinimumImageLength(ref minimumImageLength);
-            statuses = AndorTestThread.GetBitDepth(0, ref bitdepth);
+            sdkResult = andorSdk.GetMinimumImageLength(ref minimumImageLength);
+            sdkResult = andorSdk.GetBitDepth(0, ref bitdepth);
 
-            statuses = AndorTestThread.GetMostRecentImage16(unShortdata, (uint)xpixels);
+            sdkResult = andorSdk.GetMostRecentImage16(rawImage, (uint)imagePixelCount);
 
-            MakeImageFromData(unShortdata);
-            // The pixels go into unShortdata, the file and the int array returned here.
-            System.Array.Copy(unShortdata, data, xpixels);
+            MakeImageFromData(rawImage);
+            // The pixels go into rawImage, the file and the int array returned here.
+            System.Array.Copy(rawImage, data, imagePixelCount);
             return data;
         }
 
