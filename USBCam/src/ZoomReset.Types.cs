@@ -51,32 +51,29 @@ namespace USBCam
             /// the x values and the user-entered locations are the y values. The prompt is hidden
             /// first and shown again if the fit fails.
             /// </summary>
-            public void FitPeaks(object sender1, System.EventArgs event1)
+            public void FitPeaks(object sender, System.EventArgs e)
             {
                 owner.spectralCalibrationPrompt.Hide();
                 try
                 {
                     // for use peak checkboxes
-                    List<double> tmppeakCenter = new List<double>();
-                    List<double> peakLocator = new List<double>();
+                    List<double> checkedCenters = new List<double>();
+                    List<double> checkedLocations = new List<double>();
                     // Unchecked rows are skipped, so peakCenter, usePeak and peakLocations must be
                     // the same length and share one index per peak.
                     for (int i = 0; i < usePeak.Length; i++)
                     {
                         if (usePeak[i].Checked == true)
                         {
-                            tmppeakCenter.Add(peakCenter[i]);
-                            peakLocator.Add((double)peakLocations[i].Value);
+                            checkedCenters.Add(peakCenter[i]);
+                            checkedLocations.Add((double)peakLocations[i].Value);
                         }
                     }
-                    double tmpC = owner.C;
-                    double tmpB = owner.B;
-                    double tmpA = owner.A;
-                    double[] tmpParams = new double[3];
+                    double[] initialParams = new double[3];
                     // Parameter order is constant, linear, quadratic, matching the power of x that
                     // fitPolynomial multiplies each one by; fitted[0] goes back to C and fitted[2]
                     // to A.
-                    tmpParams[0] = tmpC; tmpParams[1] = tmpB; tmpParams[2] = tmpA;
+                    initialParams[0] = owner.C; initialParams[1] = owner.B; initialParams[2] = owner.A;
                     bool[] fixParams = new bool[3];
                     for (int i = 0; i < fixParams.Length; i++)
                         fixParams[i] = false;
@@ -89,8 +86,8 @@ namespace USBCam
                     }
                     // Every parameter is free and unbounded. The fit stops after 10000 iterations
                     // or once the squared error drops below 1e-6.
-                    double[] fitted = owner.LMEst(tmppeakCenter.ToArray(), peakLocator.ToArray(), owner.mathForPeakStatistics.fitPolynomial,
-                                                        tmpParams, 10000, 1e-6, fixParams, parmMins, parmMaxs);
+                    double[] fitted = owner.LMEst(checkedCenters.ToArray(), checkedLocations.ToArray(), owner.mathForPeakStatistics.fitPolynomial,
+                                                        initialParams, 10000, 1e-6, fixParams, parmMins, parmMaxs);
                     owner.A = fitted[2];
                     owner.B = fitted[1];
                     owner.C = fitted[0];
@@ -116,14 +113,14 @@ namespace USBCam
             public USBCam.ZoomReset.PeakFitHandler peakFitHandler;
 
             // for use peak checkbox
-            public System.Windows.Forms.CheckBox tmpCheck;
-            public System.Windows.Forms.NumericUpDown tmpLoc;
+            public System.Windows.Forms.CheckBox useCheckBox;
+            public System.Windows.Forms.NumericUpDown locationBox;
             /// <summary>
             /// Keeps a peak's location box editable only while its use checkbox is ticked.
             /// </summary>
-            public void UsePeakChanged(Object sender1, System.EventArgs event1)
+            public void UsePeakChanged(Object sender, System.EventArgs e)
             {
-                tmpLoc.Enabled = tmpCheck.Checked;
+                locationBox.Enabled = useCheckBox.Checked;
             }
         }
     }
