@@ -182,8 +182,8 @@ namespace USBCam
             // The device is activated again to get a handle before stopping, and AVS_Done is
             // called whether or not the stop succeeded. An invalid handle (1000) is not stopped, as
             // in avantesRealtimeGrab.stopAvantes; a non-zero return is only reported.
-            AVS5216.AvsIdentityType m_DeviceStatus = new AVS5216.AvsIdentityType();
-            m_DeviceHandle = (long)AVS5216.AVS_Activate(ref m_DeviceStatus);
+            AVS5216.AvsIdentityType deviceIdentity = new AVS5216.AvsIdentityType();
+            m_DeviceHandle = (long)AVS5216.AVS_Activate(ref deviceIdentity);
             int ret = m_DeviceHandle != 1000 ? AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandle) : 0;
             if (0 != ret)
             {
@@ -201,10 +201,10 @@ namespace USBCam
             exposureGlobal = (int)Math.Round(NUpDownExposureTime.Value);
             if (this.cameraSelection == camera.MIGHTEX)
             {
-                Int32 param1 = Convert.ToInt32(this.NUpDownExposureTime.Value);
+                Int32 exposureMs = Convert.ToInt32(this.NUpDownExposureTime.Value);
                 if (_camEngineStarted)
                 {
-                    myUSBCam.SetExposureTime(param1);
+                    myUSBCam.SetExposureTime(exposureMs);
                 }
             }
             if (this.cameraSelection == camera.TSS)
@@ -249,7 +249,6 @@ namespace USBCam
         {
             CurrentImageProperty = imageProp;
             pixelAverage = pixelAvg;
-            pixelArrayGlobal = new double[frameSize];
             pixelArrayGlobal = Array.ConvertAll(pixelArray, element => Convert.ToDouble(element));
             frameSizeGlobal = frameSize;
             toolStripStatusDate.Text = DateTime.Now.Year + "/" + DateTime.Now.Month + "/" + DateTime.Now.Day + " " + DateTime.Now.ToString("HH:mm:ss");
@@ -258,8 +257,8 @@ namespace USBCam
             // = 10, so every 10th frame is drawn, and 100 ms or more draws every frame. Single
             // shots and breaks always redraw.
             int saveVal;
-            if (Convert.ToInt32(exposureGlobal) < 100)
-                saveVal = (100 - Convert.ToInt32(exposureGlobal)) / 10 + 1;
+            if (exposureGlobal < 100)
+                saveVal = (100 - exposureGlobal) / 10 + 1;
             else
                 saveVal = 1;
             _callbackCount++;
@@ -275,13 +274,13 @@ namespace USBCam
         }
         private void button4_Click(object sender, EventArgs e)
         {
-            var SaveFileDialog1 = new SaveFileDialog();
-            SaveFileDialog1.Filter = "Png|*.Png|Jpeg|*.Jpeg|Tiff|*.Tiff|Bmp|*.Bmp";
-            SaveFileDialog1.Title = "Save Plot as Image";
-            SaveFileDialog1.ShowDialog();
-            string exportpath = SaveFileDialog1.FileName;
+            var plotImageDialog = new SaveFileDialog();
+            plotImageDialog.Filter = "Png|*.Png|Jpeg|*.Jpeg|Tiff|*.Tiff|Bmp|*.Bmp";
+            plotImageDialog.Title = "Save Plot as Image";
+            plotImageDialog.ShowDialog();
+            string exportpath = plotImageDialog.FileName;
             // A cancelled dialog leaves FileName empty, so nothing is written.
-            if (SaveFileDialog1.FileName == "" || SaveFileDialog1.FileName == null)
+            if (plotImageDialog.FileName == "" || plotImageDialog.FileName == null)
             {
                 return;
             }
@@ -289,7 +288,7 @@ namespace USBCam
                 return;
 
             // FilterIndex is 1-based and follows the filter order Png, Jpeg, Tiff, Bmp.
-            switch (SaveFileDialog1.FilterIndex)
+            switch (plotImageDialog.FilterIndex)
             {
                 case 1:
                     this.chart1.SaveImage(exportpath, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
@@ -355,20 +354,18 @@ namespace USBCam
                     // write the x-axis information
                     foreach (var xval in xaxisGlobal)
                     {
-                        double xaxisD = (double)(xval);
-                        fileSPCSaveWriter.Write(BitConverter.GetBytes((float)xaxisD), 0, sizeof(float));
+                        fileSPCSaveWriter.Write(BitConverter.GetBytes((float)xval), 0, sizeof(float));
                     }
                     fileSPCSaveWriter.Flush();
 
-                    SUBHDR SUBFLGS = createSPCSubfileHeader(0);
-                    fileSPCSaveWriter.Write(SPC_Constants.getSUBHDRBytes(SUBFLGS), 0, SPC_Constants.SUBHSZ);
+                    SUBHDR subfileHeader = createSPCSubfileHeader(0);
+                    fileSPCSaveWriter.Write(SPC_Constants.getSUBHDRBytes(subfileHeader), 0, SPC_Constants.SUBHSZ);
                     fileSPCSaveWriter.Flush();
 
                     // write out the vals:
-                    foreach (var vali in currentPlotGlobal)
+                    foreach (var yval in currentPlotGlobal)
                     {
-                        double xaxisD = (double)(vali);
-                        fileSPCSaveWriter.Write(BitConverter.GetBytes((float)xaxisD), 0, sizeof(float));
+                        fileSPCSaveWriter.Write(BitConverter.GetBytes((float)yval), 0, sizeof(float));
                     }
                     fileSPCSaveWriter.Flush();
                     // last write the log info
@@ -485,7 +482,7 @@ namespace USBCam
                     // Wavelengths whose magnitude is at most 100 are clamped to 100 before
                     // inverting. This avoids dividing by zero and caps the value at 1e7 / 100 =
                     // 100000 cm^-1.
-                    double zero = 100; // the 0x value is bad in this context...
+                    double wavelengthFloor = 100; // the 0x value is bad in this context...
                     // An offset of 0 means no excitation wavelength is set, so absolute wavenumber
                     // is shown with a reversed axis. Otherwise Raman shift is shown.
                     if (globalOffset == 0)
@@ -496,14 +493,14 @@ namespace USBCam
                         chart1.ChartAreas["ChartArea1"].AxisX.Title = "Wavenumber (cm^(-1))";
                         for (int i = 0; i < frameSizeGlobal; i++)
                         {
-                            double tempnum = A * (i * i) + B * (i) + C;
-                            if (Math.Abs(tempnum) > zero)
+                            double wavelengthNm = A * (i * i) + B * (i) + C;
+                            if (Math.Abs(wavelengthNm) > wavelengthFloor)
                             {
-                                xaxisGlobal[i] = 1e7 * (1.0 / (tempnum));
+                                xaxisGlobal[i] = 1e7 * (1.0 / (wavelengthNm));
                             }
                             else
                             {
-                                xaxisGlobal[i] = 1e7 / zero;
+                                xaxisGlobal[i] = 1e7 / wavelengthFloor;
                             }
                         }
                         setupXAxis();
@@ -525,7 +522,7 @@ namespace USBCam
                         setupXAxis();
                         for (int i = 0; i < frameSizeGlobal; i++)
                         {
-                            if (Math.Abs(xaxisGlobal[i]) > zero)
+                            if (Math.Abs(xaxisGlobal[i]) > wavelengthFloor)
                             {
                                 // The shift is 1e7/offset - 1e7/wavelength. For example, with an
                                 // offset of 785 nm, a pixel at 800 nm gives 12738.9 - 12500 =
@@ -534,7 +531,7 @@ namespace USBCam
                             }
                             else
                             {
-                                xaxisGlobal[i] = -1.0 * (1e7 / zero - 1e7 * (1.0 / (globalOffset)));
+                                xaxisGlobal[i] = -1.0 * (1e7 / wavelengthFloor - 1e7 * (1.0 / (globalOffset)));
                             }
                         }
                         setupXAxis();
@@ -614,8 +611,8 @@ namespace USBCam
         {
             this.cameraSelection = camera.TSS;
             startCams();
-            string tempstring = string.Format("Camera #{0}: TSS U1 Camera", 1);
-            CBCameraSelect.Items.Add(tempstring);
+            string cameraName = string.Format("Camera #{0}: TSS U1 Camera", 1);
+            CBCameraSelect.Items.Add(cameraName);
             serialNumbers.Add("");
             CBCameraSelect.SelectedIndex = 0;
         }
