@@ -9,9 +9,9 @@ namespace USBCam
         private int cameraHandle;
         private int Success;
         FLICamera flicam = new FLICamera();
-        public FliRealTimeGrab(ZoomReset mightexCamera)
+        public FliRealTimeGrab(ZoomReset mainWindow)
         {
-            mainThread = mightexCamera;
+            mainThread = mainWindow;
         }
 
         public FliRealTimeGrab()
@@ -42,7 +42,7 @@ namespace USBCam
             {
                 //This is for frame data of the camera. In this case USB camera returns an array of 2048 so we need an array to hold that frame data.
                 short[] frameCapture = new short[2048];
-                double[] frameCapture2 = new double[2048];
+                double[] frameValues = new double[2048];
                 Success = flicam.SetDefaultParameterForFli(mainThread.exposureGrab());
                 Success = flicam.Flush();
                 Success = flicam.ExposeFrame();
@@ -54,12 +54,12 @@ namespace USBCam
                     continue;
                 // Counts are copied to doubles because the display callback takes a double array.
                 // The camera's counts are unsigned 16-bit values.
-                frameCapture2 = Array.ConvertAll(frameCapture, count => (double)(ushort)count);
+                frameValues = Array.ConvertAll(frameCapture, count => (double)(ushort)count);
                 if (mainThread.TSSpause == true)
                 {
                     break;
                 }
-                mainThread.mainThreadCallback(frameCapture2);
+                mainThread.mainThreadCallback(frameValues);
                 // With one exposure per grab every frame updates the display; otherwise it only
                 // updates when the averaging count has returned to zero.
                 if (mainThread.numExpsoureGrab() == 1)

@@ -22,9 +22,9 @@ namespace USBCam
         /// for display, so -105 becomes -10.5.
         /// </summary>
         short[] temp = new short[1];
-        public mityRealtimeGrab(ZoomReset mightexCamera)
+        public mityRealtimeGrab(ZoomReset mainWindow)
         {
-            mainThread = mightexCamera;
+            mainThread = mainWindow;
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace USBCam
         public void mityStartCooling()
         {
             int rReturn;
-            Int32 numPrevCams;
+            Int32 cameraCount;
 
 
             // Attempts to open a connection to a Mighex cameras
@@ -52,15 +52,15 @@ namespace USBCam
             mityBuffers = new Mity.tsUSBData[knNumConnectedCameras];
             const int knReturnAllCams = 10;
 
-            numPrevCams = Mity.CLLocateHSUSBCameras(mityBuffers, knReturnAllCams);
+            cameraCount = Mity.CLLocateHSUSBCameras(mityBuffers, knReturnAllCams);
 
-            if (numPrevCams < 1)
+            if (cameraCount < 1)
             {
             }
             else
             {
                 int selectedDeviceIndex = -1;
-                for (int i = 0; i < numPrevCams; i++)
+                for (int i = 0; i < cameraCount; i++)
                 {
                     // The ushort is formatted in plain decimal, so serialNumbers entries must look
                     // the same ("1234", with no padding or prefix).
@@ -129,7 +129,7 @@ namespace USBCam
             float[] gains = new float[10];
             Int32 finalGain = mainThread._globalGain; // potentially manually adjust this number if the gains are questionable setting. 
 
-            Int32 numPrevCams;
+            Int32 cameraCount;
 
             // Attempts to open a connection to a Mighex cameras
             Mity.tsUSBData[] mityBuffers;
@@ -137,15 +137,15 @@ namespace USBCam
             mityBuffers = new Mity.tsUSBData[knNumConnectedCameras];
             const int knReturnAllCams = 10;
 
-            numPrevCams = Mity.CLLocateHSUSBCameras(mityBuffers, knReturnAllCams);
+            cameraCount = Mity.CLLocateHSUSBCameras(mityBuffers, knReturnAllCams);
 
-            if (numPrevCams < 1)
+            if (cameraCount < 1)
             {
             }
             else
             {
                 int selectedDeviceIndex = -1;
-                for (int i = 0; i < numPrevCams; i++)
+                for (int i = 0; i < cameraCount; i++)
                 {
                     if (string.Format("{0}", mityBuffers[i].mnSerialNo).Equals(mainThread.serialNumbers[mainThread.selectedCameraIndex]))
                     {
@@ -192,10 +192,10 @@ namespace USBCam
                         Int32 oldTemp = mainThread._globaltemp;
                         Mity.CLSetCCDTargetTemp(cameraHandle, mainThread._globaltemp);
 
-                        Int32 oldFlSensExposure = mainThread.exposureGrab();
+                        Int32 oldExposure = mainThread.exposureGrab();
                         // The exposure value is in milliseconds. It is also kept to detect later
                         // changes and to size the wait timeout.
-                        Int32 rReturn = Mity.CLSetExposure(cameraHandle, oldFlSensExposure);
+                        Int32 rReturn = Mity.CLSetExposure(cameraHandle, oldExposure);
 
                         // Sets the clearing time (no clearing time in our case)
                         Byte[] binCodes = new Byte[127];
@@ -250,13 +250,13 @@ namespace USBCam
                             }
                             // An exposure change forces a reopen. The new value also lengthens the
                             // wait timeout below.
-                            if (oldFlSensExposure != mainThread.exposureGrab())
+                            if (oldExposure != mainThread.exposureGrab())
                             {
-                                oldFlSensExposure = mainThread.exposureGrab();
+                                oldExposure = mainThread.exposureGrab();
                                 errorCheck |= Mity.CLCloseCamera(cameraHandle);
                                 cameraHandle = Mity.CLOpenHSUSBCamera(selectedDeviceIndex);
                                 errorCheck |= Mity.CLSetCCDOffset(cameraHandle, 400, false);
-                                errorCheck |= Mity.CLSetExposure(cameraHandle, oldFlSensExposure);
+                                errorCheck |= Mity.CLSetExposure(cameraHandle, oldExposure);
                             }
                             // Exit loop conditions.
                             if (mainThread.TSSpause == true)
@@ -278,7 +278,7 @@ namespace USBCam
                                 // ms exposure waits up to 9500 ms.
                                 errorCheck |= Mity.CLClearCCD(cameraHandle, 1, 0);
                                 errorCheck |= Mity.CLReadCCDBinned(cameraHandle, roiData, 0, 1, 1);
-                                errorCheck |= Mity.CLWaitCompletion(cameraHandle, oldFlSensExposure + 9000);
+                                errorCheck |= Mity.CLWaitCompletion(cameraHandle, oldExposure + 9000);
 
                                 if (errorCheck != 0)
                                 {
