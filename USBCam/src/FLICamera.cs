@@ -144,10 +144,10 @@ namespace USBCam
         public static unsafe int CheckIfFliIsConnected()
         {
             String fli_device_name = "flipro0";
-            int fli_domain_name = (ManagedLibFLI.ManagedLibFLI_API._FLIDOMAIN_USB | ManagedLibFLI.ManagedLibFLI_API._FLIDEVICE_CAMERA);
+            int fliDomain = (ManagedLibFLI.ManagedLibFLI_API._FLIDOMAIN_USB | ManagedLibFLI.ManagedLibFLI_API._FLIDEVICE_CAMERA);
             long fli_device = 0;
             long* _fli_device = &fli_device;
-            int status = FLIOpen(_fli_device, fli_device_name, fli_domain_name);
+            int status = FLIOpen(_fli_device, fli_device_name, fliDomain);
             if (status == 0)
                 FLIClose(fli_device);
             return status;
@@ -228,28 +228,28 @@ namespace USBCam
         /*Test a brand new camera*/
         public unsafe void TestAllMethodForFLIDLL()
         {
-            double pixel_x1 = (double)0;
-            double* _pixel_x1 = &pixel_x1;
+            double ccdTemperature = 0;
+            double* pCcdTemperature = &ccdTemperature;
             UIntPtr len;
             len = (UIntPtr)sizeof(int);
             long fli_device = 0;
             long* _fli_device = &fli_device;
-            int openSuccess;
+            int returnCode;
             String fli_device_name = "flipro0";
-            long fli_domain_name = (ManagedLibFLI.ManagedLibFLI_API._FLIDOMAIN_USB | ManagedLibFLI.ManagedLibFLI_API._FLIDEVICE_CAMERA);
+            long fliDomain = (ManagedLibFLI.ManagedLibFLI_API._FLIDOMAIN_USB | ManagedLibFLI.ManagedLibFLI_API._FLIDEVICE_CAMERA);
             //FLI functions Starts here
-            openSuccess = FLIOpen(_fli_device, fli_device_name, fli_domain_name);
-            openSuccess = FLIClose(fli_device);
-            openSuccess = FLIOpen(_fli_device, fli_device_name, fli_domain_name);
-            openSuccess = FLISetExposureTime(fli_device, 500);
-            // The temperature read back goes into pixel_x1, which is reused as the output for
+            returnCode = FLIOpen(_fli_device, fli_device_name, fliDomain);
+            returnCode = FLIClose(fli_device);
+            returnCode = FLIOpen(_fli_device, fli_device_name, fliDomain);
+            returnCode = FLISetExposureTime(fli_device, 500);
+            // The temperature read back goes into ccdTemperature through the pointer passed to
             // FLIGetTemperature.
-            openSuccess = FLISetTemperature(fli_device, 45);
-            openSuccess = FLISetHBin(fli_device, 1);
-            openSuccess = FLISetVBin(fli_device, 1);
-            openSuccess = FLIGetTemperature(fli_device, _pixel_x1);
-            openSuccess = FLIExposeFrame(fli_device);
-            openSuccess = FLIClose(fli_device);
+            returnCode = FLISetTemperature(fli_device, 45);
+            returnCode = FLISetHBin(fli_device, 1);
+            returnCode = FLISetVBin(fli_device, 1);
+            returnCode = FLIGetTemperature(fli_device, pCcdTemperature);
+            returnCode = FLIExposeFrame(fli_device);
+            returnCode = FLIClose(fli_device);
         }
     }
 }
