@@ -25,34 +25,34 @@ namespace USBCam
         /// peak update and saving. A null or empty frame is dropped before any shared state is
         /// touched.
         /// </summary>
-        public void mainThreadCallback(double[] dataHold)
+        public void mainThreadCallback(double[] frameData)
         {
-            if ((dataHold == null) || (dataHold.Length <= 0))
+            if ((frameData == null) || (frameData.Length <= 0))
                 return;
 
-            double holding = 0;
+            double frameSum = 0;
 
             if (checkBoxAxesChange.Checked) // Inverts array to match CCD data convention, only some Czerny-Turner type spectrometers
-                Array.Reverse(dataHold);
+                Array.Reverse(frameData);
 
             // rawGlobal is a separate copy of the frame taken after any reversal but before
             // baseline subtraction, so the raw save keeps the uncorrected counts even though
-            // dataHold is changed in place below.
-            rawGlobal = new double[dataHold.Length]; // Puts newly acquired data into global array on non-local copy of the data for saving raw reads
-            Array.Copy(dataHold, rawGlobal, dataHold.Length);
+            // frameData is changed in place below.
+            rawGlobal = new double[frameData.Length]; // Puts newly acquired data into global array on non-local copy of the data for saving raw reads
+            Array.Copy(frameData, rawGlobal, frameData.Length);
 
             // The frame sum is taken before baseline subtraction, so averageGlobal reports the
             // mean raw level.
-            for (int i = 0; i < dataHold.Length; i++)
-                holding += dataHold[i];
+            for (int i = 0; i < frameData.Length; i++)
+                frameSum += frameData[i];
 
             if (checkBoxBaseCor.Checked == true) // Baseline correction when enabled
             {
-                for(int i = 0; i < dataHold.Length; i++)
+                for(int i = 0; i < frameData.Length; i++)
                 {
                     // baselineCorrectionGlobal must be at least as long as the frame whenever this
                     // box is checked, or this line throws.
-                    dataHold[i] = dataHold[i] - baselineCorrectionGlobal[i];
+                    frameData[i] = frameData[i] - baselineCorrectionGlobal[i];
                 }
             }
 
@@ -60,7 +60,7 @@ namespace USBCam
             if (framecountGlobal >= 99999) // Reset framecount
                 framecountGlobal = 0;
 
-            averageGlobal = holding / dataHold.Length;
+            averageGlobal = frameSum / frameData.Length;
 
             string saveFileLocal = filePathSave;
 
@@ -70,11 +70,11 @@ namespace USBCam
                 // count stays fixed for the whole cycle.
                 if (TSSAverageCount == 0)
                 {
-                    TSSAverageHolding = new double[numExposureGlobal, dataHold.Length];
+                    TSSAverageHolding = new double[numExposureGlobal, frameData.Length];
                 }
 
-                for (int i = 0; i < dataHold.Length; i++)
-                    TSSAverageHolding[TSSAverageCount, i] = dataHold[i];
+                for (int i = 0; i < frameData.Length; i++)
+                    TSSAverageHolding[TSSAverageCount, i] = frameData[i];
 
                 TSSAverageCount = TSSAverageCount+1;
 
@@ -93,25 +93,25 @@ namespace USBCam
                         collectBreak = true;
                     }
 
-                    currentPlotGlobal = new double[dataHold.Length];
-                    for (int i = 0; i < dataHold.Length; i++)
+                    currentPlotGlobal = new double[frameData.Length];
+                    for (int i = 0; i < frameData.Length; i++)
                     {
-                        double avgHolding = 0;
+                        double pixelSum = 0;
 
                         for (int j = 0; j < TSSAverageHolding.GetLength(0); j++)
                         {
-                            avgHolding = avgHolding + TSSAverageHolding[j, i];
+                            pixelSum = pixelSum + TSSAverageHolding[j, i];
                         }
                         // Divides by the count of frames actually stored, which at this point
                         // equals the number of buffer rows.
-                        currentPlotGlobal[i] = (avgHolding / (TSSAverageCount));
+                        currentPlotGlobal[i] = (pixelSum / (TSSAverageCount));
                     }
 
                     // Cosmic Ray Removal Algorithm
                     if(cosmicRayFiltering)
                     {
-                        double[] stdDev = new double[dataHold.Length];
-                        for (int i = 0; i < dataHold.Length; i++)
+                        double[] stdDev = new double[frameData.Length];
+                        for (int i = 0; i < frameData.Length; i++)
                         {
                             double avgHold = 0;
                             for(int j = 0; j<TSSAverageHolding.GetLength(0); j++)
@@ -126,7 +126,7 @@ namespace USBCam
                             stdDev[i] = Math.Sqrt(avgHold / (TSSAverageCount-1));
                             avgHold = 0;
 
-                            int numCrayReads = 0;
+                            int keptReads = 0;
                             // An exposure counts as a cosmic-ray hit when it sits 4 or more
                             // standard deviations above the pixel mean. Example: mean 1000 and
                             // sigma 20 give a cutoff of 1080, so a reading of 1500 is left out of
@@ -141,7 +141,7 @@ namespace USBCam
                                 if (TSSAverageHolding[j, i] < cutoffCray)
                                 {
                                     avgHold = avgHold + TSSAverageHolding[j, i];
-                                    numCrayReads++;
+                                    keptReads++;
                                 }
                                 // The cutoff stays fixed while the pixel takes the mean of the
                                 // exposures kept so far, so the final value is the mean of every
@@ -149,7 +149,7 @@ namespace USBCam
                                 // unfiltered mean is left as it was.
                                 if (avgHold > 0)
                                 {
-                                    currentPlotGlobal[i] = avgHold / numCrayReads;
+                                    currentPlotGlobal[i] = avgHold / keptReads;
                                 }
                             }
                         }
@@ -175,9 +175,9 @@ namespace USBCam
                 } 
 
                 framecountGlobal++;
-                // Without averaging, the plot uses the same array as dataHold, with no copy made,
+                // Without averaging, the plot uses the same array as frameData, with no copy made,
                 // so later in-place changes to that array also show in the plot.
-                currentPlotGlobal = dataHold;
+                currentPlotGlobal = frameData;
 
                 //Update peaks
                 if (peakFindingEnabled)
@@ -195,7 +195,7 @@ namespace USBCam
                 {
                     // The clone keeps the written data fixed even if currentPlotGlobal is replaced
                     // while writing.
-                    double[] dummyArray = (double[]) currentPlotGlobal.Clone();
+                    double[] savedFrame = (double[]) currentPlotGlobal.Clone();
 
                     TSSSaveCount++;
                     if (singleFileSave == true)
@@ -208,15 +208,14 @@ namespace USBCam
                             {
                                 // Subfile indexes start at 0, so the first saved frame is subfile
                                 // 0.
-                                SUBHDR sf = createSPCSubfileHeader((ushort)(TSSSaveCount - 1));
-                                fileSPCSaveWriter.Write(SPC_Constants.getSUBHDRBytes(sf), 0, SPC_Constants.SUBHSZ);
+                                SUBHDR subfileHeader = createSPCSubfileHeader((ushort)(TSSSaveCount - 1));
+                                fileSPCSaveWriter.Write(SPC_Constants.getSUBHDRBytes(subfileHeader), 0, SPC_Constants.SUBHSZ);
                                 fileSPCSaveWriter.Flush();
-                                foreach (double currentY in dummyArray)
+                                foreach (double currentY in savedFrame)
                                 {
-                                    double dbl = Convert.ToDouble(currentY);
                                     // SPC Y values are written as 4-byte floats. Double precision
                                     // beyond float range is lost.
-                                    fileSPCSaveWriter.Write(BitConverter.GetBytes((float)dbl), 0, 4);
+                                    fileSPCSaveWriter.Write(BitConverter.GetBytes((float)currentY), 0, 4);
                                 }
                                 fileSPCSaveWriter.Flush();
                             }
@@ -238,9 +237,9 @@ namespace USBCam
                         }
                         else
                         {
-                            for (int i = 0; i < dummyArray.Length; i++)
+                            for (int i = 0; i < savedFrame.Length; i++)
                             {
-                                outputDataLine.Append(dummyArray[i]);
+                                outputDataLine.Append(savedFrame[i]);
                                 outputDataLine.Append(",");
                             }
 
@@ -286,17 +285,15 @@ namespace USBCam
                             fileSPCSaveWriter.Flush();
                             foreach (double currentX in xaxisGlobal)
                             {
-                                double dbl = Convert.ToDouble(currentX);
-                                fileSPCSaveWriter.Write(BitConverter.GetBytes((float)dbl), 0, 4);
+                                fileSPCSaveWriter.Write(BitConverter.GetBytes((float)currentX), 0, 4);
                             }
                             fileSPCSaveWriter.Flush();
-                            SUBHDR sf = createSPCSubfileHeader(0);
-                            fileSPCSaveWriter.Write(SPC_Constants.getSUBHDRBytes(sf), 0, SPC_Constants.SUBHSZ);
+                            SUBHDR subfileHeader = createSPCSubfileHeader(0);
+                            fileSPCSaveWriter.Write(SPC_Constants.getSUBHDRBytes(subfileHeader), 0, SPC_Constants.SUBHSZ);
                             fileSPCSaveWriter.Flush();
                             foreach (double currentY in currentPlotGlobal)
                             {
-                                double dbl = Convert.ToDouble(currentY);
-                                fileSPCSaveWriter.Write(BitConverter.GetBytes((float)dbl), 0, 4);
+                                fileSPCSaveWriter.Write(BitConverter.GetBytes((float)currentY), 0, 4);
                             }
                             fileSPCSaveWriter.Flush();
                             byte[] txtBlock = createLogTextBlock(false);
@@ -446,52 +443,50 @@ namespace USBCam
 
         /// <summary>
         /// Frame handler for the GALACTICA source. It subtracts the baseline on a copy, stitches
-        /// that copy, and then averages and saves the uncorrected dataHold.
+        /// that copy, and then averages and saves the uncorrected frameData.
         /// </summary>
-        public void mainThreadCallbackGALACTICA(double[] dataHold, int nums2, int exposure, AVS5216.AvsIdentityType[] l_Id)
+        public void mainThreadCallbackGALACTICA(double[] frameData, int frameCount, int exposure, AVS5216.AvsIdentityType[] l_Id)
         {
-            GalacticaRealTimeGrab test = new GalacticaRealTimeGrab(this);
+            GalacticaRealTimeGrab stitcher = new GalacticaRealTimeGrab(this);
 
-            double[] temp = new double[dataHold.Length];
-            Gal_baselineTemp = new double[dataHold.Length];
-            Array.Copy(dataHold, temp, dataHold.Length);
+            double[] corrected = new double[frameData.Length];
+            Gal_baselineTemp = new double[frameData.Length];
+            Array.Copy(frameData, corrected, frameData.Length);
             // Gal_baselineTemp keeps the latest raw frame, ready to be captured as a new baseline.
-            Array.Copy(dataHold, Gal_baselineTemp, dataHold.Length);
+            Array.Copy(frameData, Gal_baselineTemp, frameData.Length);
 
             if (checkBoxBaseCor.Checked == true)
             {
                 // Every point of the three channels is corrected, before they are stitched.
-                for (int i = 0; i < temp.Length; i++)
+                for (int i = 0; i < corrected.Length; i++)
                 {
-                    temp[i] = temp[i] - Gal_baseline[i];
+                    corrected[i] = corrected[i] - Gal_baseline[i];
                 }
             }
 
-            test.stitch(temp);
+            stitcher.stitch(corrected);
 
-            toolStripStatusFrameCount.Text = "Frame Count: " + nums2;
+            toolStripStatusFrameCount.Text = "Frame Count: " + frameCount;
             toolStripStatusExposureTime.Text = "Exposure Time (ms): " + exposure;
 
 
-            double holding = 0;
+            double frameSum = 0;
 
             if (checkBoxAxesChange.Checked) // Inverts array to match CCD data convention, only some Czerny-Turner type spectrometers
-                Array.Reverse(dataHold);
+                Array.Reverse(frameData);
 
-            for (int i = 0; i < dataHold.Length; i++)
-                holding += dataHold[i];
-
-            string saveFileLocal = filePathSave + "/TSS_Writeout.csv";
+            for (int i = 0; i < frameData.Length; i++)
+                frameSum += frameData[i];
 
             if (numExposureGlobal > 1)
             {
                 if (TSSAverageCount == 0)
                 {
-                    TSSAverageHolding = new double[numExposureGlobal, dataHold.Length];
+                    TSSAverageHolding = new double[numExposureGlobal, frameData.Length];
                 }
 
-                for (int i = 0; i < dataHold.Length; i++)
-                    TSSAverageHolding[TSSAverageCount, i] = dataHold[i];
+                for (int i = 0; i < frameData.Length; i++)
+                    TSSAverageHolding[TSSAverageCount, i] = frameData[i];
 
                 TSSAverageCount = TSSAverageCount + 1;
 
@@ -509,16 +504,16 @@ namespace USBCam
                     // therefore uses the buffer row count instead.
                     TSSAverageCount = 0;
 
-                    currentPlotGlobal = new double[dataHold.Length];
-                    for (int i = 0; i < dataHold.Length; i++)
+                    currentPlotGlobal = new double[frameData.Length];
+                    for (int i = 0; i < frameData.Length; i++)
                     {
-                        double avgHolding = 0;
+                        double pixelSum = 0;
 
                         for (int j = 0; j < TSSAverageHolding.GetLength(0); j++)
                         {
-                            avgHolding = avgHolding + TSSAverageHolding[j, i];
+                            pixelSum = pixelSum + TSSAverageHolding[j, i];
                         }
-                        currentPlotGlobal[i] = (avgHolding / (TSSAverageHolding.GetLength(0)));
+                        currentPlotGlobal[i] = (pixelSum / (TSSAverageHolding.GetLength(0)));
                     }
                 }
             } 
@@ -586,7 +581,7 @@ namespace USBCam
 
         public int numExpsoureGrab()
         {
-            return Convert.ToInt32(numExposureGlobal);
+            return numExposureGlobal;
         }
 
         public Boolean IntegrationChangeGrab()
@@ -596,7 +591,7 @@ namespace USBCam
 
         public int averageGrab()
         {
-            return Convert.ToInt32(numExposureGlobal);
+            return numExposureGlobal;
         }
 
         public int cameraSelectedGrab()
@@ -642,8 +637,7 @@ namespace USBCam
 
             cameraSelection = camera.TSS;
 
-            int fx3Device = -1;
-            fx3Device = TSS_Readout.GetFx3Device();
+            int fx3Device = TSS_Readout.GetFx3Device();
         }
 
         /// <summary>
@@ -742,8 +736,8 @@ namespace USBCam
 
             plotRefresh();
 
-            GalacticaRealTimeGrab test = new GalacticaRealTimeGrab(this);
-            workThread = new Thread(test.workLoopGALACTICA);
+            GalacticaRealTimeGrab galacticaWorker = new GalacticaRealTimeGrab(this);
+            workThread = new Thread(galacticaWorker.workLoopGALACTICA);
             workThread.Start();
 
             // Exposure, averaging, Stop and Take Baseline stay reachable while the devices run.
@@ -870,8 +864,8 @@ namespace USBCam
         {
             cameraSelection = camera.TSS; // MITY
 
-            string camera_Temp = string.Format("Camera #" + ((int)(1)) + ": MITY U1 Camera");
-            CBCameraSelect.Items.Add(camera_Temp);
+            string cameraName = string.Format("Camera #" + 1 + ": MITY U1 Camera");
+            CBCameraSelect.Items.Add(cameraName);
             serialNumbers.Add("");
             CBCameraSelect.SelectedIndex = 0;
 
@@ -900,13 +894,13 @@ namespace USBCam
         /// </summary>
         private void buttonCooling_Click(object sender, EventArgs e)
         {
-            double[] tempHolder;
+            double[] coolingSettings;
             if (cameraSelection == camera.MITY)
             {
-                tempHolder = PromptCoolingMity.ShowDialog(_globaltemp, _coolingEnabled, _globalGain);
-                _globaltemp = (int)tempHolder[0];
+                coolingSettings = PromptCoolingMity.ShowDialog(_globaltemp, _coolingEnabled, _globalGain);
+                _globaltemp = (int)coolingSettings[0];
 
-                if (tempHolder[1] == 0)
+                if (coolingSettings[1] == 0)
                 {
                     checkBoxCooling.Checked = false;
                     _coolingEnabled = false;
@@ -917,15 +911,15 @@ namespace USBCam
                     _coolingEnabled = true;
                 }
 
-                _globalGain = (int)tempHolder[2];
+                _globalGain = (int)coolingSettings[2];
             }
 
             if (cameraSelection == camera.ANDOR)
             {
-                tempHolder = PromptCoolingAndor.ShowDialog(_globaltemp, _coolingEnabled, _globalGain, this);
-                _globaltemp = (int)tempHolder[0];
+                coolingSettings = PromptCoolingAndor.ShowDialog(_globaltemp, _coolingEnabled, _globalGain, this);
+                _globaltemp = (int)coolingSettings[0];
 
-                if (tempHolder[1] == 0)
+                if (coolingSettings[1] == 0)
                 {
                     checkBoxCooling.Checked = false;
                     _coolingEnabled = false;
@@ -936,7 +930,7 @@ namespace USBCam
                     _coolingEnabled = true;
                 }
 
-                _globalGain = (int)tempHolder[2];
+                _globalGain = (int)coolingSettings[2];
             }
 
             if (cameraSelection == camera.ANDOR || cameraSelection == camera.MITY)
@@ -1090,8 +1084,8 @@ namespace USBCam
             {
                 if (cameraSelection == camera.AVANTES) // Avantes 
                 {
-                    avantesRealtimeGrab test = new avantesRealtimeGrab(this);
-                    workThread = new Thread(test.workLoopAvantes);
+                    avantesRealtimeGrab avantesWorker = new avantesRealtimeGrab(this);
+                    workThread = new Thread(avantesWorker.workLoopAvantes);
                     workThread.Start();
                 }
 
@@ -1100,8 +1094,8 @@ namespace USBCam
                     // Copies the exposure time over before the Andor worker starts, since the
                     // worker reads exposureGlobal.
                     exposureGlobal = (int)Math.Round(NUpDownExposureTime.Value);
-                    Andor416.AndorGrab andor = new Andor416.AndorGrab(this);
-                    workThread = new Thread(andor.andorWorkLoop);
+                    Andor416.AndorGrab andorWorker = new Andor416.AndorGrab(this);
+                    workThread = new Thread(andorWorker.andorWorkLoop);
                     workThread.Start();
                 }
             }            
