@@ -53,10 +53,10 @@ namespace USBCam
         bool leave = false;
         #endregion
 
-        public GalacticaRealTimeGrab(ZoomReset mightexCamera) 
+        public GalacticaRealTimeGrab(ZoomReset mainWindow) 
         {
             _imgControl._exposureTime = 50000;
-            mainThread = mightexCamera;
+            mainThread = mainWindow;
         }
 
         /// <summary>
@@ -67,15 +67,14 @@ namespace USBCam
         public long[] initiateGALACTICA(int exposure, int averaging, AVS5216.AvsIdentityType[] l_Id)
         {
             int status = AVS5216.AVS_Init(0);
-            AVS5216.AvsIdentityType tmpID1 = new AVS5216.AvsIdentityType();
-            tmpID1 = l_Id[0];
-            m_DeviceHandleG[0] = (long)AVS5216.AVS_Activate(ref tmpID1);
-            tmpID1 = l_Id[1];
-            m_DeviceHandleG[1] = (long)AVS5216.AVS_Activate(ref tmpID1);
-            tmpID1 = l_Id[2];
-            m_DeviceHandleG[2] = (long)AVS5216.AVS_Activate(ref tmpID1);
+            AVS5216.AvsIdentityType deviceIdentity = l_Id[0];
+            m_DeviceHandleG[0] = (long)AVS5216.AVS_Activate(ref deviceIdentity);
+            deviceIdentity = l_Id[1];
+            m_DeviceHandleG[1] = (long)AVS5216.AVS_Activate(ref deviceIdentity);
+            deviceIdentity = l_Id[2];
+            m_DeviceHandleG[2] = (long)AVS5216.AVS_Activate(ref deviceIdentity);
 
-            int test = AVS5216.AVS_UseHighResAdc((IntPtr)(m_DeviceHandleG[0]), true);
+            AVS5216.AVS_UseHighResAdc((IntPtr)(m_DeviceHandleG[0]), true);
             AVS5216.AVS_UseHighResAdc((IntPtr)(m_DeviceHandleG[1]), true);
             AVS5216.AVS_UseHighResAdc((IntPtr)(m_DeviceHandleG[2]), true);
 
@@ -84,7 +83,7 @@ namespace USBCam
 
             measConfig.m_StartPixel = 0;
             measConfig.m_StopPixel = 2048 - 1;
-            measConfig.m_IntegrationTime = Convert.ToInt32(exposure); //in ms
+            measConfig.m_IntegrationTime = exposure; //in ms
 
             double TempVal = 0;
             // With TempVal at 0 this gives 6 * 20.84 / 125 = 1.0, which truncates to 1.
@@ -92,39 +91,39 @@ namespace USBCam
 
             measConfig.m_IntegrationDelay = RegVal;
             measConfig.m_NrAverages = (uint)(averaging);
-            measConfig.m_Trigger.m_Mode = Convert.ToByte(0);		    // 0 = normal mode, 1 = start on rising edge, 2 = start on falling edge, 3 = laser toggle mode
-            measConfig.m_Trigger.m_Source = Convert.ToByte(0);          // The parameter m_Source could have the values: 0: sw_trigger, 1: hw_trigger on edge 2
-            measConfig.m_Trigger.m_SourceType = Convert.ToByte(0);
-            measConfig.m_SaturationDetection = Convert.ToByte(0);
-            measConfig.m_CorDynDark.m_Enable = Convert.ToByte(1);       // The parameter m_Enable could have the values: 0 or 1; For the moment experimental, use only with active trigger
-            measConfig.m_CorDynDark.m_ForgetPercentage = Convert.ToByte(100); // The parameter m_ForgetPercentage could have a range of [0 .. 100]; For the moment experimental, use only with active trigger
-            measConfig.m_Smoothing.m_SmoothPix = Convert.ToByte(0);		// The parameter Smooth.SmoothPix could have a range of [0 .. 16]; Number of pixels
+            measConfig.m_Trigger.m_Mode = 0;		    // 0 = normal mode, 1 = start on rising edge, 2 = start on falling edge, 3 = laser toggle mode
+            measConfig.m_Trigger.m_Source = 0;          // The parameter m_Source could have the values: 0: sw_trigger, 1: hw_trigger on edge 2
+            measConfig.m_Trigger.m_SourceType = 0;
+            measConfig.m_SaturationDetection = 0;
+            measConfig.m_CorDynDark.m_Enable = 1;       // The parameter m_Enable could have the values: 0 or 1; For the moment experimental, use only with active trigger
+            measConfig.m_CorDynDark.m_ForgetPercentage = 100; // The parameter m_ForgetPercentage could have a range of [0 .. 100]; For the moment experimental, use only with active trigger
+            measConfig.m_Smoothing.m_SmoothPix = 0;		// The parameter Smooth.SmoothPix could have a range of [0 .. 16]; Number of pixels
 
-            measConfig.m_Smoothing.m_SmoothModel = Convert.ToByte(0);	// The parameter Smooth.SmoothModel could have the values: 0: non-recursive smoothing; 1: recursive smoothing;
+            measConfig.m_Smoothing.m_SmoothModel = 0;	// The parameter Smooth.SmoothModel could have the values: 0: non-recursive smoothing; 1: recursive smoothing;
 
-            measConfig.m_Control.m_StrobeControl = Convert.ToUInt16(0); /* a duration of zero means no pulse
+            measConfig.m_Control.m_StrobeControl = 0; /* a duration of zero means no pulse
             The parameter StrobeControl could have a range of [1 .. 65535]; 1 defines 16 us, one count is 16 us.*/
-            TempVal = Convert.ToDouble(0);
+            TempVal = 0;
             RegVal = (uint)((6 * TempVal / 125));
             measConfig.m_Control.m_LaserDelay = RegVal;
 
-            TempVal = Convert.ToDouble(0);
+            TempVal = 0;
             RegVal = (uint)((6 * TempVal / 125));
             measConfig.m_Control.m_LaserWidth = RegVal;
 
-            measConfig.m_Control.m_LaserWaveLength = (float)(Convert.ToDouble(0));
+            measConfig.m_Control.m_LaserWaveLength = 0;
 
-            measConfig.m_Control.m_StoreToRam = Convert.ToUInt16(0); // numbers of scans to be stored on the device
+            measConfig.m_Control.m_StoreToRam = 0; // numbers of scans to be stored on the device
             // A count of -1 asks AVS_Measure for continuous scanning; the loop then polls for each
             // scan.
-            short l_Res = Convert.ToInt16(-1);
-            int ret = (int)AVS5216.AVS_PrepareMeasure((IntPtr)m_DeviceHandleG[0], ref measConfig);
+            short nrOfScans = -1;
+            int ret = AVS5216.AVS_PrepareMeasure((IntPtr)m_DeviceHandleG[0], ref measConfig);
             AVS5216.AVS_PrepareMeasure((IntPtr)m_DeviceHandleG[1], ref measConfig);
             AVS5216.AVS_PrepareMeasure((IntPtr)m_DeviceHandleG[2], ref measConfig);
 
-            ret = (int)AVS5216.AVS_Measure((IntPtr)m_DeviceHandleG[0], (IntPtr)(0), l_Res);
-            AVS5216.AVS_Measure((IntPtr)m_DeviceHandleG[1], (IntPtr)(0), l_Res);
-            AVS5216.AVS_Measure((IntPtr)m_DeviceHandleG[2], (IntPtr)(0), l_Res);
+            ret = AVS5216.AVS_Measure((IntPtr)m_DeviceHandleG[0], (IntPtr)(0), nrOfScans);
+            AVS5216.AVS_Measure((IntPtr)m_DeviceHandleG[1], (IntPtr)(0), nrOfScans);
+            AVS5216.AVS_Measure((IntPtr)m_DeviceHandleG[2], (IntPtr)(0), nrOfScans);
 
             return (m_DeviceHandleG);
         }
@@ -149,12 +148,12 @@ namespace USBCam
             // numbers, not by list position.
             nrAvailable = AVS5216.AVS_GetList(AvailableSize, ref RequiredSize, l_idlist);
 
-            int firstTimeGalaxy = mainThread.exposureGrab();
-            int firstTimeGalaxy2 = mainThread.averageGrab();
+            int currentExposure = mainThread.exposureGrab();
+            int currentAveraging = mainThread.averageGrab();
 
             double[] arrayData = new double[3 * 2048];
             int iteration = 0;
-            m_DeviceHandleG = initiateGALACTICA(firstTimeGalaxy, firstTimeGalaxy2, l_idlist);
+            m_DeviceHandleG = initiateGALACTICA(currentExposure, currentAveraging, l_idlist);
             uint timestamp = 0;
 
             AVS5216.PixelArrayType[] pData = new AVS5216.PixelArrayType[3];
@@ -170,23 +169,23 @@ namespace USBCam
                     mainThread.TSSpause = false;
                     break;
                 }
-                if (mainThread.exposureGrab() != firstTimeGalaxy)
+                if (mainThread.exposureGrab() != currentExposure)
                 {
-                    firstTimeGalaxy = mainThread.exposureGrab();
-                    firstTimeGalaxy2 = mainThread.averageGrab();
+                    currentExposure = mainThread.exposureGrab();
+                    currentAveraging = mainThread.averageGrab();
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[0]);
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[1]);
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[2]);
-                    m_DeviceHandleG = initiateGALACTICA(firstTimeGalaxy, firstTimeGalaxy2, l_idlist);
+                    m_DeviceHandleG = initiateGALACTICA(currentExposure, currentAveraging, l_idlist);
                 }
-                if (mainThread.averageGrab() != firstTimeGalaxy2)
+                if (mainThread.averageGrab() != currentAveraging)
                 {
-                    firstTimeGalaxy = mainThread.exposureGrab();
-                    firstTimeGalaxy2 = mainThread.averageGrab();
+                    currentExposure = mainThread.exposureGrab();
+                    currentAveraging = mainThread.averageGrab();
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[0]);
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[1]);
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[2]);
-                    m_DeviceHandleG = initiateGALACTICA(firstTimeGalaxy, firstTimeGalaxy2, l_idlist);
+                    m_DeviceHandleG = initiateGALACTICA(currentExposure, currentAveraging, l_idlist);
                 }
                 // All three scans share one timestamp variable, so after the reads it holds the
                 // last device's value.
@@ -249,7 +248,7 @@ namespace USBCam
                                     }
                                 }
 
-                            mainThread.mainThreadCallbackGALACTICA(arrayData, iteration, firstTimeGalaxy, l_idlist);
+                            mainThread.mainThreadCallbackGALACTICA(arrayData, iteration, currentExposure, l_idlist);
                             // The loop blocks until the UI thread has run the delegate, so frames
                             // cannot pile up.
                             mainThread.Invoke(mainThread.myDelegateGALACTICA);
@@ -266,22 +265,22 @@ namespace USBCam
         /// Gal_C * j^2 + Gal_B * j + Gal_A. In overlap zones both spectra are blended, weighted by
         /// their Gal_TP values.
         /// </summary>
-        public void stitch(double[] dataHold)
+        public void stitch(double[] rawSpectra)
         {
             double[][] TPData = new double[3][] { new double[2048], new double[2048], new double[2048] };
-            double[] minArray = new double[2];
-            int[] crossArray0 = new int[2]; //0,1
-            int[] intDiff = new int[2];
+            double[] overlapWidth = new double[2];
+            int[] crossPoints = new int[2]; //0,1
+            int[] overlapStart = new int[2];
             double[][] bothSpec;
             int c;
-            double x, x1, xh, y, y1, bq, zx;
-            int qq2, qq3;
+            double x, x1, xh, y, y1, upperWavelength, targetWavelength;
+            int nextUpperIndex, upperIndex;
 
             //assign TP split data into jagged array
             for (int u = 0; u < 3; u++)
                 for (int p = 0; p < 2048; p++)
                 {
-                    TPData[u][p] = dataHold[p + 2048 * u];
+                    TPData[u][p] = rawSpectra[p + 2048 * u];
                 }
 
             double[][] newtpe = new double[3][];
@@ -366,40 +365,40 @@ namespace USBCam
             }
 
             // A positive value means the two neighbouring channels overlap in wavelength.
-            minArray[0] = max[maxArrayNum] - min[run];
-            minArray[1] = max[run] - min[minArrayNum];
+            overlapWidth[0] = max[maxArrayNum] - min[run];
+            overlapWidth[1] = max[run] - min[minArrayNum];
 
-            if (minArray[0] > 0)
+            if (overlapWidth[0] > 0)
             {
                 for (int j = 0; j < 2048; j++)
                 {
                     if (Gal_plot[maxArrayNum][j] > min[run])
                     {
-                        intDiff[0] = 2047 - j;
+                        overlapStart[0] = 2047 - j;
                     }
                 }
             }
             else
             {
-                minArray[0] = 0;
-                intDiff[0] = 2048;
+                overlapWidth[0] = 0;
+                overlapStart[0] = 2048;
             }
 
-            if (minArray[1] > 0)
+            if (overlapWidth[1] > 0)
             {
                 for (int j = 0; j < 2048; j++)
                 {
                     if (Gal_plot[run][j] > min[minArrayNum])
                     {
-                        intDiff[1] = j;
+                        overlapStart[1] = j;
                         break;
                     }
                 }
             }
             else
             {
-                minArray[1] = 0;
-                intDiff[1] = 2048;
+                overlapWidth[1] = 0;
+                overlapStart[1] = 2048;
             }
 
             // The outer channels are reversed so that index 0 sits at the overlap edge. The middle
@@ -432,7 +431,7 @@ namespace USBCam
             {
                 if (Gal_plot[run][i] > max[maxArrayNum])
                 {
-                    crossArray0[0] = i;                                 // start of the overlap on choice 2/middle
+                    crossPoints[0] = i;                                 // start of the overlap on choice 2/middle
                     break;
                 }
             }
@@ -440,7 +439,7 @@ namespace USBCam
             {
                 if (Gal_plot[minArrayNum][i] > max[run])
                 {
-                    crossArray0[1] = i;                                 // stop of the overlap on choice 2/middle
+                    crossPoints[1] = i;                                 // stop of the overlap on choice 2/middle
                     break;
                 }
             }
@@ -450,35 +449,35 @@ namespace USBCam
             // Builds the first overlap: the middle channel's value at each pixel, plus the first
             // channel linearly interpolated at that wavelength. Each is weighted by its Gal_TP,
             // and the sum is divided by the sum of the squared weights.
-            if (2048 - intDiff[0] <= crossArray0[0])                         //You do not reach the cross point before the end of the array / You have two overlaps
+            if (2048 - overlapStart[0] <= crossPoints[0])                         //You do not reach the cross point before the end of the array / You have two overlaps
             {
-                for (int i = 0; i < crossArray0[0]; i++)                            //fill the first part of the overlapping zone
+                for (int i = 0; i < crossPoints[0]; i++)                            //fill the first part of the overlapping zone
                 {
                     bothSpec[0][i] = (TPData[run][i] * Gal_TP[run][i]);
                 }
-                for (int i = 0; i < crossArray0[0]; i++)                                //Go into overlapping zone calculating the new spectrum
+                for (int i = 0; i < crossPoints[0]; i++)                                //Go into overlapping zone calculating the new spectrum
                 {
-                    x = Gal_plot[maxArrayNum][c - 1 + intDiff[0]];
-                    x1 = Gal_plot[maxArrayNum][c + intDiff[0]];
+                    x = Gal_plot[maxArrayNum][c - 1 + overlapStart[0]];
+                    x1 = Gal_plot[maxArrayNum][c + overlapStart[0]];
                     xh = Gal_plot[run][i];
-                    y = TPData[maxArrayNum][c - 1 + intDiff[0]];
-                    y1 = TPData[maxArrayNum][c + intDiff[0]];
-                    qq3 = c + intDiff[0];
-                    bq = Gal_plot[maxArrayNum][qq3];
-                    zx = Gal_plot[run][i];
+                    y = TPData[maxArrayNum][c - 1 + overlapStart[0]];
+                    y1 = TPData[maxArrayNum][c + overlapStart[0]];
+                    upperIndex = c + overlapStart[0];
+                    upperWavelength = Gal_plot[maxArrayNum][upperIndex];
+                    targetWavelength = Gal_plot[run][i];
 
                     // Linear interpolation between x and x1. For example, x=500, x1=501, xh=500.25
                     // gives weights 0.25 on y1 and 0.75 on y.
-                    bothSpec[0][i] = bothSpec[0][i] + (((xh - x) / (x1 - x) * y1 + (x1 - xh) / (x1 - x) * y) * Gal_TP[maxArrayNum][c + intDiff[0]]);
-                    bothSpec[0][i] *= 1 / ((Gal_TP[maxArrayNum][c + intDiff[0]] * Gal_TP[maxArrayNum][c + intDiff[0]]) +
+                    bothSpec[0][i] = bothSpec[0][i] + (((xh - x) / (x1 - x) * y1 + (x1 - xh) / (x1 - x) * y) * Gal_TP[maxArrayNum][c + overlapStart[0]]);
+                    bothSpec[0][i] *= 1 / ((Gal_TP[maxArrayNum][c + overlapStart[0]] * Gal_TP[maxArrayNum][c + overlapStart[0]]) +
                                     (Gal_TP[run][i] * Gal_TP[run][i]));
 
                     //Start of the overlap loop that goes through and calculates the new spectrum portion
-                    if (bq < zx)//Goes thru the second wavelength axis
+                    if (upperWavelength < targetWavelength)//Goes thru the second wavelength axis
                     {
                         c++;
-                        qq2 = c + intDiff[0];
-                        if (qq2 == 2048) //overlap ended prematurly due to the fifth switch not detecting and cross point and being forced to close out.
+                        nextUpperIndex = c + overlapStart[0];
+                        if (nextUpperIndex == 2048) //overlap ended prematurly due to the fifth switch not detecting and cross point and being forced to close out.
                         {
                             break;
                         }
@@ -487,40 +486,40 @@ namespace USBCam
             }
 
             c = 1;
-            if (2048 - intDiff[1] > crossArray0[1])
+            if (2048 - overlapStart[1] > crossPoints[1])
             {
-                for (int i = 0; i < 2048 - intDiff[1]; i++)
+                for (int i = 0; i < 2048 - overlapStart[1]; i++)
                 {
-                    bothSpec[1][i] = (TPData[run][i + intDiff[1]] / Gal_TP[run][i + intDiff[1]]);
+                    bothSpec[1][i] = (TPData[run][i + overlapStart[1]] / Gal_TP[run][i + overlapStart[1]]);
                 }
             }
             else
             {
-                for (int i = 0; i < crossArray0[1]; i++)
+                for (int i = 0; i < crossPoints[1]; i++)
                 {
                     bothSpec[1][i] = TPData[minArrayNum][i] * Gal_TP[minArrayNum][i];
                 }
-                for (int i = 0; i < crossArray0[1]; i++)
+                for (int i = 0; i < crossPoints[1]; i++)
                 {
-                    x = Gal_plot[run][c - 1 + intDiff[1]];
-                    x1 = Gal_plot[run][c + intDiff[1]];
+                    x = Gal_plot[run][c - 1 + overlapStart[1]];
+                    x1 = Gal_plot[run][c + overlapStart[1]];
                     xh = Gal_plot[minArrayNum][i];
 
-                    y = TPData[run][c - 1 + intDiff[1]];
-                    y1 = TPData[run][c + intDiff[1]];
+                    y = TPData[run][c - 1 + overlapStart[1]];
+                    y1 = TPData[run][c + overlapStart[1]];
 
-                    qq3 = c + intDiff[1];
-                    bq = Gal_plot[run][qq3];
-                    zx = Gal_plot[minArrayNum][i];
+                    upperIndex = c + overlapStart[1];
+                    upperWavelength = Gal_plot[run][upperIndex];
+                    targetWavelength = Gal_plot[minArrayNum][i];
 
-                    bothSpec[1][i] = bothSpec[1][i] + ((((xh - x) / (x1 - x) * y1) + (x1 - xh) / (x1 - x) * y)) * Gal_TP[run][c + intDiff[1]];
-                    bothSpec[1][i] *= 1 / (Gal_TP[run][c + intDiff[1]] * Gal_TP[run][c + intDiff[1]] + (Gal_TP[minArrayNum][i] * Gal_TP[minArrayNum][i]));
+                    bothSpec[1][i] = bothSpec[1][i] + ((((xh - x) / (x1 - x) * y1) + (x1 - xh) / (x1 - x) * y)) * Gal_TP[run][c + overlapStart[1]];
+                    bothSpec[1][i] *= 1 / (Gal_TP[run][c + overlapStart[1]] * Gal_TP[run][c + overlapStart[1]] + (Gal_TP[minArrayNum][i] * Gal_TP[minArrayNum][i]));
 
-                    if (bq < zx)
+                    if (upperWavelength < targetWavelength)
                     {
                         c++;
-                        qq2 = c + intDiff[1];
-                        if (qq2 == 2048) //overlap ended prematurly due to the fifth switch not detecting and cross point and being forced to close out.
+                        nextUpperIndex = c + overlapStart[1];
+                        if (nextUpperIndex == 2048) //overlap ended prematurly due to the fifth switch not detecting and cross point and being forced to close out.
                         {
                             break;
                         }
@@ -535,7 +534,7 @@ namespace USBCam
             double threshValue = mainThread.Gal_threshold;
             c = 0;
 
-            for (int i = 0; i < intDiff[0]; i++)                            //Add the first line with some masking and scaling
+            for (int i = 0; i < overlapStart[0]; i++)                            //Add the first line with some masking and scaling
             {
                 mainThread.Gal_plotGlobal[c] = Gal_plot[maxArrayNum][i];        //Sets up Line X values ("Stitched Data should be all 'Up to' this point")
 
@@ -545,14 +544,14 @@ namespace USBCam
                 c++;
             }
 
-            for (int i = 0; i < crossArray0[0]; i++)                        //add the overlap area from the jagged array
+            for (int i = 0; i < crossPoints[0]; i++)                        //add the overlap area from the jagged array
             {
                 mainThread.Gal_plotGlobal[c] = Gal_plot[run][i];
                 mainThread.currentPlotGlobal[c] = bothSpec[0][i] * (threshValue);
                 c++;
             }
 
-            for (int i = crossArray0[0]; i < intDiff[1]; i++)               //Add in the extended area to the middle of the plot
+            for (int i = crossPoints[0]; i < overlapStart[1]; i++)               //Add in the extended area to the middle of the plot
             {
                 mainThread.Gal_plotGlobal[c] = Gal_plot[run][i];
 
@@ -562,14 +561,14 @@ namespace USBCam
                 c++;
             }
 
-            for (int i = 0; i < crossArray0[1]; i++)                        //Add in the next overlap section from the jagged array
+            for (int i = 0; i < crossPoints[1]; i++)                        //Add in the next overlap section from the jagged array
             {
-                mainThread.Gal_plotGlobal[c] = Gal_plot[run][i + intDiff[1]];
+                mainThread.Gal_plotGlobal[c] = Gal_plot[run][i + overlapStart[1]];
                 mainThread.currentPlotGlobal[c] = bothSpec[1][i] * threshValue;
                 c++;
             }
 
-            for (int i = crossArray0[1]; i < 2048; i++)                     //Add in the rest of the lines with some masking and scaling
+            for (int i = crossPoints[1]; i < 2048; i++)                     //Add in the rest of the lines with some masking and scaling
             {
                 mainThread.Gal_plotGlobal[c] = Gal_plot[minArrayNum][i];
 
