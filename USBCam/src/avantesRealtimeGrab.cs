@@ -32,10 +32,10 @@ namespace USBCam
 
 
         #region STARTED HERE!
-        public avantesRealtimeGrab(ZoomReset mightexCamera)
+        public avantesRealtimeGrab(ZoomReset mainWindow)
         {
             _imgControl._exposureTime = 50000;
-            mainThread = mightexCamera;
+            mainThread = mainWindow;
         }
 
         public int InitDevice()
@@ -70,15 +70,15 @@ namespace USBCam
         {
             double[] D = new double[2048];
 
-            bool cameraSuccess;
+            bool breakRequested;
             int frameCounter = 0;
             int camera_exposure = mainThread.exposureGrab();
             int camera_average = mainThread.averageGrab();
             int camera_select = mainThread.AvantesCameraSelect;
             // Get the number of devices
 
-            UInt32 dataLength = 0;
-            UInt32 messageToReadLength = 0;
+            UInt32 requiredSize = 0;
+            UInt32 availableSize = 0;
 
             int m_NrOfDevices;
             try
@@ -93,19 +93,19 @@ namespace USBCam
             }
             // The identity list is sized from the device count read just above, so AVS_GetList is
             // asked for exactly one AvsIdentityType per connected device.
-            dataLength = (UInt32)(m_NrOfDevices * Marshal.SizeOf(typeof(AVS5216.AvsIdentityType)));
-            messageToReadLength = dataLength;
+            requiredSize = (UInt32)(m_NrOfDevices * Marshal.SizeOf(typeof(AVS5216.AvsIdentityType)));
+            availableSize = requiredSize;
 
 
-            m_NrOfDevices = AVS5216.AVS_GetList(messageToReadLength, ref dataLength, l_Id);
+            m_NrOfDevices = AVS5216.AVS_GetList(availableSize, ref requiredSize, l_Id);
 
             // The measurement starts here, before the loop, so the first poll already has a
             // running acquisition to read from.
             IntPtr m_DeviceHandle = InitializeAvantes(camera_exposure, camera_average, camera_select);
 
             // Get the last spectrum           
-            AVS5216.PixelArrayType MyArray = new AVS5216.PixelArrayType();
-            uint n = 0;
+            AVS5216.PixelArrayType scanData = new AVS5216.PixelArrayType();
+            uint timestamp = 0;
             leave = false;
             while (!leave)
             {
@@ -141,15 +141,15 @@ namespace USBCam
                 {
                     frameCounter += 1;
                     // Return values go into Mightex Variable
-                    AVS5216.AVS_GetScopeData(m_DeviceHandle, ref n, ref MyArray);
+                    AVS5216.AVS_GetScopeData(m_DeviceHandle, ref timestamp, ref scanData);
                 }
 
-                cameraSuccess = mainThread.collectBreak;
+                breakRequested = mainThread.collectBreak;
                 if (retval == 1)
                 {
                     // Every ready spectrum is passed on, but the display delegate is invoked only
                     // in single-exposure mode or when the averaging count is back at zero.
-                    mainThread.mainThreadCallback(MyArray.Value);
+                    mainThread.mainThreadCallback(scanData.Value);
                     if (mainThread.numExpsoureGrab() == 1)
                     {
                         if (!mainThread.TSSpause)
@@ -217,47 +217,47 @@ namespace USBCam
 
             // Initialize it    
 
-            AVS5216.MeasConfigType MyMeasConfigType = new AVS5216.MeasConfigType();
-            MyMeasConfigType.m_StartPixel = 0;
+            AVS5216.MeasConfigType measureConfig = new AVS5216.MeasConfigType();
+            measureConfig.m_StartPixel = 0;
             // Reads the full 2048-pixel detector, matching the size of the buffer in
             // workLoopAvantes.
-            MyMeasConfigType.m_StopPixel = 2048 - 1;
-            MyMeasConfigType.m_IntegrationTime = Convert.ToInt32(exposure);
+            measureConfig.m_StopPixel = 2048 - 1;
+            measureConfig.m_IntegrationTime = exposure;
             double offset = 0;
             // With offset 0 this is 6 * 20.84 / 125 = 1.0003, truncated to 1.
             uint delay = (uint)((6.000) * (offset + 20.84) / (125.000));
-            MyMeasConfigType.m_IntegrationDelay = delay;
+            measureConfig.m_IntegrationDelay = delay;
             // Only one average is requested from the instrument, whatever numAverage holds.
-            MyMeasConfigType.m_NrAverages = 1;
-            MyMeasConfigType.m_Trigger.m_Mode = Convert.ToByte(0); // software-trigger automatically alternates with External when an external signal
-            MyMeasConfigType.m_Trigger.m_Source = Convert.ToByte(0); // External 0, Software 1
-            MyMeasConfigType.m_Trigger.m_SourceType = Convert.ToByte(0); // edge trigger
-            MyMeasConfigType.m_SaturationDetection = Convert.ToByte(0);
-            MyMeasConfigType.m_CorDynDark.m_Enable = Convert.ToByte(1); //0 = OFF if you do not want to use it
+            measureConfig.m_NrAverages = 1;
+            measureConfig.m_Trigger.m_Mode = 0; // software-trigger automatically alternates with External when an external signal
+            measureConfig.m_Trigger.m_Source = 0; // External 0, Software 1
+            measureConfig.m_Trigger.m_SourceType = 0; // edge trigger
+            measureConfig.m_SaturationDetection = 0;
+            measureConfig.m_CorDynDark.m_Enable = 1; //0 = OFF if you do not want to use it
             // With 100 percent the dynamic dark correction uses the current scan only, with no
             // carry-over from earlier scans.
-            MyMeasConfigType.m_CorDynDark.m_ForgetPercentage = Convert.ToByte(100);
-            MyMeasConfigType.m_Smoothing.m_SmoothPix = Convert.ToByte(0);
-            MyMeasConfigType.m_Smoothing.m_SmoothModel = Convert.ToByte(0);
-            MyMeasConfigType.m_Control.m_StrobeControl = Convert.ToUInt16(0);
-            offset = Convert.ToDouble(0);
+            measureConfig.m_CorDynDark.m_ForgetPercentage = 100;
+            measureConfig.m_Smoothing.m_SmoothPix = 0;
+            measureConfig.m_Smoothing.m_SmoothModel = 0;
+            measureConfig.m_Control.m_StrobeControl = 0;
+            offset = 0;
             delay = (uint)((6.000) * offset / (125.000));
-            MyMeasConfigType.m_Control.m_LaserDelay = delay;
-            offset = Convert.ToDouble(0);
+            measureConfig.m_Control.m_LaserDelay = delay;
+            offset = 0;
             delay = (uint)((6.000) * offset / (125.000));
-            MyMeasConfigType.m_Control.m_LaserWidth = delay;
-            MyMeasConfigType.m_Control.m_LaserWaveLength = (float)Convert.ToDouble(0);
-            MyMeasConfigType.m_Control.m_StoreToRam = Convert.ToUInt16(0);
+            measureConfig.m_Control.m_LaserWidth = delay;
+            measureConfig.m_Control.m_LaserWaveLength = 0;
+            measureConfig.m_Control.m_StoreToRam = 0;
 
 
 
 
-            int trigMode = (int)AVS5216.AVS_PrepareMeasure((IntPtr)m_DeviceHandle, ref MyMeasConfigType);
+            int measureResult = AVS5216.AVS_PrepareMeasure((IntPtr)m_DeviceHandle, ref measureConfig);
 
 
             // measurements with software trigger           
-            short numMeasurements = Convert.ToInt16(-1);
-            trigMode = (int)AVS5216.AVS_Measure((IntPtr)m_DeviceHandle, new IntPtr(0), numMeasurements);
+            short numMeasurements = -1;
+            measureResult = AVS5216.AVS_Measure((IntPtr)m_DeviceHandle, new IntPtr(0), numMeasurements);
 
             mainThread.cameraStarted[mainThread.selectedCameraIndex] = true;
             mainThread.cameraEnabled[mainThread.selectedCameraIndex] = true;
@@ -269,7 +269,7 @@ namespace USBCam
         public void stopAvantes()
         {
             // Release the device
-            if (m_DeviceHandle != 1000)
+            if (m_DeviceHandle != AVS5216.INVALID_AVS_HANDLE_VALUE)
             {
                 int ret = AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandle);
                 if (ret != 0)
