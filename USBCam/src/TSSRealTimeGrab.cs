@@ -18,10 +18,10 @@ namespace USBCam
         private long[] m_DeviceHandleG = new long[3];
         private ImageControl _imgControl = new ImageControl();
 
-        public TSSRealTimeGrab(ZoomReset mightexCamera)
+        public TSSRealTimeGrab(ZoomReset mainWindow)
         {
             _imgControl._exposureTime = 50000;
-            mainThread = mightexCamera;
+            mainThread = mainWindow;
         }
 
         /// <summary>
@@ -35,13 +35,13 @@ namespace USBCam
             uint adrs = 0;
             uint addr = 0x60800004;
             uint data = 0;
-            uint previousData = 0;
+            uint statusWord = 0;
 
             // This busy-polls with no delay until the status register reads nonzero.
             while (threadDone == false)
             {
-                previousData = tSS_Readout.readout(addr, data);
-                if (previousData != 0)
+                statusWord = tSS_Readout.readout(addr, data);
+                if (statusWord != 0)
                 {
                     break;
                 }
@@ -55,7 +55,7 @@ namespace USBCam
             // Writing 1 to the control register starts acquisition. The pause branch writes 0 to
             // stop it.
             tSS_Readout.writeout(addr, data);
-            double[] resultP = new double[2066];
+            double[] frameValues = new double[2066];
             int iteration = 0;
             while (threadDone == false)
             {
@@ -86,16 +86,16 @@ namespace USBCam
                 // Poll the status register
                 data = 0;
                 addr = 0x60800004;
-                previousData = 0;
-                previousData = tSS_Readout.readout(addr, data);
+                statusWord = 0;
+                statusWord = tSS_Readout.readout(addr, data);
 
                 uint adrsBURST = 0;                
                 // Status bit 0x8 signals that a frame is ready. Bit 0x10 chooses which of the two
                 // burst addresses to read.
-                if ((0x000000008 & previousData) == 0x000000008)
+                if ((0x000000008 & statusWord) == 0x000000008)
                 {
                     iteration++;
-                    if ((0x00000010 & previousData) == 0x000000010)
+                    if ((0x00000010 & statusWord) == 0x000000010)
                     {
                         adrsBURST = 0x607C0004;
                     }
@@ -106,7 +106,7 @@ namespace USBCam
                     addr = 0x60800004;
                     // Only the upper 16 status bits are written back, which clears the lower flag
                     // bits after the frame is taken.
-                    data = (0xFFFF0000 & previousData);
+                    data = (0xFFFF0000 & statusWord);
                     tSS_Readout.writeout(addr, data);
 
                     ptr = TSS_Readout.BurstRead(adrsBURST, ref len);
@@ -122,12 +122,12 @@ namespace USBCam
                     for (int i = 0; i < 2060; i++)
                     {
                         source++;
-                        resultP[i] = *source;
+                        frameValues[i] = *source;
                     }
 
                     // The counter wraps so that it cannot overflow.
                     if (iteration == 9999999) iteration = 0;
-                    mainThread.mainThreadCallback(resultP);
+                    mainThread.mainThreadCallback(frameValues);
 
                     // The redraw delegate is invoked only when TSSAverageCount is 0.
                     if (mainThread.TSSAverageCount == 0)

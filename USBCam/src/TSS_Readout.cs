@@ -42,7 +42,6 @@ namespace USBCam
         public uint readout(uint adrs, uint data)
         {
             uint result = OnBnClickedButtonSglRead(adrs, data);
-            string x = result.ToString("X");
             return result;
         }
 
@@ -92,7 +91,7 @@ namespace USBCam
             Int32 retVal = 0;
             bool b0077 = true;
 
-            Int32 TempVal2 = 0;
+            Int32 errorCode = 0;
             
             if (b0077 == true)
             {
@@ -112,49 +111,49 @@ namespace USBCam
                 retVal = Fx3SglRegWrite(addr, data2);
                 if (retVal != 0)
                 {
-                    TempVal2 = retVal;
+                    errorCode = retVal;
                     return;
                 }
 
                 retVal = Fx3SglRegRead(addr0004, Buffer);
                 if (retVal != 0)
                 {
-                    TempVal2 = retVal;
+                    errorCode = retVal;
                     return;
                 }
 
                 retVal = Fx3SglRegWrite(addr0004, data0004);
                 if (retVal != 0)
                 {
-                    TempVal2 = retVal;
+                    errorCode = retVal;
                     return;
                 }
 
                 retVal = Fx3SglRegWrite(addr0002, adrs);
                 if (retVal != 0)
                 {
-                    TempVal2 = retVal;
+                    errorCode = retVal;
                     return;
                 }
 
                 retVal = Fx3SglRegWrite(addr0003, data0003);
                 if (retVal != 0)
                 {
-                    TempVal2 = retVal;
+                    errorCode = retVal;
                     return;
                 }
 
                 retVal = Fx3SglRegWrite(addr0005, data);
                 if (retVal != 0)
                 {
-                    TempVal2 = retVal;
+                    errorCode = retVal;
                     return;
                 }
 
                 retVal = Fx3SglRegWrite(addr0006, data0006);
                 if (retVal != 0)
                 {
-                    TempVal2 = retVal;
+                    errorCode = retVal;
                     return;
                 }
 
@@ -162,13 +161,13 @@ namespace USBCam
                 retVal = Fx3SglRegWrite(addr0004, data);
                 if (retVal != 0)
                 {
-                    TempVal2 = retVal;
+                    errorCode = retVal;
                     return;
                 }
                 retVal = Fx3SglRegWrite(addr, 0x00000000);
                 if (retVal != 0)
                 {
-                    TempVal2 = retVal;
+                    errorCode = retVal;
                     return;
                 }
             }
