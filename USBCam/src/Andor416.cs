@@ -23,12 +23,12 @@ namespace USBCam
         {
             AndorSDK andorSdk;
             public FrameCallbackDelegate frameDelegate2;
-            ZoomReset mainThread;
+            ZoomReset mainWindow;
             
 
-            public AndorGrab(ZoomReset mainWindow)
+            public AndorGrab(ZoomReset window)
             {
-                mainThread = mainWindow;
+                mainWindow = window;
             }
             /*startAndorCooling does the same task as andorWorkloop
              * except it only cools the cam to the designated temp
@@ -56,7 +56,7 @@ namespace USBCam
                     response = andorSdk.GetCameraSerialNumber(ref serialNumber);
                     // The SDK serial number is an int, so it is turned into a string to compare
                     // with the entry in serialNumbers at selectedCameraIndex.
-                    if ((serialNumber + "").Equals(mainThread.serialNumbers[mainThread.selectedCameraIndex]))
+                    if ((serialNumber + "").Equals(mainWindow.serialNumbers[mainWindow.selectedCameraIndex]))
                     {
                         // If no serial matches, cameraSelected stays 0 and the first camera is
                         // used.
@@ -71,9 +71,9 @@ namespace USBCam
                 andorSdk.SetCurrentCamera(intHandle);
 
                 //set temp
-                andorSdk.SetTemperature(mainThread._globaltemp);
+                andorSdk.SetTemperature(mainWindow._globaltemp);
                 //possibly cool down
-                if (mainThread._coolingEnabled)
+                if (mainWindow._coolingEnabled)
                     andorSdk.CoolerON();
                 else
                     andorSdk.CoolerOFF();
@@ -100,7 +100,7 @@ namespace USBCam
                     serialNumber = -1;
                     andorSdk.SelectDevice(deviceNumber);
                     response = andorSdk.GetCameraSerialNumber(ref serialNumber);
-                    if ((serialNumber + "").Equals(mainThread.serialNumbers[mainThread.selectedCameraIndex]))
+                    if ((serialNumber + "").Equals(mainWindow.serialNumbers[mainWindow.selectedCameraIndex]))
                     {
                         cameraSelected = deviceNumber;
                         break;
@@ -123,13 +123,13 @@ namespace USBCam
                 andorSdk.SetHSSpeed(1, 0); //1mhz
                 // Read mode 0 is set once before the loop and is not changed inside it.
                 andorSdk.SetReadMode(0);
-                while (!mainThread.TSSpause)//looping 
+                while (!mainWindow.TSSpause)//looping 
                 {                    
                     
                     // Temperature, cooler, gain and exposure are sent again on every pass, so
                     // edits made in the main window take effect on the next acquisition.
-                    andorSdk.SetTemperature(mainThread._globaltemp);
-                    if (mainThread._coolingEnabled)
+                    andorSdk.SetTemperature(mainWindow._globaltemp);
+                    if (mainWindow._coolingEnabled)
                     {
                         andorSdk.CoolerON();
                     }
@@ -137,20 +137,20 @@ namespace USBCam
                     {
                         andorSdk.CoolerOFF();
                     }
-                    andorSdk.SetPreAmpGain(mainThread._globalGain);
+                    andorSdk.SetPreAmpGain(mainWindow._globalGain);
                     // For example, exposureGlobal 250 gives 0.25 seconds.
-                    float exposureTime = mainThread.exposureGlobal / 1000f; //convert exposure from ms to sec
+                    float exposureTime = mainWindow.exposureGlobal / 1000f; //convert exposure from ms to sec
                     andorSdk.SetExposureTime(exposureTime);
                     
-                    mainThread.cameraStarted[mainThread.selectedCameraIndex] = true;
-                    mainThread.cameraEnabled[mainThread.selectedCameraIndex] = true;
+                    mainWindow.cameraStarted[mainWindow.selectedCameraIndex] = true;
+                    mainWindow.cameraEnabled[mainWindow.selectedCameraIndex] = true;
                     andorSdk.StartAcquisition();                    
                     uint wait = andorSdk.GetStatus(ref status); 
                     // Polls while the status code equals 20072; TSSpause is checked on each pass
                     // so a pause can end the wait before data is read.
                     while (status == 20072)
                     {
-                        if (mainThread.TSSpause){
+                        if (mainWindow.TSSpause){
                             break;
                     }
                         andorSdk.GetStatus(ref status);
@@ -158,52 +158,52 @@ namespace USBCam
                     }
                     // Leaving here skips GetAcquiredData, so a paused acquisition never reaches
                     // the chart.
-                    if (mainThread.TSSpause)
+                    if (mainWindow.TSSpause)
                     {
                         break;
                     }
                     andorSdk.GetAcquiredData(detectorCounts, (uint)xpixels);
                     spectrumValues = Array.ConvertAll<int, double>(detectorCounts, Convert.ToDouble);
                     // andorReady is cleared before the callback gets the new spectrum.
-                    mainThread.andorReady= false;
-                    mainThread.mainThreadCallback(spectrumValues);
+                    mainWindow.andorReady= false;
+                    mainWindow.mainThreadCallback(spectrumValues);
 
                     andorSdk.GetTemperatureF(ref temp);
-                    mainThread.setTemp(Math.Round(temp));
+                    mainWindow.setTemp(Math.Round(temp));
 
                     // With one exposure per grab the chart is redrawn on every pass; otherwise
                     // only when TSSAverageCount is 0.
-                    if (mainThread.numExpsoureGrab() == 1)
+                    if (mainWindow.numExpsoureGrab() == 1)
                     {
-                        if (!mainThread.TSSpause)
+                        if (!mainWindow.TSSpause)
                         {
                             // Update the chart UI
                             try
                             {
                                 // Invoke marshals the redraw onto the UI thread; any exception,
                                 // such as a closed window, is swallowed so the loop keeps running.
-                                mainThread.Invoke(mainThread.myDelegate);
+                                mainWindow.Invoke(mainWindow.myDelegate);
                             }
                             catch { };
                         }
-                        if (mainThread.collectBreak)
+                        if (mainWindow.collectBreak)
                         {
                             break;
                         }
                     }
                     else
-                        if (mainThread.TSSAverageCount == 0)
+                        if (mainWindow.TSSAverageCount == 0)
                         {
-                            if (!mainThread.TSSpause)
+                            if (!mainWindow.TSSpause)
                             {
                                 // Update the chart UI
                                 try
                                 {
-                                    mainThread.Invoke(mainThread.myDelegate);
+                                    mainWindow.Invoke(mainWindow.myDelegate);
                                 }
                                 catch { };
                             }
-                            if (mainThread.collectBreak)
+                            if (mainWindow.collectBreak)
                             {
                                 break;
                             }
@@ -211,11 +211,11 @@ namespace USBCam
 
                     // The wait between exposures is skipped while an average is still being built,
                     // so averaged frames follow each other directly.
-                    if (!mainThread.TSSpause && mainThread.interexposureGlobal > 0 && mainThread.TSSAverageCount == 0)
+                    if (!mainWindow.TSSpause && mainWindow.interexposureGlobal > 0 && mainWindow.TSSAverageCount == 0)
                     {
                         try
                         {
-                            Thread.Sleep(mainThread.interexposureGlobal);
+                            Thread.Sleep(mainWindow.interexposureGlobal);
                         }
                         catch (ThreadInterruptedException)
                         {

@@ -37,12 +37,12 @@ namespace USBCam
         /*
         * Usage is to get the whole chip
         * */
-        public int[] GetFullImage(ZoomReset mainThread)
+        public int[] GetFullImage(ZoomReset mainWindow)
         {
             InitializeCamera();
-            andorSdk.SetTemperature(mainThread._globaltemp);
-            andorSdk.SetPreAmpGain(mainThread._globalGain);
-            float exposureTime = mainThread.exposureGlobal / 1000f; //convert exposure from ms to sec
+            andorSdk.SetTemperature(mainWindow._globaltemp);
+            andorSdk.SetPreAmpGain(mainWindow._globalGain);
+            float exposureTime = mainWindow.exposureGlobal / 1000f; //convert exposure from ms to sec
             andorSdk.SetExposureTime(exposureTime);
 
             andorSdk.StartAcquisition();
@@ -50,7 +50,7 @@ namespace USBCam
             // If TSSpause stops the wait, the most recent image is read anyway.
             while (status == 20072)
             {
-                if (mainThread.TSSpause)
+                if (mainWindow.TSSpause)
                 {
                     break;
                 }

@@ -13,7 +13,7 @@ namespace USBCam
         /// Returns one 2048 x 256 frame as doubles. Exposure is set and the CCD cleared before the
         /// read. The wait allows exposureGlobal plus 9000.
         /// </summary>
-        public double[] GetFullImage(ZoomReset mainThread, int cameraHandle)
+        public double[] GetFullImage(ZoomReset mainWindow, int cameraHandle)
         {
 		
             int RetVal;
@@ -22,7 +22,7 @@ namespace USBCam
             RetVal = Mity.CLSetExposure(cameraHandle, 5);
             RetVal = Mity.CLClearCCD(cameraHandle, 1, 0);
             RetVal = Mity.CLReadCCDArea(cameraHandle, rawData, 1, 1);
-			RetVal = Mity.CLWaitCompletion(cameraHandle, mainThread.exposureGlobal + 9000);
+			RetVal = Mity.CLWaitCompletion(cameraHandle, mainWindow.exposureGlobal + 9000);
        
             for (int i = 0; i < rawData.Length; i++) { doubleData[i] = rawData[i]; }
             return doubleData;

@@ -5,19 +5,19 @@ namespace USBCam
     class FliRealTimeGrab
     {
         public FrameCallbackDelegate frameDelegate2;
-        private ZoomReset mainThread;
+        private ZoomReset mainWindow;
         private int cameraHandle;
         private int Success;
         FLICamera flicam = new FLICamera();
-        public FliRealTimeGrab(ZoomReset mainWindow)
+        public FliRealTimeGrab(ZoomReset window)
         {
-            mainThread = mainWindow;
+            mainWindow = window;
         }
 
         public FliRealTimeGrab()
         {
             // This constructor locks the camera and sets frame type and binning but does not open
-            // it; mainThread stays null, so FliWorkLoop needs the other constructor.
+            // it; mainWindow stays null, so FliWorkLoop needs the other constructor.
             Success = flicam.SetDefaultParameterForFli();
         }
 
@@ -38,62 +38,62 @@ namespace USBCam
 
             // The pause flag is checked before each frame and again after the grab, so a pause set
             // during the exposure drops that frame instead of passing it on.
-            while (mainThread.TSSpause == false)
+            while (mainWindow.TSSpause == false)
             {
                 //This is for frame data of the camera. In this case USB camera returns an array of 2048 so we need an array to hold that frame data.
                 short[] frameCapture = new short[2048];
                 double[] frameValues = new double[2048];
-                Success = flicam.SetDefaultParameterForFli(mainThread.exposureGrab());
+                Success = flicam.SetDefaultParameterForFli(mainWindow.exposureGrab());
                 Success = flicam.Flush();
                 Success = flicam.ExposeFrame();
-                mainThread.cameraStarted[mainThread.selectedCameraIndex] = true;
-                mainThread.cameraEnabled[mainThread.selectedCameraIndex] = true;
-                frameCapture = flicam.GrabRowForFliCamera(mainThread.exposureGrab());
+                mainWindow.cameraStarted[mainWindow.selectedCameraIndex] = true;
+                mainWindow.cameraEnabled[mainWindow.selectedCameraIndex] = true;
+                frameCapture = flicam.GrabRowForFliCamera(mainWindow.exposureGrab());
                 // A failed grab passes no frame on; the next pass exposes again.
                 if (frameCapture == null)
                     continue;
                 // Counts are copied to doubles because the display callback takes a double array.
                 // The camera's counts are unsigned 16-bit values.
                 frameValues = Array.ConvertAll(frameCapture, count => (double)(ushort)count);
-                if (mainThread.TSSpause == true)
+                if (mainWindow.TSSpause == true)
                 {
                     break;
                 }
-                mainThread.mainThreadCallback(frameValues);
+                mainWindow.mainThreadCallback(frameValues);
                 // With one exposure per grab every frame updates the display; otherwise it only
                 // updates when the averaging count has returned to zero.
-                if (mainThread.numExpsoureGrab() == 1)
+                if (mainWindow.numExpsoureGrab() == 1)
                 {
-                    if (mainThread.TSSpause == false)
+                    if (mainWindow.TSSpause == false)
                     {
                         try
                         {
                             // Invoke marshals the update to the UI thread; exceptions are
                             // swallowed so a closing form does not end the loop.
-                            mainThread.Invoke(mainThread.myDelegate);
+                            mainWindow.Invoke(mainWindow.myDelegate);
                         }
                         catch
                         {
                         }
                     }
-                    if (mainThread.collectBreak == true)
+                    if (mainWindow.collectBreak == true)
                         break;
                 }
                 else
                 {
-                    if (mainThread.TSSAverageCount == 0)
+                    if (mainWindow.TSSAverageCount == 0)
                     {
-                        if (mainThread.TSSpause == false)
+                        if (mainWindow.TSSpause == false)
                         {
                             try
                             {
-                                mainThread.Invoke(mainThread.myDelegate);
+                                mainWindow.Invoke(mainWindow.myDelegate);
                             }
                             catch
                             {
                             }
                         }
-                        if (mainThread.collectBreak == true)
+                        if (mainWindow.collectBreak == true)
                             break;
                     }
                 }

@@ -42,7 +42,7 @@ namespace USBCam
         /// The form is kept so the worker loop can read settings and marshal results back with
         /// Invoke.
         /// </summary>
-        ZoomReset mainThread = null;        // access to the main thread class and the functions in it...call a function in mainthread using "mainThread.functionForMainThread"
+        ZoomReset mainWindow = null;        // access to the main window and the functions in it...call a function in it using "mainWindow.functionForMainWindow"
 
         ImageControl _imgControl = new ImageControl();
 
@@ -53,10 +53,10 @@ namespace USBCam
         bool leave = false;
         #endregion
 
-        public GalacticaRealTimeGrab(ZoomReset mainWindow) 
+        public GalacticaRealTimeGrab(ZoomReset window) 
         {
             _imgControl._exposureTime = 50000;
-            mainThread = mainWindow;
+            mainWindow = window;
         }
 
         /// <summary>
@@ -148,8 +148,8 @@ namespace USBCam
             // numbers, not by list position.
             nrAvailable = AVS5216.AVS_GetList(AvailableSize, ref RequiredSize, l_idlist);
 
-            int currentExposure = mainThread.exposureGrab();
-            int currentAveraging = mainThread.averageGrab();
+            int currentExposure = mainWindow.exposureGrab();
+            int currentAveraging = mainWindow.averageGrab();
 
             double[] arrayData = new double[3 * 2048];
             int iteration = 0;
@@ -164,24 +164,24 @@ namespace USBCam
                 // A 10 ms sleep between polls keeps the loop from spinning at full CPU.
                 System.Threading.Thread.Sleep(10);
 
-                if (mainThread.TSSpause)
+                if (mainWindow.TSSpause)
                 {
-                    mainThread.TSSpause = false;
+                    mainWindow.TSSpause = false;
                     break;
                 }
-                if (mainThread.exposureGrab() != currentExposure)
+                if (mainWindow.exposureGrab() != currentExposure)
                 {
-                    currentExposure = mainThread.exposureGrab();
-                    currentAveraging = mainThread.averageGrab();
+                    currentExposure = mainWindow.exposureGrab();
+                    currentAveraging = mainWindow.averageGrab();
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[0]);
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[1]);
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[2]);
                     m_DeviceHandleG = initiateGALACTICA(currentExposure, currentAveraging, l_idlist);
                 }
-                if (mainThread.averageGrab() != currentAveraging)
+                if (mainWindow.averageGrab() != currentAveraging)
                 {
-                    currentExposure = mainThread.exposureGrab();
-                    currentAveraging = mainThread.averageGrab();
+                    currentExposure = mainWindow.exposureGrab();
+                    currentAveraging = mainWindow.averageGrab();
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[0]);
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[1]);
                     AVS5216.AVS_StopMeasure((IntPtr)m_DeviceHandleG[2]);
@@ -221,7 +221,7 @@ namespace USBCam
                             // Gal_serial_num, not by list order. If a serial is not matched, that
                             // block keeps the previous frame's data.
                             for (int j = 0; j < 3; j++)
-                                if (l_idlist[j].m_SerialNumber == mainThread.Gal_serial_num[0])
+                                if (l_idlist[j].m_SerialNumber == mainWindow.Gal_serial_num[0])
                                 {
                                     for (int i = 0; i < 2048; i++)
                                     {
@@ -230,7 +230,7 @@ namespace USBCam
                                     }
                                 }
                             for (int j = 0; j < 3; j++)
-                                if (l_idlist[j].m_SerialNumber == mainThread.Gal_serial_num[1])
+                                if (l_idlist[j].m_SerialNumber == mainWindow.Gal_serial_num[1])
                                 {
                                     for (int i = 0; i < 2048; i++)
                                     {
@@ -239,7 +239,7 @@ namespace USBCam
                                     }
                                 }
                             for (int j = 0; j < 3; j++)
-                                if (l_idlist[j].m_SerialNumber == mainThread.Gal_serial_num[2])
+                                if (l_idlist[j].m_SerialNumber == mainWindow.Gal_serial_num[2])
                                 {
                                     for (int i = 0; i < 2048; i++)
                                     {
@@ -248,10 +248,10 @@ namespace USBCam
                                     }
                                 }
 
-                            mainThread.mainThreadCallbackGALACTICA(arrayData, iteration, currentExposure, l_idlist);
+                            mainWindow.mainThreadCallbackGALACTICA(arrayData, iteration, currentExposure, l_idlist);
                             // The loop blocks until the UI thread has run the delegate, so frames
                             // cannot pile up.
-                            mainThread.Invoke(mainThread.myDelegateGALACTICA);
+                            mainWindow.Invoke(mainWindow.myDelegateGALACTICA);
                         }
             }
 
@@ -299,7 +299,7 @@ namespace USBCam
                 min[i] = double.MaxValue;
                 for (int j = 0; j < 2048; j++)
                 {
-                    Gal_plot[i][j] = ((mainThread.Gal_C[i] * (j * j)) + (mainThread.Gal_B[i] * j) + (mainThread.Gal_A[i]) * 1);
+                    Gal_plot[i][j] = ((mainWindow.Gal_C[i] * (j * j)) + (mainWindow.Gal_B[i] * j) + (mainWindow.Gal_A[i]) * 1);
                     if (min[i] > Gal_plot[i][j])
                         min[i] = Gal_plot[i][j];
                     if (max[i] < Gal_plot[i][j])
@@ -408,7 +408,7 @@ namespace USBCam
             System.Array.Reverse(Gal_plot[minArrayNum]);
             System.Array.Reverse(TPData[minArrayNum]);
             // Their throughput is reversed with them, so each value stays with its own pixel.
-            double[][] Gal_TP = { mainThread.Gal_TP[0], mainThread.Gal_TP[1], mainThread.Gal_TP[2] };
+            double[][] Gal_TP = { mainWindow.Gal_TP[0], mainWindow.Gal_TP[1], mainWindow.Gal_TP[2] };
             Gal_TP[maxArrayNum] = Gal_TP[maxArrayNum].Reverse().ToArray();
             Gal_TP[minArrayNum] = Gal_TP[minArrayNum].Reverse().ToArray();
 
@@ -528,60 +528,60 @@ namespace USBCam
             }
 
             //Finally get together the entire stitched spectrum line
-            mainThread.Gal_plotGlobal = new double[stitchedSpec.Length];
+            mainWindow.Gal_plotGlobal = new double[stitchedSpec.Length];
             // Regions whose Gal_TP is at or below the threshold are written as 0. Other values are
             // divided by Gal_TP and scaled by the threshold.
-            double threshValue = mainThread.Gal_threshold;
+            double threshValue = mainWindow.Gal_threshold;
             c = 0;
 
             for (int i = 0; i < overlapStart[0]; i++)                            //Add the first line with some masking and scaling
             {
-                mainThread.Gal_plotGlobal[c] = Gal_plot[maxArrayNum][i];        //Sets up Line X values ("Stitched Data should be all 'Up to' this point")
+                mainWindow.Gal_plotGlobal[c] = Gal_plot[maxArrayNum][i];        //Sets up Line X values ("Stitched Data should be all 'Up to' this point")
 
                 if (Gal_TP[maxArrayNum][i] > threshValue)            //Threshold Switch to confirm that the Y value is ready
-                    mainThread.currentPlotGlobal[c] = (stitchedSpec[i] / Gal_TP[maxArrayNum][i]) * threshValue;
-                else mainThread.currentPlotGlobal[i] = 0;
+                    mainWindow.currentPlotGlobal[c] = (stitchedSpec[i] / Gal_TP[maxArrayNum][i]) * threshValue;
+                else mainWindow.currentPlotGlobal[i] = 0;
                 c++;
             }
 
             for (int i = 0; i < crossPoints[0]; i++)                        //add the overlap area from the jagged array
             {
-                mainThread.Gal_plotGlobal[c] = Gal_plot[run][i];
-                mainThread.currentPlotGlobal[c] = bothSpec[0][i] * (threshValue);
+                mainWindow.Gal_plotGlobal[c] = Gal_plot[run][i];
+                mainWindow.currentPlotGlobal[c] = bothSpec[0][i] * (threshValue);
                 c++;
             }
 
             for (int i = crossPoints[0]; i < overlapStart[1]; i++)               //Add in the extended area to the middle of the plot
             {
-                mainThread.Gal_plotGlobal[c] = Gal_plot[run][i];
+                mainWindow.Gal_plotGlobal[c] = Gal_plot[run][i];
 
                 if (Gal_TP[run][i] > threshValue)
-                    mainThread.currentPlotGlobal[c] = (stitchedSpec[i + (2048)] / Gal_TP[run][i]) * threshValue;
-                else mainThread.currentPlotGlobal[c] = 0;
+                    mainWindow.currentPlotGlobal[c] = (stitchedSpec[i + (2048)] / Gal_TP[run][i]) * threshValue;
+                else mainWindow.currentPlotGlobal[c] = 0;
                 c++;
             }
 
             for (int i = 0; i < crossPoints[1]; i++)                        //Add in the next overlap section from the jagged array
             {
-                mainThread.Gal_plotGlobal[c] = Gal_plot[run][i + overlapStart[1]];
-                mainThread.currentPlotGlobal[c] = bothSpec[1][i] * threshValue;
+                mainWindow.Gal_plotGlobal[c] = Gal_plot[run][i + overlapStart[1]];
+                mainWindow.currentPlotGlobal[c] = bothSpec[1][i] * threshValue;
                 c++;
             }
 
             for (int i = crossPoints[1]; i < 2048; i++)                     //Add in the rest of the lines with some masking and scaling
             {
-                mainThread.Gal_plotGlobal[c] = Gal_plot[minArrayNum][i];
+                mainWindow.Gal_plotGlobal[c] = Gal_plot[minArrayNum][i];
 
                 if (Gal_TP[minArrayNum][i] > threshValue)
-                    mainThread.currentPlotGlobal[c] = (stitchedSpec[i + (2048 * 2)] / Gal_TP[minArrayNum][i]) * threshValue;
-                else mainThread.currentPlotGlobal[c] = 0;
+                    mainWindow.currentPlotGlobal[c] = (stitchedSpec[i + (2048 * 2)] / Gal_TP[minArrayNum][i]) * threshValue;
+                else mainWindow.currentPlotGlobal[c] = 0;
 
                 c++;
             }
 
             // Gal_Size is the number of points actually filled; entries past it are not part of
             // the stitched result.
-            mainThread.Gal_Size = c;
+            mainWindow.Gal_Size = c;
         }
     }
 }

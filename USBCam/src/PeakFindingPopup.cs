@@ -35,12 +35,12 @@ namespace USBCam
         /// </summary>
         /// <param name="caption"></param>
         /// <param name="peakFinding">Whether or not peak finding is enabled</param>
-        /// <param name="mainThread">ZoomReset dialog - used to kick off the next data refresh</param>
+        /// <param name="mainWindow">ZoomReset dialog - used to kick off the next data refresh</param>
         /// <returns></returns>
-        public static bool ShowDialog(string caption, bool peakFinding, ZoomReset mainThread)
+        public static bool ShowDialog(string caption, bool peakFinding, ZoomReset mainWindow)
         {
             // Only the first call builds the form. Later calls skip this block, so the caption and
-            // mainThread are taken from the first call only.
+            // mainWindow are taken from the first call only.
             if (prompt == null)
             {
                 prompt = new Form();
@@ -140,15 +140,15 @@ namespace USBCam
                 // ZoomReset form.
                 confirmation.Click += delegate (object sender1, EventArgs e1) {
                     confirmed = true; prompt.Close();
-                    mainThread.Invoke(new Action(() => {
-                        mainThread.peakFindingEnabled = peakFindingEnabledCheckBox.Checked;
-                        if (mainThread.peakFindingEnabled)
+                    mainWindow.Invoke(new Action(() => {
+                        mainWindow.peakFindingEnabled = peakFindingEnabledCheckBox.Checked;
+                        if (mainWindow.peakFindingEnabled)
                         {
                             // Peaks are found only when the feature is enabled, and they are found
                             // before the plot is redrawn.
-                            mainThread.findCurrentPeaks();
+                            mainWindow.findCurrentPeaks();
                         }
-                        mainThread.plotRefresh();
+                        mainWindow.plotRefresh();
                     })); 
                 };
                 prompt.Controls.Add(confirmation);

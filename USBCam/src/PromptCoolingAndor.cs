@@ -14,7 +14,7 @@ namespace USBCam
         /// Returns three values: result[0] is the target temperature, result[1] is 1 when cooling
         /// is enabled and 0 otherwise, and result[2] is the gain index.
         /// </summary>
-        public static double[] ShowDialog(double temp, bool coolingOn, int gain, ZoomReset mainThread)
+        public static double[] ShowDialog(double temp, bool coolingOn, int gain, ZoomReset mainWindow)
         {
             Form prompt = new Form();
 
@@ -34,13 +34,13 @@ namespace USBCam
             ComboBox gainSelector = new ComboBox() { Left = 25, Top = 20, Width = 100, DropDownStyle = ComboBoxStyle.DropDownList };
             Label gainLabel = new Label() { Left = 125, Top = 20, Width = 140, Text = "Gain" };
             int numGains = 0;
-            // The gain list is read from the camera held in mainThread.andor, so the items follow
+            // The gain list is read from the camera held in mainWindow.andor, so the items follow
             // that camera's own preamp gains.
-            mainThread.andor.GetNumberPreAmpGains(ref numGains);
+            mainWindow.andor.GetNumberPreAmpGains(ref numGains);
             float gainFactor = 0;
             for (int i = 0; i < numGains; i++)
             {
-                mainThread.andor.GetPreAmpGain(i, ref gainFactor);
+                mainWindow.andor.GetPreAmpGain(i, ref gainFactor);
                 gainSelector.Items.Add(gainFactor.ToString("F2")+"x");
             }
             // The gain index must be within the list read above, or setting SelectedIndex throws.

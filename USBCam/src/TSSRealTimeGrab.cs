@@ -11,17 +11,17 @@ namespace USBCam
     class TSSRealTimeGrab
     {
         public FrameCallbackDelegate frameDelegate2;
-        private ZoomReset mainThread;
+        private ZoomReset mainWindow;
         private long m_DeviceHandle;
         private TSS_Readout tSS_Readout = new TSS_Readout();
         private bool leave = false;
         private long[] m_DeviceHandleG = new long[3];
         private ImageControl _imgControl = new ImageControl();
 
-        public TSSRealTimeGrab(ZoomReset mainWindow)
+        public TSSRealTimeGrab(ZoomReset window)
         {
             _imgControl._exposureTime = 50000;
-            mainThread = mainWindow;
+            mainWindow = window;
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace USBCam
         /// </summary>
         public unsafe void workLoopTSS()
         {
-            int integrationTime = mainThread.exposureGrab();
+            int integrationTime = mainWindow.exposureGrab();
             bool threadDone = false;
             uint adrs = 0;
             uint addr = 0x60800004;
@@ -59,18 +59,18 @@ namespace USBCam
             int iteration = 0;
             while (threadDone == false)
             {
-                if (mainThread.TSSpause == true)
+                if (mainWindow.TSSpause == true)
                 {
                     addr = 0x60800008;
                     data = 0x00000000;
                     tSS_Readout.writeout(addr, data);
-                    mainThread.TSSpause = false;
+                    mainWindow.TSSpause = false;
                     return;
                 }
 
-                if (mainThread.TSSChangeInegration == true)
+                if (mainWindow.TSSChangeInegration == true)
                 {
-                    integrationTime = mainThread.exposureGrab();
+                    integrationTime = mainWindow.exposureGrab();
                     adrs = 0x6080000C;
                     // The integration time is scaled by 1000 before it is written. For example, 50
                     // becomes 50000.
@@ -80,7 +80,7 @@ namespace USBCam
                     data = 0x00000002;
                     // After the new time is loaded, 2 is written to the control register.
                     tSS_Readout.writeout(addr, data);
-                    mainThread.TSSChangeInegration = false;
+                    mainWindow.TSSChangeInegration = false;
                 }
 
                 // Poll the status register
@@ -127,16 +127,16 @@ namespace USBCam
 
                     // The counter wraps so that it cannot overflow.
                     if (iteration == 9999999) iteration = 0;
-                    mainThread.mainThreadCallback(frameValues);
+                    mainWindow.mainThreadCallback(frameValues);
 
                     // The redraw delegate is invoked only when TSSAverageCount is 0.
-                    if (mainThread.TSSAverageCount == 0)
+                    if (mainWindow.TSSAverageCount == 0)
                     {
                         // As in the other workers, a redraw that fails (Stop interrupting the
                         // wait, a closing window) does not end the thread with an exception.
                         try
                         {
-                            mainThread.Invoke(mainThread.myDelegate);
+                            mainWindow.Invoke(mainWindow.myDelegate);
                         }
                         catch { }
                     }

@@ -21,7 +21,7 @@ namespace USBCam
         public AVS5216.AvsIdentityType[] l_Id = new AVS5216.AvsIdentityType[5];
 
         private bool leave = false;
-        private ZoomReset mainThread;
+        private ZoomReset mainWindow;
         private long m_DeviceHandle = AVS5216.INVALID_AVS_HANDLE_VALUE;
         private long[] m_DeviceHandleG = new long[3];
 
@@ -32,10 +32,10 @@ namespace USBCam
 
 
         #region STARTED HERE!
-        public avantesRealtimeGrab(ZoomReset mainWindow)
+        public avantesRealtimeGrab(ZoomReset window)
         {
             _imgControl._exposureTime = 50000;
-            mainThread = mainWindow;
+            mainWindow = window;
         }
 
         public int InitDevice()
@@ -72,9 +72,9 @@ namespace USBCam
 
             bool breakRequested;
             int frameCounter = 0;
-            int camera_exposure = mainThread.exposureGrab();
-            int camera_average = mainThread.averageGrab();
-            int camera_select = mainThread.AvantesCameraSelect;
+            int camera_exposure = mainWindow.exposureGrab();
+            int camera_average = mainWindow.averageGrab();
+            int camera_select = mainWindow.AvantesCameraSelect;
             // Get the number of devices
 
             UInt32 requiredSize = 0;
@@ -111,24 +111,24 @@ namespace USBCam
             {
                 // A pause request is consumed here: the flag is reset and the loop exits, which
                 // falls through to AVS_StopMeasure below.
-                if (mainThread.TSSpause == true)
+                if (mainWindow.TSSpause == true)
                 {
-                    mainThread.TSSpause = false;
+                    mainWindow.TSSpause = false;
                     break;
                 }
                 // A change of exposure or averaging stops the running measurement and re-activates
                 // the device with the new values; the returned handle replaces the old one for all
                 // later polls.
-                if ((mainThread.exposureGrab() != camera_exposure))
+                if ((mainWindow.exposureGrab() != camera_exposure))
                 {
                     AVS5216.AVS_StopMeasure(m_DeviceHandle);
-                    camera_exposure = mainThread.exposureGrab();
+                    camera_exposure = mainWindow.exposureGrab();
                     m_DeviceHandle = InitializeAvantes(camera_exposure, camera_average, camera_select);
                 }
-                if (mainThread.averageGrab() != camera_average)
+                if (mainWindow.averageGrab() != camera_average)
                 {
                     AVS5216.AVS_StopMeasure(m_DeviceHandle);
-                    camera_average = mainThread.averageGrab();
+                    camera_average = mainWindow.averageGrab();
                     m_DeviceHandle = InitializeAvantes(camera_exposure, camera_average, camera_select);
                 }
                 // Polling sleeps 2 ms per pass so the loop does not spin a core while waiting for
@@ -144,43 +144,43 @@ namespace USBCam
                     AVS5216.AVS_GetScopeData(m_DeviceHandle, ref timestamp, ref scanData);
                 }
 
-                breakRequested = mainThread.collectBreak;
+                breakRequested = mainWindow.collectBreak;
                 if (retval == 1)
                 {
                     // Every ready spectrum is passed on, but the display delegate is invoked only
                     // in single-exposure mode or when the averaging count is back at zero.
-                    mainThread.mainThreadCallback(scanData.Value);
-                    if (mainThread.numExpsoureGrab() == 1)
+                    mainWindow.mainThreadCallback(scanData.Value);
+                    if (mainWindow.numExpsoureGrab() == 1)
                     {
-                        if (!mainThread.TSSpause)
+                        if (!mainWindow.TSSpause)
                         {
                             try
                             {
                                 // Invoke marshals the redraw onto the UI thread; any exception
                                 // from it is swallowed so a closing window does not end the
                                 // acquisition thread.
-                                mainThread.Invoke(mainThread.myDelegate);
+                                mainWindow.Invoke(mainWindow.myDelegate);
                             }
                             catch { }
                         }
-                        if (mainThread.collectBreak == true)
+                        if (mainWindow.collectBreak == true)
                         {
                             break;
                         }
                     }
                     else //Are we in live mode?
                     {
-                        if (mainThread.TSSAverageCount == 0)
+                        if (mainWindow.TSSAverageCount == 0)
                         {
-                            if (!mainThread.TSSpause)
+                            if (!mainWindow.TSSpause)
                             {
                                 try
                                 {
-                                    mainThread.Invoke(mainThread.myDelegate);
+                                    mainWindow.Invoke(mainWindow.myDelegate);
                                 }
                                 catch { }
                             }
-                            if (mainThread.collectBreak == true)
+                            if (mainWindow.collectBreak == true)
                             {
                                 break;
                             }
@@ -188,11 +188,11 @@ namespace USBCam
                     }
                 }
                 //Wait for next exposure
-                if ((!leave) && (mainThread.interexposureGlobal > 0) && (mainThread.TSSAverageCount == 0))
+                if ((!leave) && (mainWindow.interexposureGlobal > 0) && (mainWindow.TSSAverageCount == 0))
                 {
                     try
                     {
-                        System.Threading.Thread.Sleep(mainThread.interexposureGlobal);
+                        System.Threading.Thread.Sleep(mainWindow.interexposureGlobal);
                     }
                     catch (System.Threading.ThreadInterruptedException)
                     {
@@ -259,8 +259,8 @@ namespace USBCam
             short numMeasurements = -1;
             measureResult = AVS5216.AVS_Measure((IntPtr)m_DeviceHandle, new IntPtr(0), numMeasurements);
 
-            mainThread.cameraStarted[mainThread.selectedCameraIndex] = true;
-            mainThread.cameraEnabled[mainThread.selectedCameraIndex] = true;
+            mainWindow.cameraStarted[mainWindow.selectedCameraIndex] = true;
+            mainWindow.cameraEnabled[mainWindow.selectedCameraIndex] = true;
 
             return (IntPtr)m_DeviceHandle;
 

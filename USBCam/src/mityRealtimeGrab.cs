@@ -8,23 +8,23 @@ namespace USBCam
 
     /// <summary>
     /// Runs camera access away from the UI thread. It reaches form controls only through
-    /// mainThread.Invoke.
+    /// mainWindow.Invoke.
     /// </summary>
     public class mityRealtimeGrab
     {
         // Global Variables Introduced for Mightex
 
         public FrameCallbackDelegate frameDelegate2;
-        private ZoomReset mainThread; // parent (caller) CameraControl
+        private ZoomReset mainWindow; // parent (caller) CameraControl
         private int cameraHandle;
         /// <summary>
         /// One-element buffer reused for each CCD temperature read. The reading is divided by 10
         /// for display, so -105 becomes -10.5.
         /// </summary>
         short[] temp = new short[1];
-        public mityRealtimeGrab(ZoomReset mainWindow)
+        public mityRealtimeGrab(ZoomReset window)
         {
-            mainThread = mainWindow;
+            mainWindow = window;
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace USBCam
                 {
                     // The ushort is formatted in plain decimal, so serialNumbers entries must look
                     // the same ("1234", with no padding or prefix).
-                    if (string.Format("{0}", mityBuffers[i].mnSerialNo).Equals(mainThread.serialNumbers[mainThread.selectedCameraIndex]))
+                    if (string.Format("{0}", mityBuffers[i].mnSerialNo).Equals(mainWindow.serialNumbers[mainWindow.selectedCameraIndex]))
                     {
                         selectedDeviceIndex = i;
                         break;
@@ -83,17 +83,17 @@ namespace USBCam
                         MessageBox.Show("Unpowered Mity camera detected--please power on, wait a few seconds and try again.");
                         // dual threaded so access to .net is not possible, must access via the "parent" form
 
-                        if (mainThread.IsHandleCreated)
+                        if (mainWindow.IsHandleCreated)
                         {
-                            mainThread.Invoke((Action)(() =>
+                            mainWindow.Invoke((Action)(() =>
                             {
-                                mainThread.BContFG.Enabled = true;
-                                mainThread.BSingleFG.Enabled = true;
-                                mainThread.buttonCooling.Enabled = true;
-                                mainThread.buttonCalibrate.Enabled = true;
-                                mainThread.button11.Enabled = false;
-                                mainThread.CBCameraSelect.Enabled = true;
-                                mainThread.button11.PerformClick();
+                                mainWindow.BContFG.Enabled = true;
+                                mainWindow.BSingleFG.Enabled = true;
+                                mainWindow.buttonCooling.Enabled = true;
+                                mainWindow.buttonCalibrate.Enabled = true;
+                                mainWindow.button11.Enabled = false;
+                                mainWindow.CBCameraSelect.Enabled = true;
+                                mainWindow.button11.PerformClick();
                             }));
                         }
                     }
@@ -106,8 +106,8 @@ namespace USBCam
                             return;
 
                         Mity.CLSetCooling(cameraHandle, 1);
-                        int oldTemp = mainThread._globaltemp;
-                        Mity.CLSetCCDTargetTemp(cameraHandle, mainThread._globaltemp);
+                        int oldTemp = mainWindow._globaltemp;
+                        Mity.CLSetCCDTargetTemp(cameraHandle, mainWindow._globaltemp);
                         rReturn = Mity.CLCloseCamera(cameraHandle);
                     }
                 }
@@ -127,7 +127,7 @@ namespace USBCam
 
             Int32[] roiData = new Int32[Mity.MAX_NR_PIXELS];
             float[] gains = new float[10];
-            Int32 finalGain = mainThread._globalGain; // potentially manually adjust this number if the gains are questionable setting. 
+            Int32 finalGain = mainWindow._globalGain; // potentially manually adjust this number if the gains are questionable setting. 
 
             Int32 cameraCount;
 
@@ -147,7 +147,7 @@ namespace USBCam
                 int selectedDeviceIndex = -1;
                 for (int i = 0; i < cameraCount; i++)
                 {
-                    if (string.Format("{0}", mityBuffers[i].mnSerialNo).Equals(mainThread.serialNumbers[mainThread.selectedCameraIndex]))
+                    if (string.Format("{0}", mityBuffers[i].mnSerialNo).Equals(mainWindow.serialNumbers[mainWindow.selectedCameraIndex]))
                     {
                         selectedDeviceIndex = i;
                         break;
@@ -165,15 +165,15 @@ namespace USBCam
                     {
                         MessageBox.Show("Unpowered Mity camera detected--please power on, wait a few seconds and try again.");
                         // dual threaded so access to .net is not possible, must access via the "parent" form
-                        mainThread.Invoke((Action)(() =>
+                        mainWindow.Invoke((Action)(() =>
                        {
-                           mainThread.BContFG.Enabled = true;
-                           mainThread.BSingleFG.Enabled = true;
-                           mainThread.buttonCooling.Enabled = true;
-                           mainThread.buttonCalibrate.Enabled = true;
-                           mainThread.button11.Enabled = false;
-                           mainThread.CBCameraSelect.Enabled = true;
-                           mainThread.button11.PerformClick();
+                           mainWindow.BContFG.Enabled = true;
+                           mainWindow.BSingleFG.Enabled = true;
+                           mainWindow.buttonCooling.Enabled = true;
+                           mainWindow.buttonCalibrate.Enabled = true;
+                           mainWindow.button11.Enabled = false;
+                           mainWindow.CBCameraSelect.Enabled = true;
+                           mainWindow.button11.PerformClick();
                        }));
                     }
                     else
@@ -183,16 +183,16 @@ namespace USBCam
                             return;
 
                         // _globalGain is used directly as the gain index.
-                        Mity.CLSetGain(cameraHandle, mainThread._globalGain);
+                        Mity.CLSetGain(cameraHandle, mainWindow._globalGain);
 
-                        if (mainThread._coolingEnabled)
+                        if (mainWindow._coolingEnabled)
                             Mity.CLSetCooling(cameraHandle, 1);
                         else
                             Mity.CLSetCooling(cameraHandle, 0);
-                        Int32 oldTemp = mainThread._globaltemp;
-                        Mity.CLSetCCDTargetTemp(cameraHandle, mainThread._globaltemp);
+                        Int32 oldTemp = mainWindow._globaltemp;
+                        Mity.CLSetCCDTargetTemp(cameraHandle, mainWindow._globaltemp);
 
-                        Int32 oldExposure = mainThread.exposureGrab();
+                        Int32 oldExposure = mainWindow.exposureGrab();
                         // The exposure value is in milliseconds. It is also kept to detect later
                         // changes and to size the wait timeout.
                         Int32 rReturn = Mity.CLSetExposure(cameraHandle, oldExposure);
@@ -211,9 +211,9 @@ namespace USBCam
 
 
                         // Both flags are set only after the camera has been fully configured.
-                        mainThread.cameraStarted[mainThread.selectedCameraIndex] = true;
+                        mainWindow.cameraStarted[mainWindow.selectedCameraIndex] = true;
                         // Set the global variable that signifies we are ready for callbacks.
-                        mainThread.cameraEnabled[mainThread.selectedCameraIndex] = true;
+                        mainWindow.cameraEnabled[mainWindow.selectedCameraIndex] = true;
 
                         // Counts consecutive failed passes. It is reset on every successful read.
                         Int32 mityErrorCount = 0;
@@ -225,16 +225,16 @@ namespace USBCam
                             Int32 errorCheck = 0;
                             // Gain is reapplied every pass so a change made in the dialog takes
                             // effect without restarting the loop.
-                            errorCheck |= Mity.CLSetGain(cameraHandle, mainThread._globalGain);
+                            errorCheck |= Mity.CLSetGain(cameraHandle, mainWindow._globalGain);
 
                             // Reinitiate the exposure settings.  Costs time...
-                            if (mainThread._coolingEnabled)
+                            if (mainWindow._coolingEnabled)
                             {
                                 errorCheck |= Mity.CLSetCooling(cameraHandle, 1);
                                 // Only update the cooling setting if new and reopen the camera...
-                                if (oldTemp != mainThread._globaltemp)
+                                if (oldTemp != mainWindow._globaltemp)
                                 {
-                                    oldTemp = mainThread._globaltemp;
+                                    oldTemp = mainWindow._globaltemp;
                                     errorCheck |= Mity.CLCloseCamera(cameraHandle);
                                     // The reopened handle replaces the old one. A failed reopen
                                     // gives a negative value, which the check below catches before
@@ -250,20 +250,20 @@ namespace USBCam
                             }
                             // An exposure change forces a reopen. The new value also lengthens the
                             // wait timeout below.
-                            if (oldExposure != mainThread.exposureGrab())
+                            if (oldExposure != mainWindow.exposureGrab())
                             {
-                                oldExposure = mainThread.exposureGrab();
+                                oldExposure = mainWindow.exposureGrab();
                                 errorCheck |= Mity.CLCloseCamera(cameraHandle);
                                 cameraHandle = Mity.CLOpenHSUSBCamera(selectedDeviceIndex);
                                 errorCheck |= Mity.CLSetCCDOffset(cameraHandle, 400, false);
                                 errorCheck |= Mity.CLSetExposure(cameraHandle, oldExposure);
                             }
                             // Exit loop conditions.
-                            if (mainThread.TSSpause == true)
+                            if (mainWindow.TSSpause == true)
                             {
                                 // The pause flag is consumed here so the next start does not stop
                                 // at once.
-                                mainThread.TSSpause = false;
+                                mainWindow.TSSpause = false;
                                 break;
                             }
                             if (cameraHandle < 0)
@@ -290,9 +290,9 @@ namespace USBCam
                                         // camera is still closed below.
                                         try
                                         {
-                                            mainThread.Invoke(new Action(() =>
+                                            mainWindow.Invoke(new Action(() =>
                                             {
-                                                mainThread.button11.PerformClick();
+                                                mainWindow.button11.PerformClick();
                                             }));
                                         }
                                         catch
@@ -300,9 +300,9 @@ namespace USBCam
                                         }
                                         // Close the camera
                                         Mity.CLCloseCamera(cameraHandle);
-                                        mainThread.Invoke(new Action(() =>
+                                        mainWindow.Invoke(new Action(() =>
                                         {
-                                            System.Windows.Forms.MessageBox.Show(mainThread, "Error Capturing Mity Data.  Please retry.");
+                                            System.Windows.Forms.MessageBox.Show(mainWindow, "Error Capturing Mity Data.  Please retry.");
                                         }));
                                         break;
                                     }
@@ -318,38 +318,38 @@ namespace USBCam
 
                                     // Checked again after the read so a spectrum taken after a
                                     // pause request is not handed over.
-                                    if (mainThread.TSSpause == true)
+                                    if (mainWindow.TSSpause == true)
                                     {
-                                        mainThread.TSSpause = false;
+                                        mainWindow.TSSpause = false;
                                         break;
                                     }
 
                                     // Send the data to the main thread
-                                    mainThread.mainThreadCallback(spectrum);
+                                    mainWindow.mainThreadCallback(spectrum);
 
                                     // Update the temperature
                                     if (Mity.CLGetCCDTemp(cameraHandle, temp) == 0)
                                         if (temp != null && temp.Length > 0)
-                                            mainThread.setTemp((double)temp[0] / 10);
+                                            mainWindow.setTemp((double)temp[0] / 10);
 
 
                                     // Update graph depending on the number of averages...
-                                    if (mainThread.numExpsoureGrab() == 1)
+                                    if (mainWindow.numExpsoureGrab() == 1)
                                     {
                                         // Redraws only when not paused. Invoke failures are
                                         // swallowed so acquisition continues.
-                                        if (!mainThread.TSSpause)
+                                        if (!mainWindow.TSSpause)
                                         {
                                             try
                                             {
-                                                mainThread.Invoke(mainThread.myDelegate);
+                                                mainWindow.Invoke(mainWindow.myDelegate);
                                             }
                                             catch
                                             {
                                             }
                                         }
                                         // Exit loop conditions.
-                                        if (mainThread.collectBreak)
+                                        if (mainWindow.collectBreak)
                                         {
                                             break;
                                         }
@@ -358,20 +358,20 @@ namespace USBCam
                                     {
                                         // With averaging, the graph is redrawn only when
                                         // TSSAverageCount is back at 0.
-                                        if (mainThread.TSSAverageCount == 0)
+                                        if (mainWindow.TSSAverageCount == 0)
                                         {
-                                            if (!mainThread.TSSpause)
+                                            if (!mainWindow.TSSpause)
                                             {
                                                 try
                                                 {
-                                                    mainThread.Invoke(mainThread.myDelegate);
+                                                    mainWindow.Invoke(mainWindow.myDelegate);
                                                 }
                                                 catch
                                                 {
                                                 }
                                             }
                                             // Exit loop conditions.
-                                            if (mainThread.collectBreak)
+                                            if (mainWindow.collectBreak)
                                             {
                                                 break;
                                             }
@@ -380,10 +380,10 @@ namespace USBCam
                                     // Waits between exposures only after a completed set and only
                                     // for a positive interval. Interrupting this thread ends the
                                     // loop.
-                                    if (!haltedExposureLoop && mainThread.interexposureGlobal > 0 && mainThread.TSSAverageCount == 0)
+                                    if (!haltedExposureLoop && mainWindow.interexposureGlobal > 0 && mainWindow.TSSAverageCount == 0)
                                         try
                                         {
-                                            Thread.Sleep(mainThread.interexposureGlobal);
+                                            Thread.Sleep(mainWindow.interexposureGlobal);
                                         }
                                         catch (ThreadInterruptedException)
                                         {

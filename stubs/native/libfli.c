@@ -1,5 +1,5 @@
 /* Stand-in for the FLI camera library (libfli.dll): one FLI spectroscopy camera, "flipro0" on USB,
-   with a 2048 x 255 sensor, for Module1 (ManagedLibFLI) and FLICamera's own DllImports. */
+   with a 2048 x 255 sensor, for FliNativeMethods (ManagedLibFLI) and FLICamera's own DllImports. */
 
 #include <errno.h>
 #include <math.h>
