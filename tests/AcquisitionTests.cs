@@ -64,10 +64,10 @@ namespace USBCam.Tests
 
         static void Stop(Window window)
         {
-            Assert.True(Window.WaitFor(() => Enabled(window, "button11"), 5000), "Stop is off while grabbing");
-            window.Click("button11");
+            Assert.True(Window.WaitFor(() => Enabled(window, "buttonStop"), 5000), "Stop is off while grabbing");
+            window.Click("buttonStop");
             Assert.True(Window.WaitFor(() => WorkerDone(window), 5000), "worker still running after Stop");
-            Assert.True(Enabled(window, "BSingleFG") && Enabled(window, "BContFG") && !Enabled(window, "button11"));
+            Assert.True(Enabled(window, "BSingleFG") && Enabled(window, "BContFG") && !Enabled(window, "buttonStop"));
         }
 
         [Theory]
@@ -87,8 +87,8 @@ namespace USBCam.Tests
 
                 Assert.True(Enabled(window, "BContFG"));
                 // Stop is off again, or does nothing.
-                window.Call("button11_Click");
-                Assert.True(Enabled(window, "BSingleFG") && Enabled(window, "BContFG") && !Enabled(window, "button11"));
+                window.Call("buttonStop_Click");
+                Assert.True(Enabled(window, "BSingleFG") && Enabled(window, "BContFG") && !Enabled(window, "buttonStop"));
                 Assert.Equal(1, Frames(window));
                 Assert.Equal((int)window.Form.frameSizeGlobal, Points(window).Length);
                 Assert.Contains(window.Form.currentPlotGlobal, v => v != 0);
@@ -160,7 +160,7 @@ namespace USBCam.Tests
 
         static double Temperature(Window window)
         {
-            Match match = Regex.Match(Status(window, "toolStripStatusTimeStamp"), @"Temp: (-?[\d.]+)C");
+            Match match = Regex.Match(Status(window, "toolStripStatusCooling"), @"Temp: (-?[\d.]+)C");
             return match.Success ? double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) : double.NaN;
         }
 
@@ -174,14 +174,14 @@ namespace USBCam.Tests
                 window.Select(family);
                 Set(window, "NUpDownExposureTime", 20);
                 window.Click("BContFG");
-                Assert.True(Window.WaitFor(() => Frames(window) > 1 && Status(window, "toolStripStatusTimeStamp").StartsWith("Cooling: DISABLED Temp: ")), "no cooling state while grabbing");
-                Assert.EndsWith("Target Temp: NA", Status(window, "toolStripStatusTimeStamp"));
+                Assert.True(Window.WaitFor(() => Frames(window) > 1 && Status(window, "toolStripStatusCooling").StartsWith("Cooling: DISABLED Temp: ")), "no cooling state while grabbing");
+                Assert.EndsWith("Target Temp: NA", Status(window, "toolStripStatusCooling"));
                 double gainOne = window.Form.currentPlotGlobal.Max();
 
                 // Cooling on and a target set on the window while grabbing
                 window.Do(() => window.Get<CheckBox>("checkBoxCooling").Checked = true);
                 Set(window, "numericUpDownCooling", -15);
-                Assert.True(Window.WaitFor(() => Status(window, "toolStripStatusTimeStamp").StartsWith("Cooling: ENABLED") && Status(window, "toolStripStatusTimeStamp").EndsWith("Target Temp: -15C"), 5000), Status(window, "toolStripStatusTimeStamp"));
+                Assert.True(Window.WaitFor(() => Status(window, "toolStripStatusCooling").StartsWith("Cooling: ENABLED") && Status(window, "toolStripStatusCooling").EndsWith("Target Temp: -15C"), 5000), Status(window, "toolStripStatusCooling"));
                 double start = Temperature(window);
                 Assert.True(Window.WaitFor(() => Temperature(window) <= start - 1, 5000), "temperature stays at " + start);
                 Stop(window);
@@ -203,7 +203,7 @@ namespace USBCam.Tests
             {
                 // The board integrates for the exposure the window shows, 100 ms at the start.
                 window.Click("buttonFX3");
-                window.Click("buttonAutoExp");
+                window.Click("buttonStartTSS");
                 Assert.True(Window.WaitFor(() => Frames(window) > 1), "no TSS frames");
                 Assert.True(FrameTime(window, 2) > 0.09, "board frames shorter than the exposure");
                 Assert.Equal("Exposure Time (ms): " + window.Do(() => window.Get<NumericUpDown>("NUpDownExposureTime").Value), Status(window, "toolStripStatusExposureTime"));

@@ -106,7 +106,7 @@ namespace USBCam.Tests
         /// <summary>Stop, waited for until the acquisition loop has ended.</summary>
         private static void Stop(Window window)
         {
-            window.Click("button11");
+            window.Click("buttonStop");
             Assert.True(Window.WaitFor(() => !window.Form.workThread.IsAlive, 5000), "Stop did not end the loop");
         }
     }

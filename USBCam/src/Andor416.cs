@@ -173,7 +173,7 @@ namespace USBCam
 
                     // With one exposure per grab the chart is redrawn on every pass; otherwise
                     // only when TSSAverageCount is 0.
-                    if (mainWindow.numExpsoureGrab() == 1)
+                    if (mainWindow.numExposureGrab() == 1)
                     {
                         if (!mainWindow.TSSpause)
                         {

@@ -62,7 +62,7 @@ namespace USBCam
                 mainWindow.mainThreadCallback(frameValues);
                 // With one exposure per grab every frame updates the display; otherwise it only
                 // updates when the averaging count has returned to zero.
-                if (mainWindow.numExpsoureGrab() == 1)
+                if (mainWindow.numExposureGrab() == 1)
                 {
                     if (mainWindow.TSSpause == false)
                     {

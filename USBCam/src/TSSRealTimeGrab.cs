@@ -68,7 +68,7 @@ namespace USBCam
                     return;
                 }
 
-                if (mainWindow.TSSChangeInegration == true)
+                if (mainWindow.TSSChangeIntegration == true)
                 {
                     integrationTime = mainWindow.exposureGrab();
                     adrs = 0x6080000C;
@@ -80,7 +80,7 @@ namespace USBCam
                     data = 0x00000002;
                     // After the new time is loaded, 2 is written to the control register.
                     tSS_Readout.writeout(addr, data);
-                    mainWindow.TSSChangeInegration = false;
+                    mainWindow.TSSChangeIntegration = false;
                 }
 
                 // Poll the status register

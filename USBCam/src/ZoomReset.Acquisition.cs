@@ -566,12 +566,12 @@ namespace USBCam
         {
             // The status label must exist before the temperature is shown. The reading is rounded
             // to one decimal place, for example 12.345 becomes 12.3.
-            if(toolStripStatusTimeStamp == null || toolStripStatusTimeStamp.Text == null)
+            if(toolStripStatusCooling == null || toolStripStatusCooling.Text == null)
             {
                 MessageBox.Show("ERROR!");
             }
-            else if (_coolingEnabled) toolStripStatusTimeStamp.Text = "Cooling: ENABLED Temp: " + Math.Round(temp * 10) / 10 + "C" + " Target Temp: " + _globaltemp + "C";
-            else toolStripStatusTimeStamp.Text = "Cooling: DISABLED Temp: " + Math.Round(temp * 10) / 10 + "C" + " Target Temp: NA";
+            else if (_coolingEnabled) toolStripStatusCooling.Text = "Cooling: ENABLED Temp: " + Math.Round(temp * 10) / 10 + "C" + " Target Temp: " + _globaltemp + "C";
+            else toolStripStatusCooling.Text = "Cooling: DISABLED Temp: " + Math.Round(temp * 10) / 10 + "C" + " Target Temp: NA";
         }
 
         public int exposureGrab()
@@ -579,14 +579,14 @@ namespace USBCam
             return exposureGlobal;
         }
 
-        public int numExpsoureGrab()
+        public int numExposureGrab()
         {
             return numExposureGlobal;
         }
 
         public Boolean IntegrationChangeGrab()
         {
-            return TSSChangeInegration;
+            return TSSChangeIntegration;
         }
 
         public int averageGrab()
@@ -605,7 +605,7 @@ namespace USBCam
             return this.Handle; // Handle property inherited form System.Windows.Form
         }
 
-        public void button1_Click(object sender, EventArgs e)
+        public void buttonSaveRaw_Click(object sender, EventArgs e)
         {
             saveFileDialog1.Filter = "Comma Separated Variable|*.csv";
             saveFileDialog1.Title = "Save Raw Data";
@@ -630,9 +630,9 @@ namespace USBCam
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void buttonFX3_Click(object sender, EventArgs e)
         {
-            groupBox1.Enabled = true;
+            groupBoxAcquisition.Enabled = true;
             NUpDownExposureTime.Enabled = true;
 
             cameraSelection = camera.TSS;
@@ -644,7 +644,7 @@ namespace USBCam
         /// Switches the chart between dark and light colour schemes. invertScheme records which
         /// scheme is currently shown.
         /// </summary>
-        private void button3_Click(object sender, EventArgs e)
+        private void buttonColors_Click(object sender, EventArgs e)
         {
             if (!invertScheme)
             {
@@ -726,11 +726,11 @@ namespace USBCam
         /// Starts GALACTICA acquisition on a background thread, with a plot buffer for the three
         /// stitched 2048-point channels.
         /// </summary>
-        public void button4_Click_1(object sender, EventArgs e)
+        public void buttonGalactica_Click(object sender, EventArgs e)
         {
             cameraSelection = camera.GALACTICA;
 
-            initateChartArea();
+            initiateChartArea();
 
             currentPlotGlobal = new double[3 * 2048];
 
@@ -741,13 +741,13 @@ namespace USBCam
             workThread.Start();
 
             // Exposure, averaging, Stop and Take Baseline stay reachable while the devices run.
-            groupBox1.Enabled = true;
-            button11.Enabled = true;
-            groupBox4.Enabled = true;
+            groupBoxAcquisition.Enabled = true;
+            buttonStop.Enabled = true;
+            groupBoxProcessing.Enabled = true;
             buttonBaseCor.Enabled = true;
         }
 
-        private void button6_Click(object sender, EventArgs e)
+        private void buttonGrid_Click(object sender, EventArgs e)
         {
             if (gridstatus)
             {
@@ -767,7 +767,7 @@ namespace USBCam
         /// Resets calibration to identity (x = pixel) for a 2048-pixel MITY sensor, then starts its
         /// worker thread.
         /// </summary>
-        private void button8_Click(object sender, EventArgs e)
+        private void buttonMityStart_Click(object sender, EventArgs e)
         {
             A = 0;
             B = 1;
@@ -775,13 +775,13 @@ namespace USBCam
 
             frameSizeGlobal = 2048;
 
-            groupBox1.Enabled = true;
-            groupBox4.Enabled = true;
+            groupBoxAcquisition.Enabled = true;
+            groupBoxProcessing.Enabled = true;
             NUpDownExposureTime.Enabled = true;
 
             cameraSelection = camera.TSS;
 
-            initateChartArea();
+            initiateChartArea();
 
             currentPlotGlobal = new double[frameSizeGlobal];
 
@@ -805,7 +805,7 @@ namespace USBCam
         /// Stops acquisition. The flags are set first so worker loops can end on their own before
         /// the device is halted.
         /// </summary>
-        private void button11_Click(object sender, EventArgs e) // Stop Real-time scanning
+        private void buttonStop_Click(object sender, EventArgs e) // Stop Real-time scanning
         {
             TSSpause = true;
             collectBreak = true;
@@ -860,7 +860,7 @@ namespace USBCam
             enableButtons();
         }
 
-        private void button2_Click_1(object sender, EventArgs e)
+        private void buttonAddMity_Click(object sender, EventArgs e)
         {
             cameraSelection = camera.TSS; // MITY
 
@@ -1031,7 +1031,7 @@ namespace USBCam
 
         }
 
-        private void groupBox1_Enter(object sender, EventArgs e)
+        private void groupBoxAcquisition_Enter(object sender, EventArgs e)
         {
 
         }
@@ -1115,7 +1115,7 @@ namespace USBCam
             }
             else
             {
-                button11.Enabled = true;
+                buttonStop.Enabled = true;
             }
         }
 

@@ -29,7 +29,7 @@ namespace USBCam
             this.toolStripStatusFrameCount = new System.Windows.Forms.ToolStripStatusLabel();
             this.toolStripStatusExposureTime = new System.Windows.Forms.ToolStripStatusLabel();
             this.toolStripStatusPixelAverage = new System.Windows.Forms.ToolStripStatusLabel();
-            this.toolStripStatusTimeStamp = new System.Windows.Forms.ToolStripStatusLabel();
+            this.toolStripStatusCooling = new System.Windows.Forms.ToolStripStatusLabel();
             this.toolStripStatusDate = new System.Windows.Forms.ToolStripStatusLabel();
             this.toolStripStatusLabelVersion = new System.Windows.Forms.ToolStripStatusLabel();
             this.GBCameraSelect = new System.Windows.Forms.GroupBox();
@@ -37,10 +37,10 @@ namespace USBCam
             this.buttonTestCamera = new System.Windows.Forms.Button();
             this.buttonGalactica = new System.Windows.Forms.Button();
             this.buttonFX3 = new System.Windows.Forms.Button();
-            this.buttonAutoExp = new System.Windows.Forms.Button();
+            this.buttonStartTSS = new System.Windows.Forms.Button();
             this.buttonAddMity = new System.Windows.Forms.Button();
             this.buttonMityStart = new System.Windows.Forms.Button();
-            this.groupBox1 = new System.Windows.Forms.GroupBox();
+            this.groupBoxAcquisition = new System.Windows.Forms.GroupBox();
             this.labelExposure = new System.Windows.Forms.Label();
             this.NUpDownExposureTime = new System.Windows.Forms.NumericUpDown();
             this.labelAveraging = new System.Windows.Forms.Label();
@@ -50,11 +50,11 @@ namespace USBCam
             this.filterCosmicRaysCheckBox = new System.Windows.Forms.CheckBox();
             this.BSingleFG = new System.Windows.Forms.Button();
             this.BContFG = new System.Windows.Forms.Button();
-            this.button11 = new System.Windows.Forms.Button();
+            this.buttonStop = new System.Windows.Forms.Button();
             this.buttonCooling = new System.Windows.Forms.Button();
             this.checkBoxCooling = new System.Windows.Forms.CheckBox();
             this.numericUpDownCooling = new System.Windows.Forms.NumericUpDown();
-            this.groupBox4 = new System.Windows.Forms.GroupBox();
+            this.groupBoxProcessing = new System.Windows.Forms.GroupBox();
             this.buttonBaseCor = new System.Windows.Forms.Button();
             this.loadBaselineButton = new System.Windows.Forms.Button();
             this.loadOverlayButton = new System.Windows.Forms.Button();
@@ -91,12 +91,12 @@ namespace USBCam
             ((System.ComponentModel.ISupportInitialize)(this.chart1)).BeginInit();
             this.statusStrip1.SuspendLayout();
             this.GBCameraSelect.SuspendLayout();
-            this.groupBox1.SuspendLayout();
+            this.groupBoxAcquisition.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.NUpDownExposureTime)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownNumExp)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.NUpDownInterexposureTime)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownCooling)).BeginInit();
-            this.groupBox4.SuspendLayout();
+            this.groupBoxProcessing.SuspendLayout();
             this.groupBoxSave.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownDelta)).BeginInit();
             this.groupBoxView.SuspendLayout();
@@ -113,8 +113,8 @@ namespace USBCam
             // 
             this.splitContainer1.Panel1.AutoScroll = true;
             this.splitContainer1.Panel1.Controls.Add(this.GBCameraSelect);
-            this.splitContainer1.Panel1.Controls.Add(this.groupBox1);
-            this.splitContainer1.Panel1.Controls.Add(this.groupBox4);
+            this.splitContainer1.Panel1.Controls.Add(this.groupBoxAcquisition);
+            this.splitContainer1.Panel1.Controls.Add(this.groupBoxProcessing);
             this.splitContainer1.Panel1.Controls.Add(this.groupBoxSave);
             this.splitContainer1.Panel1.Controls.Add(this.groupBoxView);
             // 
@@ -129,34 +129,34 @@ namespace USBCam
             this.GBCameraSelect.Controls.Add(this.buttonTestCamera);
             this.GBCameraSelect.Controls.Add(this.buttonGalactica);
             this.GBCameraSelect.Controls.Add(this.buttonFX3);
-            this.GBCameraSelect.Controls.Add(this.buttonAutoExp);
+            this.GBCameraSelect.Controls.Add(this.buttonStartTSS);
             this.GBCameraSelect.Controls.Add(this.buttonAddMity);
             this.GBCameraSelect.Controls.Add(this.buttonMityStart);
-            this.groupBox1.Controls.Add(this.labelExposure);
-            this.groupBox1.Controls.Add(this.NUpDownExposureTime);
-            this.groupBox1.Controls.Add(this.labelAveraging);
-            this.groupBox1.Controls.Add(this.numericUpDownNumExp);
-            this.groupBox1.Controls.Add(this.labelInterexposure);
-            this.groupBox1.Controls.Add(this.NUpDownInterexposureTime);
-            this.groupBox1.Controls.Add(this.filterCosmicRaysCheckBox);
-            this.groupBox1.Controls.Add(this.BSingleFG);
-            this.groupBox1.Controls.Add(this.BContFG);
-            this.groupBox1.Controls.Add(this.button11);
-            this.groupBox1.Controls.Add(this.buttonCooling);
-            this.groupBox1.Controls.Add(this.checkBoxCooling);
-            this.groupBox1.Controls.Add(this.numericUpDownCooling);
-            this.groupBox4.Controls.Add(this.buttonBaseCor);
-            this.groupBox4.Controls.Add(this.loadBaselineButton);
-            this.groupBox4.Controls.Add(this.loadOverlayButton);
-            this.groupBox4.Controls.Add(this.checkBoxBaseCor);
-            this.groupBox4.Controls.Add(this.checkBoxBaseCorView);
-            this.groupBox4.Controls.Add(this.overplotCheckBox);
-            this.groupBox4.Controls.Add(this.checkBoxAxesChange);
-            this.groupBox4.Controls.Add(this.buttonCalibrate);
-            this.groupBox4.Controls.Add(this.checkBoxWaveNumber);
-            this.groupBox4.Controls.Add(this.peakFindingButton);
-            this.groupBox4.Controls.Add(this.peakStatisticsButton);
-            this.groupBox4.Controls.Add(this.calibrateButton);
+            this.groupBoxAcquisition.Controls.Add(this.labelExposure);
+            this.groupBoxAcquisition.Controls.Add(this.NUpDownExposureTime);
+            this.groupBoxAcquisition.Controls.Add(this.labelAveraging);
+            this.groupBoxAcquisition.Controls.Add(this.numericUpDownNumExp);
+            this.groupBoxAcquisition.Controls.Add(this.labelInterexposure);
+            this.groupBoxAcquisition.Controls.Add(this.NUpDownInterexposureTime);
+            this.groupBoxAcquisition.Controls.Add(this.filterCosmicRaysCheckBox);
+            this.groupBoxAcquisition.Controls.Add(this.BSingleFG);
+            this.groupBoxAcquisition.Controls.Add(this.BContFG);
+            this.groupBoxAcquisition.Controls.Add(this.buttonStop);
+            this.groupBoxAcquisition.Controls.Add(this.buttonCooling);
+            this.groupBoxAcquisition.Controls.Add(this.checkBoxCooling);
+            this.groupBoxAcquisition.Controls.Add(this.numericUpDownCooling);
+            this.groupBoxProcessing.Controls.Add(this.buttonBaseCor);
+            this.groupBoxProcessing.Controls.Add(this.loadBaselineButton);
+            this.groupBoxProcessing.Controls.Add(this.loadOverlayButton);
+            this.groupBoxProcessing.Controls.Add(this.checkBoxBaseCor);
+            this.groupBoxProcessing.Controls.Add(this.checkBoxBaseCorView);
+            this.groupBoxProcessing.Controls.Add(this.overplotCheckBox);
+            this.groupBoxProcessing.Controls.Add(this.checkBoxAxesChange);
+            this.groupBoxProcessing.Controls.Add(this.buttonCalibrate);
+            this.groupBoxProcessing.Controls.Add(this.checkBoxWaveNumber);
+            this.groupBoxProcessing.Controls.Add(this.peakFindingButton);
+            this.groupBoxProcessing.Controls.Add(this.peakStatisticsButton);
+            this.groupBoxProcessing.Controls.Add(this.calibrateButton);
             this.groupBoxSave.Controls.Add(this.buttonSaveData);
             this.groupBoxSave.Controls.Add(this.buttonSaveRaw);
             this.groupBoxSave.Controls.Add(this.labelDelta);
@@ -264,7 +264,7 @@ namespace USBCam
             this.buttonGalactica.TabIndex = 4;
             this.buttonGalactica.Text = "Galactica";
             this.buttonGalactica.UseVisualStyleBackColor = true;
-            this.buttonGalactica.Click += new System.EventHandler(this.button4_Click_1);
+            this.buttonGalactica.Click += new System.EventHandler(this.buttonGalactica_Click);
             // 
             // buttonFX3
             // 
@@ -274,17 +274,17 @@ namespace USBCam
             this.buttonFX3.TabIndex = 5;
             this.buttonFX3.Text = "FX3 Board";
             this.buttonFX3.UseVisualStyleBackColor = true;
-            this.buttonFX3.Click += new System.EventHandler(this.button2_Click);
+            this.buttonFX3.Click += new System.EventHandler(this.buttonFX3_Click);
             // 
-            // buttonAutoExp
+            // buttonStartTSS
             // 
-            this.buttonAutoExp.Location = new System.Drawing.Point(8, 75);
-            this.buttonAutoExp.Name = "buttonAutoExp";
-            this.buttonAutoExp.Size = new System.Drawing.Size(88, 23);
-            this.buttonAutoExp.TabIndex = 6;
-            this.buttonAutoExp.Text = "Start TSS";
-            this.buttonAutoExp.UseVisualStyleBackColor = true;
-            this.buttonAutoExp.Click += new System.EventHandler(this.buttonAutoExp_Click);
+            this.buttonStartTSS.Location = new System.Drawing.Point(8, 75);
+            this.buttonStartTSS.Name = "buttonStartTSS";
+            this.buttonStartTSS.Size = new System.Drawing.Size(88, 23);
+            this.buttonStartTSS.TabIndex = 6;
+            this.buttonStartTSS.Text = "Start TSS";
+            this.buttonStartTSS.UseVisualStyleBackColor = true;
+            this.buttonStartTSS.Click += new System.EventHandler(this.buttonStartTSS_Click);
             // 
             // buttonAddMity
             // 
@@ -294,7 +294,7 @@ namespace USBCam
             this.buttonAddMity.TabIndex = 7;
             this.buttonAddMity.Text = "Add MITY";
             this.buttonAddMity.UseVisualStyleBackColor = true;
-            this.buttonAddMity.Click += new System.EventHandler(this.button2_Click_1);
+            this.buttonAddMity.Click += new System.EventHandler(this.buttonAddMity_Click);
             // 
             // buttonMityStart
             // 
@@ -304,16 +304,16 @@ namespace USBCam
             this.buttonMityStart.TabIndex = 8;
             this.buttonMityStart.Text = "Start MITY";
             this.buttonMityStart.UseVisualStyleBackColor = true;
-            this.buttonMityStart.Click += new System.EventHandler(this.button8_Click);
+            this.buttonMityStart.Click += new System.EventHandler(this.buttonMityStart_Click);
             // 
-            // groupBox1
+            // groupBoxAcquisition
             // 
-            this.groupBox1.Location = new System.Drawing.Point(6, 120);
-            this.groupBox1.Name = "groupBox1";
-            this.groupBox1.Size = new System.Drawing.Size(290, 190);
-            this.groupBox1.TabIndex = 9;
-            this.groupBox1.Text = "Acquisition";
-            this.groupBox1.Enabled = false;
+            this.groupBoxAcquisition.Location = new System.Drawing.Point(6, 120);
+            this.groupBoxAcquisition.Name = "groupBoxAcquisition";
+            this.groupBoxAcquisition.Size = new System.Drawing.Size(290, 190);
+            this.groupBoxAcquisition.TabIndex = 9;
+            this.groupBoxAcquisition.Text = "Acquisition";
+            this.groupBoxAcquisition.Enabled = false;
             // 
             // labelExposure
             // 
@@ -412,16 +412,16 @@ namespace USBCam
             this.BContFG.UseVisualStyleBackColor = true;
             this.BContFG.Click += new System.EventHandler(this.BContFG_Click);
             // 
-            // button11
+            // buttonStop
             // 
-            this.button11.Location = new System.Drawing.Point(194, 121);
-            this.button11.Name = "button11";
-            this.button11.Size = new System.Drawing.Size(88, 23);
-            this.button11.TabIndex = 19;
-            this.button11.Text = "Stop";
-            this.button11.UseVisualStyleBackColor = true;
-            this.button11.Enabled = false;
-            this.button11.Click += new System.EventHandler(this.button11_Click);
+            this.buttonStop.Location = new System.Drawing.Point(194, 121);
+            this.buttonStop.Name = "buttonStop";
+            this.buttonStop.Size = new System.Drawing.Size(88, 23);
+            this.buttonStop.TabIndex = 19;
+            this.buttonStop.Text = "Stop";
+            this.buttonStop.UseVisualStyleBackColor = true;
+            this.buttonStop.Enabled = false;
+            this.buttonStop.Click += new System.EventHandler(this.buttonStop_Click);
             // 
             // buttonCooling
             // 
@@ -454,14 +454,14 @@ namespace USBCam
             this.numericUpDownCooling.Minimum = new decimal(new int[] { 80, 0, 0, -2147483648 });
             this.numericUpDownCooling.ValueChanged += new System.EventHandler(this.numericUpDownCooling_ValueChanged);
             // 
-            // groupBox4
+            // groupBoxProcessing
             // 
-            this.groupBox4.Location = new System.Drawing.Point(6, 314);
-            this.groupBox4.Name = "groupBox4";
-            this.groupBox4.Size = new System.Drawing.Size(290, 190);
-            this.groupBox4.TabIndex = 23;
-            this.groupBox4.Text = "Processing";
-            this.groupBox4.Enabled = false;
+            this.groupBoxProcessing.Location = new System.Drawing.Point(6, 314);
+            this.groupBoxProcessing.Name = "groupBoxProcessing";
+            this.groupBoxProcessing.Size = new System.Drawing.Size(290, 190);
+            this.groupBoxProcessing.TabIndex = 23;
+            this.groupBoxProcessing.Text = "Processing";
+            this.groupBoxProcessing.Enabled = false;
             // 
             // buttonBaseCor
             // 
@@ -620,7 +620,7 @@ namespace USBCam
             this.buttonSaveRaw.TabIndex = 38;
             this.buttonSaveRaw.Text = "Save Raw Data";
             this.buttonSaveRaw.UseVisualStyleBackColor = true;
-            this.buttonSaveRaw.Click += new System.EventHandler(this.button1_Click);
+            this.buttonSaveRaw.Click += new System.EventHandler(this.buttonSaveRaw_Click);
             // 
             // labelDelta
             // 
@@ -649,7 +649,7 @@ namespace USBCam
             this.buttonMultiSave.TabIndex = 41;
             this.buttonMultiSave.Text = "Series, One File";
             this.buttonMultiSave.UseVisualStyleBackColor = true;
-            this.buttonMultiSave.Click += new System.EventHandler(this.button1_Click_1);
+            this.buttonMultiSave.Click += new System.EventHandler(this.buttonMultiSave_Click);
             // 
             // buttonMultiFileSave
             // 
@@ -669,7 +669,7 @@ namespace USBCam
             this.buttonPlotImage.TabIndex = 43;
             this.buttonPlotImage.Text = "Save Plot as Image";
             this.buttonPlotImage.UseVisualStyleBackColor = true;
-            this.buttonPlotImage.Click += new System.EventHandler(this.button4_Click);
+            this.buttonPlotImage.Click += new System.EventHandler(this.buttonPlotImage_Click);
             // 
             // buttonSaveSettings
             // 
@@ -679,7 +679,7 @@ namespace USBCam
             this.buttonSaveSettings.TabIndex = 44;
             this.buttonSaveSettings.Text = "Save Settings";
             this.buttonSaveSettings.UseVisualStyleBackColor = true;
-            this.buttonSaveSettings.Click += new System.EventHandler(this.button1_Click_2);
+            this.buttonSaveSettings.Click += new System.EventHandler(this.buttonSaveSettings_Click);
             // 
             // progressBar1
             // 
@@ -725,7 +725,7 @@ namespace USBCam
             this.buttonColors.TabIndex = 49;
             this.buttonColors.Text = "Invert Colours";
             this.buttonColors.UseVisualStyleBackColor = true;
-            this.buttonColors.Click += new System.EventHandler(this.button3_Click);
+            this.buttonColors.Click += new System.EventHandler(this.buttonColors_Click);
             // 
             // buttonGrid
             // 
@@ -735,7 +735,7 @@ namespace USBCam
             this.buttonGrid.TabIndex = 50;
             this.buttonGrid.Text = "Grid";
             this.buttonGrid.UseVisualStyleBackColor = true;
-            this.buttonGrid.Click += new System.EventHandler(this.button6_Click);
+            this.buttonGrid.Click += new System.EventHandler(this.buttonGrid_Click);
             // 
             // statusStrip1
             // 
@@ -744,7 +744,7 @@ namespace USBCam
             this.toolStripStatusFrameCount,
             this.toolStripStatusExposureTime,
             this.toolStripStatusPixelAverage,
-            this.toolStripStatusTimeStamp,
+            this.toolStripStatusCooling,
             this.toolStripStatusDate,
             this.toolStripStatusLabelVersion});
             this.statusStrip1.Location = new System.Drawing.Point(0, 728);
@@ -772,10 +772,10 @@ namespace USBCam
             this.toolStripStatusPixelAverage.Name = "toolStripStatusPixelAverage";
             this.toolStripStatusPixelAverage.Text = "Pixel Average:";
             // 
-            // toolStripStatusTimeStamp
+            // toolStripStatusCooling
             // 
-            this.toolStripStatusTimeStamp.Name = "toolStripStatusTimeStamp";
-            this.toolStripStatusTimeStamp.Text = "Cooling: NA";
+            this.toolStripStatusCooling.Name = "toolStripStatusCooling";
+            this.toolStripStatusCooling.Text = "Cooling: NA";
             // 
             // toolStripStatusDate
             // 
@@ -799,14 +799,14 @@ namespace USBCam
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.FUSBCam_FormClosed);
             this.GBCameraSelect.ResumeLayout(false);
             this.GBCameraSelect.PerformLayout();
-            this.groupBox1.ResumeLayout(false);
-            this.groupBox1.PerformLayout();
+            this.groupBoxAcquisition.ResumeLayout(false);
+            this.groupBoxAcquisition.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.NUpDownExposureTime)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownNumExp)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.NUpDownInterexposureTime)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownCooling)).EndInit();
-            this.groupBox4.ResumeLayout(false);
-            this.groupBox4.PerformLayout();
+            this.groupBoxProcessing.ResumeLayout(false);
+            this.groupBoxProcessing.PerformLayout();
             this.groupBoxSave.ResumeLayout(false);
             this.groupBoxSave.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownDelta)).EndInit();
@@ -833,7 +833,7 @@ namespace USBCam
         private System.Windows.Forms.ToolStripStatusLabel toolStripStatusFrameCount;
         private System.Windows.Forms.ToolStripStatusLabel toolStripStatusExposureTime;
         private System.Windows.Forms.ToolStripStatusLabel toolStripStatusPixelAverage;
-        private System.Windows.Forms.ToolStripStatusLabel toolStripStatusTimeStamp;
+        private System.Windows.Forms.ToolStripStatusLabel toolStripStatusCooling;
         private System.Windows.Forms.ToolStripStatusLabel toolStripStatusDate;
         private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabelVersion;
         private System.Windows.Forms.GroupBox GBCameraSelect;
@@ -841,10 +841,10 @@ namespace USBCam
         private System.Windows.Forms.Button buttonTestCamera;
         private System.Windows.Forms.Button buttonGalactica;
         private System.Windows.Forms.Button buttonFX3;
-        private System.Windows.Forms.Button buttonAutoExp;
+        private System.Windows.Forms.Button buttonStartTSS;
         private System.Windows.Forms.Button buttonAddMity;
         private System.Windows.Forms.Button buttonMityStart;
-        private System.Windows.Forms.GroupBox groupBox1;
+        private System.Windows.Forms.GroupBox groupBoxAcquisition;
         private System.Windows.Forms.Label labelExposure;
         private System.Windows.Forms.NumericUpDown NUpDownExposureTime;
         private System.Windows.Forms.Label labelAveraging;
@@ -854,11 +854,11 @@ namespace USBCam
         private System.Windows.Forms.CheckBox filterCosmicRaysCheckBox;
         public System.Windows.Forms.Button BSingleFG;
         public System.Windows.Forms.Button BContFG;
-        public System.Windows.Forms.Button button11;
+        public System.Windows.Forms.Button buttonStop;
         public System.Windows.Forms.Button buttonCooling;
         private System.Windows.Forms.CheckBox checkBoxCooling;
         private System.Windows.Forms.NumericUpDown numericUpDownCooling;
-        private System.Windows.Forms.GroupBox groupBox4;
+        private System.Windows.Forms.GroupBox groupBoxProcessing;
         private System.Windows.Forms.Button buttonBaseCor;
         private System.Windows.Forms.Button loadBaselineButton;
         private System.Windows.Forms.Button loadOverlayButton;

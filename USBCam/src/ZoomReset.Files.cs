@@ -226,7 +226,7 @@ namespace USBCam {
             return logSegment;
         }
 
-        private void button1_Click_1(object sender, EventArgs e) {
+        private void buttonMultiSave_Click(object sender, EventArgs e) {
             // FilterIndex is 1-based: 1 means CSV and 2 means SPC, and the checks below depend on
             // this order of the filters.
             saveFileDialogGen.Filter = "TSS Comma Separated Variable|*.csv|Galactic SPC|*.spc";
@@ -396,7 +396,7 @@ namespace USBCam {
             config.Save(configFileName);
         }
 
-        private void button1_Click_2(object sender, EventArgs e) {
+        private void buttonSaveSettings_Click(object sender, EventArgs e) {
             saveSettings();
         }
 

@@ -43,7 +43,7 @@ namespace USBCam
         public bool[] cameraStarted = new bool[32];
         public List<string> serialNumbers = new List<string>();
 
-        public bool collectBreak, collectSingle, TSSpause, TSSChangeInegration, TSSSaveNum, singleFileSave, useSPC;
+        public bool collectBreak, collectSingle, TSSpause, TSSChangeIntegration, TSSSaveNum, singleFileSave, useSPC;
         public bool gridstatus = true, invertScheme, cosmicRayFiltering, peakFindingEnabled, andorReady, overplotSameX;
         public bool _coolingEnabled, _camEngineStarted, _startedContFG;
         public camera cameraSelection = camera.UNKNOWN;
@@ -127,8 +127,8 @@ namespace USBCam
             if ((value = configValue("settings_config", "export_count")) != null) numericUpDownDelta.Value = decimal.Parse(value);
             if ((value = configValue("settings_config", "exposure_time_ms")) != null) NUpDownExposureTime.Value = decimal.Parse(value);
             if ((value = configValue("settings_config", "interexposure_time_ms")) != null) NUpDownInterexposureTime.Value = decimal.Parse(value);
-            if (configValue("settings_config", "color_invert") == "True") button3_Click(null, null);
-            if (configValue("settings_config", "show_grid") == "False") button6_Click(null, null);
+            if (configValue("settings_config", "color_invert") == "True") buttonColors_Click(null, null);
+            if (configValue("settings_config", "show_grid") == "False") buttonGrid_Click(null, null);
             checkBoxAxesChange.Checked = configValue("settings_config", "reverse_plot") == "True";
 
             if ((value = configValue("calibration_config", "A")) != null) A = double.Parse(value);
@@ -253,11 +253,11 @@ namespace USBCam
                     break;
             }
             toolStripStatusCamera.Text = entry;
-            groupBox1.Enabled = true;
-            groupBox4.Enabled = true;
+            groupBoxAcquisition.Enabled = true;
+            groupBoxProcessing.Enabled = true;
             NUpDownExposureTime.Enabled = true;
 
-            initateChartArea();
+            initiateChartArea();
             currentPlotGlobal = new double[frameSizeGlobal];
             zoomresetscales();
             plotRefresh();
@@ -293,16 +293,16 @@ namespace USBCam
             if (cameraSelection == camera.TSS)
             {
                 frameSizeGlobal = TSSFrameSize;
-                initateChartArea();
+                initiateChartArea();
                 currentPlotGlobal = new double[frameSizeGlobal];
                 TSSpause = false;
                 collectBreak = false;
                 // The loop writes the exposure to the board when this is set.
-                TSSChangeInegration = true;
+                TSSChangeIntegration = true;
                 TSSRealTimeGrab tssGrab = new TSSRealTimeGrab(this);
                 workThread = new Thread(tssGrab.workLoopTSS);
                 workThread.Start();
-                button11.Enabled = true;
+                buttonStop.Enabled = true;
             }
             cameraStarted[selectedCameraIndex] = true;
             cameraEnabled[selectedCameraIndex] = true;
@@ -312,7 +312,7 @@ namespace USBCam
         /// Fills xaxisGlobal with frameSizeGlobal points in pixels or wavelength and clears the
         /// plot.
         /// </summary>
-        public void initateChartArea()
+        public void initiateChartArea()
         {
             xaxisGlobal = new double[frameSizeGlobal];
             for (int i = 0; i < frameSizeGlobal; i++)
@@ -355,7 +355,7 @@ namespace USBCam
             BSingleFG.Enabled = true;
             buttonCooling.Enabled = true;
             buttonCalibrate.Enabled = true;
-            button11.Enabled = false;
+            buttonStop.Enabled = false;
             CBCameraSelect.Enabled = true;
         }
 
@@ -375,7 +375,7 @@ namespace USBCam
                     stopEnableTimer.Stop();
                     stopEnableTimer.Dispose();
                     // A single collect that has already ended leaves Stop off.
-                    button11.Enabled = cameraStarted[cameraIndex] && running && !collectBreak;
+                    buttonStop.Enabled = cameraStarted[cameraIndex] && running && !collectBreak;
                 }
             };
             stopEnableTimer.Start();

@@ -95,7 +95,7 @@ namespace USBCam
                     // Switches the axis away from pixel units before the two clicks redraw and
                     // apply the new calibration.
                     owner.showPixels = false;
-                    owner.button11.PerformClick();
+                    owner.buttonStop.PerformClick();
                     owner.buttonCalibrate.PerformClick();
                 }
                 catch (NullReferenceException)

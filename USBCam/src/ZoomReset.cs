@@ -209,7 +209,7 @@ namespace USBCam
             }
             if (this.cameraSelection == camera.TSS)
             {
-                TSSChangeInegration = true;
+                TSSChangeIntegration = true;
             }
             NUpDownExposureTime.BackColor = System.Drawing.Color.White;
         }
@@ -272,7 +272,7 @@ namespace USBCam
 
             }
         }
-        private void button4_Click(object sender, EventArgs e)
+        private void buttonPlotImage_Click(object sender, EventArgs e)
         {
             var plotImageDialog = new SaveFileDialog();
             plotImageDialog.Filter = "Png|*.Png|Jpeg|*.Jpeg|Tiff|*.Tiff|Bmp|*.Bmp";
@@ -607,7 +607,7 @@ namespace USBCam
                 TSSAverageCount = 0;
             numericUpDownNumExp.BackColor = System.Drawing.Color.White;
         }
-        private void buttonAutoExp_Click(object sender, EventArgs e)
+        private void buttonStartTSS_Click(object sender, EventArgs e)
         {
             this.cameraSelection = camera.TSS;
             startCams();

@@ -150,7 +150,7 @@ namespace USBCam
                     // Every ready spectrum is passed on, but the display delegate is invoked only
                     // in single-exposure mode or when the averaging count is back at zero.
                     mainWindow.mainThreadCallback(scanData.Value);
-                    if (mainWindow.numExpsoureGrab() == 1)
+                    if (mainWindow.numExposureGrab() == 1)
                     {
                         if (!mainWindow.TSSpause)
                         {

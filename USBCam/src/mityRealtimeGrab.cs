@@ -91,9 +91,9 @@ namespace USBCam
                                 mainWindow.BSingleFG.Enabled = true;
                                 mainWindow.buttonCooling.Enabled = true;
                                 mainWindow.buttonCalibrate.Enabled = true;
-                                mainWindow.button11.Enabled = false;
+                                mainWindow.buttonStop.Enabled = false;
                                 mainWindow.CBCameraSelect.Enabled = true;
-                                mainWindow.button11.PerformClick();
+                                mainWindow.buttonStop.PerformClick();
                             }));
                         }
                     }
@@ -171,9 +171,9 @@ namespace USBCam
                            mainWindow.BSingleFG.Enabled = true;
                            mainWindow.buttonCooling.Enabled = true;
                            mainWindow.buttonCalibrate.Enabled = true;
-                           mainWindow.button11.Enabled = false;
+                           mainWindow.buttonStop.Enabled = false;
                            mainWindow.CBCameraSelect.Enabled = true;
-                           mainWindow.button11.PerformClick();
+                           mainWindow.buttonStop.PerformClick();
                        }));
                     }
                     else
@@ -292,7 +292,7 @@ namespace USBCam
                                         {
                                             mainWindow.Invoke(new Action(() =>
                                             {
-                                                mainWindow.button11.PerformClick();
+                                                mainWindow.buttonStop.PerformClick();
                                             }));
                                         }
                                         catch
@@ -334,7 +334,7 @@ namespace USBCam
 
 
                                     // Update graph depending on the number of averages...
-                                    if (mainWindow.numExpsoureGrab() == 1)
+                                    if (mainWindow.numExposureGrab() == 1)
                                     {
                                         // Redraws only when not paused. Invoke failures are
                                         // swallowed so acquisition continues.
