@@ -22,7 +22,7 @@ namespace USBCam
         public class AndorGrab
         {
             AndorSDK andorSdk;
-            public FrameCallbackDelegate frameDelegate2;
+            public FrameCallbackDelegate frameDelegate;
             ZoomReset mainWindow;
             
 

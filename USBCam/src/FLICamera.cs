@@ -11,7 +11,7 @@ namespace USBCam
     class FLICamera
     {
         private int Success;
-        private ManagedLibFLI.ManagedLibFLI_API managedLibFlI_API = new ManagedLibFLI.ManagedLibFLI_API();
+        private ManagedLibFLI.ManagedLibFLI_API fliApi = new ManagedLibFLI.ManagedLibFLI_API();
         private int Device = 0;
 
         const string FLIDLL = "libfli.dll";
@@ -19,7 +19,7 @@ namespace USBCam
         /// <summary>
         /// USB and camera flags are ORed so the open looks only for camera devices on the USB bus.
         /// </summary>
-        private int DomainName = (ManagedLibFLI.ManagedLibFLI_API._FLIDOMAIN_USB | ManagedLibFLI.ManagedLibFLI_API._FLIDEVICE_CAMERA);
+        private int deviceDomain = (ManagedLibFLI.ManagedLibFLI_API._FLIDOMAIN_USB | ManagedLibFLI.ManagedLibFLI_API._FLIDEVICE_CAMERA);
         /*The Domain member specifies where to look in this case USB as a camera*/
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public struct PixelArrayTypeFli
@@ -124,17 +124,17 @@ namespace USBCam
 
         public int OpenCamera()
         {
-            return managedLibFlI_API._FLIOpen(ref Device, DeviceName, DomainName);
+            return fliApi._FLIOpen(ref Device, DeviceName, deviceDomain);
         }
 
         public int CloseCamera()
         {
-            return managedLibFlI_API._FLIClose(Device);
+            return fliApi._FLIClose(Device);
         }
 
         public int UnlockDevice()
         {
-            return managedLibFlI_API._FLIUnlockDevice(Device);
+            return fliApi._FLIUnlockDevice(Device);
         }
 
         /// <summary>
@@ -157,19 +157,19 @@ namespace USBCam
         {
             // This overload sets only the exposure time, and it is called before every frame so a
             // changed exposure takes effect on the next scan.
-            Success = managedLibFlI_API._FLISetExposureTime(Device, exposure);
+            Success = fliApi._FLISetExposureTime(Device, exposure);
             return Success;
         }
 
         public int SetDefaultParameterForFli()
         {
             // Return codes are OR-ed together, so a failure of any call is returned as nonzero.
-            Success = managedLibFlI_API._FLILockDevice(Device);
-            Success |= managedLibFlI_API._FLISetFrameType(Device, ManagedLibFLI.ManagedLibFLI_API._FLI_FRAME_TYPE_NORMAL);
-            Success |= managedLibFlI_API._FLISetHBin(Device, 1);
+            Success = fliApi._FLILockDevice(Device);
+            Success |= fliApi._FLISetFrameType(Device, ManagedLibFLI.ManagedLibFLI_API._FLI_FRAME_TYPE_NORMAL);
+            Success |= fliApi._FLISetHBin(Device, 1);
             // Vertical binning of 255 sums up to 255 sensor rows into each read row, so a single
             // grabbed row holds the whole spectrum.
-            Success |= managedLibFlI_API._FLISetVBin(Device, 255);
+            Success |= fliApi._FLISetVBin(Device, 255);
             return Success;
         }
 
@@ -177,15 +177,15 @@ namespace USBCam
         {
             // One row is flushed 16 times and the camera is set to 16 flushes before each
             // exposure, clearing charge left from the last read.
-            Success = managedLibFlI_API._FLIFlushRow(Device, 1, 16);
-            Success = managedLibFlI_API._FLISetNFlushes(Device, 16);
+            Success = fliApi._FLIFlushRow(Device, 1, 16);
+            Success = fliApi._FLISetNFlushes(Device, 16);
             return Success;
         }
 
 
         public int ExposeFrame()//This function should be in a thread which can be aborted at any time of the scan
         {
-            Success = managedLibFlI_API._FLIExposeFrame(Device);
+            Success = fliApi._FLIExposeFrame(Device);
             return Success;
         }
 
@@ -202,7 +202,7 @@ namespace USBCam
             SleepThread(exposure);
             // The managed wrapper takes the array itself, so no pinned pointer is needed here. A
             // failed grab returns null rather than a row of zeros.
-            Success = managedLibFlI_API._FLIGrabRow(Device, pixel_array, (uint)BUFF_ROW);
+            Success = fliApi._FLIGrabRow(Device, pixel_array, (uint)BUFF_ROW);
             // The returned array is pixel_array, so this copy does not reach the caller.
             Array.Copy(pixel_array, pixel_array1, 2048);
             return Success == 0 ? pixel_array : null;

@@ -4,7 +4,7 @@ namespace USBCam
 {
     class FliRealTimeGrab
     {
-        public FrameCallbackDelegate frameDelegate2;
+        public FrameCallbackDelegate frameDelegate;
         private ZoomReset mainWindow;
         private int cameraHandle;
         private int Success;

@@ -36,7 +36,7 @@ namespace USBCam
         // they also keep the c# representation when unmanaged code calls them back...the whole trick to making them
         // work and not crash is to have a reference to the delegate around somewhere so the garbage collector doesn't
         // destroy it. So, we keep one in the class.
-        public FrameCallbackDelegate frameDelegate2;
+        public FrameCallbackDelegate frameDelegate;
 
         /// <summary>
         /// The form is kept so the worker loop can read settings and marshal results back with

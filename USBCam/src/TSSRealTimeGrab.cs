@@ -10,7 +10,7 @@ namespace USBCam
     /// </summary>
     class TSSRealTimeGrab
     {
-        public FrameCallbackDelegate frameDelegate2;
+        public FrameCallbackDelegate frameDelegate;
         private ZoomReset mainWindow;
         private long m_DeviceHandle;
         private TSS_Readout tSS_Readout = new TSS_Readout();

@@ -10,7 +10,7 @@ namespace USBCam
         private int Device = 0;
 
         private string DeviceName = "flipro0";
-        private int DomainName = (ManagedLibFLI.ManagedLibFLI_API._FLIDOMAIN_USB | ManagedLibFLI.ManagedLibFLI_API._FLIDEVICE_CAMERA);
+        private int deviceDomain = (ManagedLibFLI.ManagedLibFLI_API._FLIDOMAIN_USB | ManagedLibFLI.ManagedLibFLI_API._FLIDEVICE_CAMERA);
 
 
 
@@ -21,15 +21,15 @@ namespace USBCam
 
             try
             {
-                ManagedLibFLI.ManagedLibFLI_API managedLibFlI_API = new ManagedLibFLI.ManagedLibFLI_API();
+                ManagedLibFLI.ManagedLibFLI_API fliApi = new ManagedLibFLI.ManagedLibFLI_API();
                 // Each step's return code is written with a timestamp, so the log shows how far
                 // the open, expose and close sequence got.
                 sw.WriteLine("\r\n" + DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss-tt") + " Testing Fli Camera");
-                Success = managedLibFlI_API._FLIOpen(ref Device, DeviceName, DomainName);
+                Success = fliApi._FLIOpen(ref Device, DeviceName, deviceDomain);
                 sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss-tt") + " Fli Test: " + "Fli Open return: " + Success);
-                Success = managedLibFlI_API._FLIExposeFrame(Device);
+                Success = fliApi._FLIExposeFrame(Device);
                 sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss-tt") + " Fli Test: " + "Fli Expose Frame return: " + Success);
-                Success = managedLibFlI_API._FLIClose(Device);
+                Success = fliApi._FLIClose(Device);
                 sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss-tt") + " Fli Test: " + "Fli Close return: " + Success);
             }
             catch

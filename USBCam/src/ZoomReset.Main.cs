@@ -259,7 +259,7 @@ namespace USBCam
 
             initiateChartArea();
             currentPlotGlobal = new double[frameSizeGlobal];
-            zoomresetscales();
+            zoomResetScales();
             plotRefresh();
         }
 

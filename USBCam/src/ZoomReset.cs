@@ -463,14 +463,14 @@ namespace USBCam
         }
         private void checkBoxWaveNumber_CheckedChanged(object sender, EventArgs e)
         {
-            zoomresetscales();
+            zoomResetScales();
         }
         /// <summary>
         /// Rebuilds xaxisGlobal for the chosen unit. Wavelength is A*i^2 + B*i + C in nm, where i
         /// is the pixel index. Wavenumber is 1e7 / wavelength. Raman shift is the offset-based
         /// difference.
         /// </summary>
-        private void zoomresetscales()
+        private void zoomResetScales()
         {
             checkBoxWaveNumber.Enabled = true;
             if (currentPlotGlobal == null || currentPlotGlobal.Length < frameSizeGlobal)
@@ -700,7 +700,7 @@ namespace USBCam
             // The config is saved before the axes are rebuilt, so the calibration persists even if
             // redrawing fails.
             config.Save(configFileName);
-            zoomresetscales();
+            zoomResetScales();
             buttonZoomReset.PerformClick();
             if (peakFindingEnabled)
             {

@@ -11,7 +11,7 @@ namespace USBCam
 {
     public class avantesRealtimeGrab
     {
-        public FrameCallbackDelegate frameDelegate2;
+        public FrameCallbackDelegate frameDelegate;
         public struct ImageControl
         {
             [XmlElement("Revision")]

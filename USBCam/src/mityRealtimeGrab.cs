@@ -14,7 +14,7 @@ namespace USBCam
     {
         // Global Variables Introduced for Mightex
 
-        public FrameCallbackDelegate frameDelegate2;
+        public FrameCallbackDelegate frameDelegate;
         private ZoomReset mainWindow; // parent (caller) CameraControl
         private int cameraHandle;
         /// <summary>
