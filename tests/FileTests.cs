@@ -84,7 +84,7 @@ namespace USBCam.Tests
                     window.Do(() => { f.mainThreadCallback((double[])frames[k - 1].Clone()); f.plotRefresh(); });
                     Assert.Equal(k < 3 ? k : 0, window.Do(() => progress.Value));
                 }
-                Assert.False(f.TSSSaveNum);
+                Assert.False(f.seriesSaveActive);
                 Assert.True(File.Exists(target) && !File.Exists(temp));
                 Assert.Equal(new[] { target }, Directory.GetFiles(folder));
                 Assert.DoesNotContain(Directory.GetFileSystemEntries(Window.ConfigHome), n => n.Contains("\\"));
@@ -121,7 +121,7 @@ namespace USBCam.Tests
                 Assert.Equal("Multiple file export requires [date] identifier in file name.", message);
                 for (int k = 0; k < 3; k++)
                     Grab(window);
-                Assert.False(window.Form.TSSSaveNum);
+                Assert.False(window.Form.seriesSaveActive);
                 string[] files = Directory.GetFiles(folder);
                 Assert.Equal(3, files.Length);
                 foreach (string file in files)

@@ -123,7 +123,7 @@ namespace USBCam
                 andorSdk.SetHSSpeed(1, 0); //1mhz
                 // Read mode 0 is set once before the loop and is not changed inside it.
                 andorSdk.SetReadMode(0);
-                while (!mainWindow.TSSpause)//looping 
+                while (!mainWindow.pauseRequested)//looping 
                 {                    
                     
                     // Temperature, cooler, gain and exposure are sent again on every pass, so
@@ -146,11 +146,11 @@ namespace USBCam
                     mainWindow.cameraEnabled[mainWindow.selectedCameraIndex] = true;
                     andorSdk.StartAcquisition();                    
                     uint wait = andorSdk.GetStatus(ref status); 
-                    // Polls while the status code equals 20072; TSSpause is checked on each pass
+                    // Polls while the status code equals 20072; pauseRequested is checked on each pass
                     // so a pause can end the wait before data is read.
                     while (status == 20072)
                     {
-                        if (mainWindow.TSSpause){
+                        if (mainWindow.pauseRequested){
                             break;
                     }
                         andorSdk.GetStatus(ref status);
@@ -158,7 +158,7 @@ namespace USBCam
                     }
                     // Leaving here skips GetAcquiredData, so a paused acquisition never reaches
                     // the chart.
-                    if (mainWindow.TSSpause)
+                    if (mainWindow.pauseRequested)
                     {
                         break;
                     }
@@ -172,10 +172,10 @@ namespace USBCam
                     mainWindow.setTemp(Math.Round(temp));
 
                     // With one exposure per grab the chart is redrawn on every pass; otherwise
-                    // only when TSSAverageCount is 0.
+                    // only when averageCount is 0.
                     if (mainWindow.numExposureGrab() == 1)
                     {
-                        if (!mainWindow.TSSpause)
+                        if (!mainWindow.pauseRequested)
                         {
                             // Update the chart UI
                             try
@@ -192,9 +192,9 @@ namespace USBCam
                         }
                     }
                     else
-                        if (mainWindow.TSSAverageCount == 0)
+                        if (mainWindow.averageCount == 0)
                         {
-                            if (!mainWindow.TSSpause)
+                            if (!mainWindow.pauseRequested)
                             {
                                 // Update the chart UI
                                 try
@@ -211,7 +211,7 @@ namespace USBCam
 
                     // The wait between exposures is skipped while an average is still being built,
                     // so averaged frames follow each other directly.
-                    if (!mainWindow.TSSpause && mainWindow.interexposureGlobal > 0 && mainWindow.TSSAverageCount == 0)
+                    if (!mainWindow.pauseRequested && mainWindow.interexposureGlobal > 0 && mainWindow.averageCount == 0)
                     {
                         try
                         {

@@ -47,10 +47,10 @@ namespace USBCam
 
             andorSdk.StartAcquisition();
             uint wait = andorSdk.GetStatus(ref status);
-            // If TSSpause stops the wait, the most recent image is read anyway.
+            // If pauseRequested stops the wait, the most recent image is read anyway.
             while (status == 20072)
             {
-                if (mainWindow.TSSpause)
+                if (mainWindow.pauseRequested)
                 {
                     break;
                 }

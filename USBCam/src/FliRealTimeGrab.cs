@@ -38,7 +38,7 @@ namespace USBCam
 
             // The pause flag is checked before each frame and again after the grab, so a pause set
             // during the exposure drops that frame instead of passing it on.
-            while (mainWindow.TSSpause == false)
+            while (mainWindow.pauseRequested == false)
             {
                 //This is for frame data of the camera. In this case USB camera returns an array of 2048 so we need an array to hold that frame data.
                 short[] frameCapture = new short[2048];
@@ -55,7 +55,7 @@ namespace USBCam
                 // Counts are copied to doubles because the display callback takes a double array.
                 // The camera's counts are unsigned 16-bit values.
                 frameValues = Array.ConvertAll(frameCapture, count => (double)(ushort)count);
-                if (mainWindow.TSSpause == true)
+                if (mainWindow.pauseRequested == true)
                 {
                     break;
                 }
@@ -64,7 +64,7 @@ namespace USBCam
                 // updates when the averaging count has returned to zero.
                 if (mainWindow.numExposureGrab() == 1)
                 {
-                    if (mainWindow.TSSpause == false)
+                    if (mainWindow.pauseRequested == false)
                     {
                         try
                         {
@@ -81,9 +81,9 @@ namespace USBCam
                 }
                 else
                 {
-                    if (mainWindow.TSSAverageCount == 0)
+                    if (mainWindow.averageCount == 0)
                     {
-                        if (mainWindow.TSSpause == false)
+                        if (mainWindow.pauseRequested == false)
                         {
                             try
                             {

@@ -129,7 +129,7 @@ namespace USBCam
         }
 
         /// <summary>
-        /// Worker loop that runs until TSSpause is set. When exposure or averaging changes it stops
+        /// Worker loop that runs until pauseRequested is set. When exposure or averaging changes it stops
         /// all three devices and starts them again.
         /// </summary>
         public void workLoopGALACTICA()
@@ -164,9 +164,9 @@ namespace USBCam
                 // A 10 ms sleep between polls keeps the loop from spinning at full CPU.
                 System.Threading.Thread.Sleep(10);
 
-                if (mainWindow.TSSpause)
+                if (mainWindow.pauseRequested)
                 {
-                    mainWindow.TSSpause = false;
+                    mainWindow.pauseRequested = false;
                     break;
                 }
                 if (mainWindow.exposureGrab() != currentExposure)

@@ -25,7 +25,7 @@ namespace USBCam
         }
 
         /// <summary>
-        /// Runs on its own thread. The loop leaves only when TSSpause is set, and in that case it
+        /// Runs on its own thread. The loop leaves only when pauseRequested is set, and in that case it
         /// first writes 0 to the control register.
         /// </summary>
         public unsafe void workLoopTSS()
@@ -59,12 +59,12 @@ namespace USBCam
             int iteration = 0;
             while (threadDone == false)
             {
-                if (mainWindow.TSSpause == true)
+                if (mainWindow.pauseRequested == true)
                 {
                     addr = 0x60800008;
                     data = 0x00000000;
                     tSS_Readout.writeout(addr, data);
-                    mainWindow.TSSpause = false;
+                    mainWindow.pauseRequested = false;
                     return;
                 }
 
@@ -129,8 +129,8 @@ namespace USBCam
                     if (iteration == 9999999) iteration = 0;
                     mainWindow.mainThreadCallback(frameValues);
 
-                    // The redraw delegate is invoked only when TSSAverageCount is 0.
-                    if (mainWindow.TSSAverageCount == 0)
+                    // The redraw delegate is invoked only when averageCount is 0.
+                    if (mainWindow.averageCount == 0)
                     {
                         // As in the other workers, a redraw that fails (Stop interrupting the
                         // wait, a closing window) does not end the thread with an exception.

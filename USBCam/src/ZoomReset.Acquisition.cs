@@ -68,20 +68,20 @@ namespace USBCam
             {
                 // The buffer is reallocated only at the start of each averaging cycle, so its row
                 // count stays fixed for the whole cycle.
-                if (TSSAverageCount == 0)
+                if (averageCount == 0)
                 {
-                    TSSAverageHolding = new double[numExposureGlobal, frameData.Length];
+                    averageFrames = new double[numExposureGlobal, frameData.Length];
                 }
 
                 for (int i = 0; i < frameData.Length; i++)
-                    TSSAverageHolding[TSSAverageCount, i] = frameData[i];
+                    averageFrames[averageCount, i] = frameData[i];
 
-                TSSAverageCount = TSSAverageCount+1;
+                averageCount = averageCount+1;
 
                 // Averaging finishes when the buffer holds numExposureGlobal frames. The second
                 // test keeps the row index inside the buffer if numExposureGlobal grew after the
                 // buffer was allocated.
-                if ( (numExposureGlobal == TSSAverageCount) || (TSSAverageCount >= TSSAverageHolding.GetLength(0)))
+                if ( (numExposureGlobal == averageCount) || (averageCount >= averageFrames.GetLength(0)))
                 {
                     framecountGlobal++;
 
@@ -98,13 +98,13 @@ namespace USBCam
                     {
                         double pixelSum = 0;
 
-                        for (int j = 0; j < TSSAverageHolding.GetLength(0); j++)
+                        for (int j = 0; j < averageFrames.GetLength(0); j++)
                         {
-                            pixelSum = pixelSum + TSSAverageHolding[j, i];
+                            pixelSum = pixelSum + averageFrames[j, i];
                         }
                         // Divides by the count of frames actually stored, which at this point
                         // equals the number of buffer rows.
-                        currentPlotGlobal[i] = (pixelSum / (TSSAverageCount));
+                        currentPlotGlobal[i] = (pixelSum / (averageCount));
                     }
 
                     // Cosmic Ray Removal Algorithm
@@ -114,16 +114,16 @@ namespace USBCam
                         for (int i = 0; i < frameData.Length; i++)
                         {
                             double avgHold = 0;
-                            for(int j = 0; j<TSSAverageHolding.GetLength(0); j++)
+                            for(int j = 0; j<averageFrames.GetLength(0); j++)
                             {
                                 // Squared deviation of each stored exposure from the plain mean,
                                 // summed over all exposures for this pixel.
-                                avgHold = avgHold + Math.Pow(TSSAverageHolding[j, i] - currentPlotGlobal[i], 2);
+                                avgHold = avgHold + Math.Pow(averageFrames[j, i] - currentPlotGlobal[i], 2);
                             }
                             // Sample standard deviation (divides by n-1). With only one exposure
                             // stored this divides by zero, but this branch only runs when more
                             // than one exposure is collected.
-                            stdDev[i] = Math.Sqrt(avgHold / (TSSAverageCount-1));
+                            stdDev[i] = Math.Sqrt(avgHold / (averageCount-1));
                             avgHold = 0;
 
                             int keptReads = 0;
@@ -134,13 +134,13 @@ namespace USBCam
                             double sigmaCray = 4.0;
                             double cutoffCray = currentPlotGlobal[i] + (sigmaCray * stdDev[i]);
 
-                            for (int j = 0; j < TSSAverageHolding.GetLength(0); j++)
+                            for (int j = 0; j < averageFrames.GetLength(0); j++)
                             {
                                 // Only high outliers are rejected, since spikes only add charge.
                                 // Low readings are always kept.
-                                if (TSSAverageHolding[j, i] < cutoffCray)
+                                if (averageFrames[j, i] < cutoffCray)
                                 {
-                                    avgHold = avgHold + TSSAverageHolding[j, i];
+                                    avgHold = avgHold + averageFrames[j, i];
                                     keptReads++;
                                 }
                                 // The cutoff stays fixed while the pixel takes the mean of the
@@ -157,7 +157,7 @@ namespace USBCam
 
                     // Resetting here marks the averaged frame as complete. The save block below
                     // only writes when this count is zero, so partial cycles are never saved.
-                    TSSAverageCount = 0;
+                    averageCount = 0;
 
                     //Update peaks
                     if (peakFindingEnabled)
@@ -187,17 +187,17 @@ namespace USBCam
             }
 
             // TSS Save full spectrum
-            if (TSSSaveNum)
+            if (seriesSaveActive)
             {
                 // Saves only on a completed frame. In averaging mode, exposures taken partway
                 // through a cycle leave this count nonzero and are skipped.
-                if(TSSAverageCount == 0)
+                if(averageCount == 0)
                 {
                     // The clone keeps the written data fixed even if currentPlotGlobal is replaced
                     // while writing.
                     double[] savedFrame = (double[]) currentPlotGlobal.Clone();
 
-                    TSSSaveCount++;
+                    seriesSaveCount++;
                     if (singleFileSave == true)
                     {
                         StringBuilder outputDataLine = new StringBuilder();
@@ -208,7 +208,7 @@ namespace USBCam
                             {
                                 // Subfile indexes start at 0, so the first saved frame is subfile
                                 // 0.
-                                SUBHDR subfileHeader = createSPCSubfileHeader((ushort)(TSSSaveCount - 1));
+                                SUBHDR subfileHeader = createSPCSubfileHeader((ushort)(seriesSaveCount - 1));
                                 fileSPCSaveWriter.Write(SPC_Constants.getSUBHDRBytes(subfileHeader), 0, SPC_Constants.SUBHSZ);
                                 fileSPCSaveWriter.Flush();
                                 foreach (double currentY in savedFrame)
@@ -230,8 +230,8 @@ namespace USBCam
                                     fileSPCSaveWriter.Dispose();
                                 }
                                 catch { }
-                                TSSSaveNum = false;
-                                TSSSaveCount = 0;
+                                seriesSaveActive = false;
+                                seriesSaveCount = 0;
                                 return;
                             }
                         }
@@ -261,8 +261,8 @@ namespace USBCam
                                     fileSaveWriter.Dispose();
                                 }
                                 catch { }
-                                TSSSaveNum = false;
-                                TSSSaveCount = 0;
+                                seriesSaveActive = false;
+                                seriesSaveCount = 0;
                                 return;
                             }
                         }
@@ -354,7 +354,7 @@ namespace USBCam
                     }
 
                     // Ends the series after the number of saves set in numericUpDownDelta.
-                    if (TSSSaveCount == numericUpDownDelta.Value) // Stop saving collects
+                    if (seriesSaveCount == numericUpDownDelta.Value) // Stop saving collects
                     {
                         try
                         {
@@ -378,8 +378,8 @@ namespace USBCam
                             }
                         }
                         catch { }
-                        TSSSaveNum = false;
-                        TSSSaveCount = 0;
+                        seriesSaveActive = false;
+                        seriesSaveCount = 0;
 
                         // Remove temp files and make file permanent
                         try
@@ -480,17 +480,17 @@ namespace USBCam
 
             if (numExposureGlobal > 1)
             {
-                if (TSSAverageCount == 0)
+                if (averageCount == 0)
                 {
-                    TSSAverageHolding = new double[numExposureGlobal, frameData.Length];
+                    averageFrames = new double[numExposureGlobal, frameData.Length];
                 }
 
                 for (int i = 0; i < frameData.Length; i++)
-                    TSSAverageHolding[TSSAverageCount, i] = frameData[i];
+                    averageFrames[averageCount, i] = frameData[i];
 
-                TSSAverageCount = TSSAverageCount + 1;
+                averageCount = averageCount + 1;
 
-                if ((numExposureGlobal == TSSAverageCount) || (TSSAverageCount >= TSSAverageHolding.GetLength(0)))
+                if ((numExposureGlobal == averageCount) || (averageCount >= averageFrames.GetLength(0)))
                 {
                     framecountGlobal++;
 
@@ -502,18 +502,18 @@ namespace USBCam
 
                     // The count is reset before the average is computed. The divisor below
                     // therefore uses the buffer row count instead.
-                    TSSAverageCount = 0;
+                    averageCount = 0;
 
                     currentPlotGlobal = new double[frameData.Length];
                     for (int i = 0; i < frameData.Length; i++)
                     {
                         double pixelSum = 0;
 
-                        for (int j = 0; j < TSSAverageHolding.GetLength(0); j++)
+                        for (int j = 0; j < averageFrames.GetLength(0); j++)
                         {
-                            pixelSum = pixelSum + TSSAverageHolding[j, i];
+                            pixelSum = pixelSum + averageFrames[j, i];
                         }
-                        currentPlotGlobal[i] = (pixelSum / (TSSAverageHolding.GetLength(0)));
+                        currentPlotGlobal[i] = (pixelSum / (averageFrames.GetLength(0)));
                     }
                 }
             } 
@@ -524,14 +524,14 @@ namespace USBCam
             }
 
             // TSS Save full spectrum
-            if (TSSSaveNum)
+            if (seriesSaveActive)
             {
                 // Saving needs fileSaveWriter to be open already. Only this method's completion
                 // check closes it.
-                if (TSSAverageCount == 0)
+                if (averageCount == 0)
                 {
 
-                    TSSSaveCount++;
+                    seriesSaveCount++;
                     StringBuilder outputDataLine = new StringBuilder();
                     outputDataLine.Append(currentPlotGlobal[0]);
                     for (int i = 1; i < currentPlotGlobal.Length; i++)
@@ -547,7 +547,7 @@ namespace USBCam
                     fileSaveWriter.Write(outputData);
                     fileSaveWriter.Flush();
 
-                    if (TSSSaveCount == numericUpDownDelta.Value) // Stop saving collects
+                    if (seriesSaveCount == numericUpDownDelta.Value) // Stop saving collects
                     {
                         try
                         {
@@ -555,8 +555,8 @@ namespace USBCam
                             fileSaveWriter.Dispose();
                         }
                         catch { }
-                        TSSSaveNum = false;
-                        TSSSaveCount = 0;
+                        seriesSaveActive = false;
+                        seriesSaveCount = 0;
                     }
                 }
             }
@@ -789,7 +789,7 @@ namespace USBCam
 
             // A collect or Stop before leaves these set; the worker would end at once.
             collectBreak = false;
-            TSSpause = false;
+            pauseRequested = false;
             workerObjectMity = new mityRealtimeGrab(this);
             workThread = new Thread(workerObjectMity.mityWorkLoop);
             workThread.Start();
@@ -807,7 +807,7 @@ namespace USBCam
         /// </summary>
         private void buttonStop_Click(object sender, EventArgs e) // Stop Real-time scanning
         {
-            TSSpause = true;
+            pauseRequested = true;
             collectBreak = true;
 
             cameraEnabled[selectedCameraIndex] = false;
@@ -1042,7 +1042,7 @@ namespace USBCam
         /// </summary>
         private void BSingleFG_Click(object sender, EventArgs e)
         {
-            TSSpause = false;
+            pauseRequested = false;
 
             BContFG.Enabled = false;
             BSingleFG.Enabled = false;
@@ -1055,7 +1055,7 @@ namespace USBCam
             collectSingle = (sender != BContFG);
             // Clears any partial averaging cycle so the first exposure lands in a freshly
             // allocated buffer.
-            TSSAverageCount = 0;
+            averageCount = 0;
 
             // Calling the value-changed handlers directly pushes the current control values into
             // the globals before acquisition begins.

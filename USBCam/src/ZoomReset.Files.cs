@@ -257,7 +257,7 @@ namespace USBCam {
                 this.progressBar1.Visible = true;
                 this.labelProgBar.Visible = true;
                 this.saveNumber = 0;
-                this.TSSSaveNum = true;
+                this.seriesSaveActive = true;
 
                 filePathSave = saveFileDialogGen.FileName;
                 // Data is written first to a file named "temp" in the target folder. Any existing

@@ -25,7 +25,7 @@ namespace USBCam
         public uint frameSizeGlobal;
         public int exposureGlobal, interexposureGlobal, numExposureGlobal = 1, framecountGlobal;
         public int selectedCameraIndex, AvantesCameraSelect;
-        public int TSSAverageCount, TSSSaveCount, saveNumber;
+        public int averageCount, seriesSaveCount, saveNumber;
         public int _globaltemp, _globalGain, _callbackCount;
         public int _numCamsMightex, _numCamsAvantes, _numCamsAndor;
         // Cosmic-ray rejection drops readings 4 sigma above the mean, which a single spike can only
@@ -36,14 +36,14 @@ namespace USBCam
         public double[] currentPlotGlobal, xaxisGlobal, rawGlobal, pixelArrayGlobal, baselineCorrectionGlobal;
         public double[] overplotCounts, overplotWL, overplotWN;
         public double[] peakPixelLocations, peakXAxisLocations, peakIntensities;
-        public double[,] TSSAverageHolding;
+        public double[,] averageFrames;
 
         // Room for every camera listed, including those the add buttons append
         public bool[] cameraEnabled = new bool[32];
         public bool[] cameraStarted = new bool[32];
         public List<string> serialNumbers = new List<string>();
 
-        public bool collectBreak, collectSingle, TSSpause, TSSChangeIntegration, TSSSaveNum, singleFileSave, useSPC;
+        public bool collectBreak, collectSingle, pauseRequested, TSSChangeIntegration, seriesSaveActive, singleFileSave, useSPC;
         public bool gridstatus = true, invertScheme, cosmicRayFiltering, peakFindingEnabled, andorReady, overplotSameX;
         public bool _coolingEnabled, _camEngineStarted, _startedContFG;
         public camera cameraSelection = camera.UNKNOWN;
@@ -295,7 +295,7 @@ namespace USBCam
                 frameSizeGlobal = TSSFrameSize;
                 initiateChartArea();
                 currentPlotGlobal = new double[frameSizeGlobal];
-                TSSpause = false;
+                pauseRequested = false;
                 collectBreak = false;
                 // The loop writes the exposure to the board when this is set.
                 TSSChangeIntegration = true;

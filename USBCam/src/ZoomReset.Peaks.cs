@@ -615,7 +615,7 @@ namespace USBCam {
                 labelProgBar.Visible = true;
 
                 saveNumber = 0;
-                TSSSaveNum = true; // enables the saving of spectra
+                seriesSaveActive = true; // enables the saving of spectra
                 string title = saveFileDialogGen.FileName;
                 filePathSave = title;
                 singleFileSave = false;

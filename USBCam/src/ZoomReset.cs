@@ -28,7 +28,7 @@ namespace USBCam
                 this.enableButtons();
             }
             // For Mightex, a pending break stops frame grabbing at once when averaging is off.
-            // When averaging is on, it waits until TSSAverageCount is back to zero so a partial
+            // When averaging is on, it waits until averageCount is back to zero so a partial
             // average is not left behind.
             if (this.cameraSelection == camera.MIGHTEX)
             {
@@ -43,7 +43,7 @@ namespace USBCam
                     }
                     else
                     {
-                        if (this.TSSAverageCount == 0)
+                        if (this.averageCount == 0)
                         {
                             this.collectBreak = false;
                             this.myUSBCam.StopFrameGrab();
@@ -107,9 +107,9 @@ namespace USBCam
             }
             toolStripStatusDate.Text = DateTime.Now.Year + "/" + DateTime.Now.Month + "/" + DateTime.Now.Day + " " + DateTime.Now.ToString("HH:mm:ss");
             // While a multi-save is running, the save controls are locked and the bar shows
-            // TSSSaveCount out of numericUpDownDelta. Changing the count mid-run would move the
+            // seriesSaveCount out of numericUpDownDelta. Changing the count mid-run would move the
             // bar's maximum.
-            if (TSSSaveNum)
+            if (seriesSaveActive)
             {
                 progressBar1.Visible = true;
                 labelProgBar.Visible = false;
@@ -121,7 +121,7 @@ namespace USBCam
 
                 progressBar1.Minimum = 0;
                 progressBar1.Maximum = (int)numericUpDownDelta.Value;
-                progressBar1.Value = TSSSaveCount;
+                progressBar1.Value = seriesSaveCount;
             }
             else
             {
@@ -221,7 +221,7 @@ namespace USBCam
         /// </summary>
         private void FUSBCam_FormClosed(object sender, FormClosedEventArgs e)
         {
-            TSSpause = true;
+            pauseRequested = true;
             if (_numCamsAvantes > 0)
             {
                 stopAvantes();
@@ -600,11 +600,11 @@ namespace USBCam
         }
         private void numericUpDownNumExp_ValueChanged(object sender, EventArgs e)
         {
-            // Averaging of 1 resets TSSAverageCount, which lets a Mightex break stop right away in
+            // Averaging of 1 resets averageCount, which lets a Mightex break stop right away in
             // plotRefresh.
             numExposureGlobal = (int)Math.Round(numericUpDownNumExp.Value);
             if (numExposureGlobal == 1)
-                TSSAverageCount = 0;
+                averageCount = 0;
             numericUpDownNumExp.BackColor = System.Drawing.Color.White;
         }
         private void buttonStartTSS_Click(object sender, EventArgs e)
@@ -728,10 +728,10 @@ namespace USBCam
             if (saveFileDialogGen.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // Starts a multi-frame export. The header and axis rows are written here, and the
-                // writer is left open and flushed so later frames can append. TSSSaveNum drives
+                // writer is left open and flushed so later frames can append. seriesSaveActive drives
                 // the progress display in plotRefresh.
                 saveNumber = 0;
-                TSSSaveNum = true;
+                seriesSaveActive = true;
                 string filename = saveFileDialogGen.FileName;
                 filePathSave = filename;
                 fileSaveWriter = System.IO.File.CreateText(filename);

@@ -111,9 +111,9 @@ namespace USBCam
             {
                 // A pause request is consumed here: the flag is reset and the loop exits, which
                 // falls through to AVS_StopMeasure below.
-                if (mainWindow.TSSpause == true)
+                if (mainWindow.pauseRequested == true)
                 {
-                    mainWindow.TSSpause = false;
+                    mainWindow.pauseRequested = false;
                     break;
                 }
                 // A change of exposure or averaging stops the running measurement and re-activates
@@ -152,7 +152,7 @@ namespace USBCam
                     mainWindow.mainThreadCallback(scanData.Value);
                     if (mainWindow.numExposureGrab() == 1)
                     {
-                        if (!mainWindow.TSSpause)
+                        if (!mainWindow.pauseRequested)
                         {
                             try
                             {
@@ -170,9 +170,9 @@ namespace USBCam
                     }
                     else //Are we in live mode?
                     {
-                        if (mainWindow.TSSAverageCount == 0)
+                        if (mainWindow.averageCount == 0)
                         {
-                            if (!mainWindow.TSSpause)
+                            if (!mainWindow.pauseRequested)
                             {
                                 try
                                 {
@@ -188,7 +188,7 @@ namespace USBCam
                     }
                 }
                 //Wait for next exposure
-                if ((!leave) && (mainWindow.interexposureGlobal > 0) && (mainWindow.TSSAverageCount == 0))
+                if ((!leave) && (mainWindow.interexposureGlobal > 0) && (mainWindow.averageCount == 0))
                 {
                     try
                     {

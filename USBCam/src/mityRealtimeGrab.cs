@@ -259,11 +259,11 @@ namespace USBCam
                                 errorCheck |= Mity.CLSetExposure(cameraHandle, oldExposure);
                             }
                             // Exit loop conditions.
-                            if (mainWindow.TSSpause == true)
+                            if (mainWindow.pauseRequested == true)
                             {
                                 // The pause flag is consumed here so the next start does not stop
                                 // at once.
-                                mainWindow.TSSpause = false;
+                                mainWindow.pauseRequested = false;
                                 break;
                             }
                             if (cameraHandle < 0)
@@ -318,9 +318,9 @@ namespace USBCam
 
                                     // Checked again after the read so a spectrum taken after a
                                     // pause request is not handed over.
-                                    if (mainWindow.TSSpause == true)
+                                    if (mainWindow.pauseRequested == true)
                                     {
-                                        mainWindow.TSSpause = false;
+                                        mainWindow.pauseRequested = false;
                                         break;
                                     }
 
@@ -338,7 +338,7 @@ namespace USBCam
                                     {
                                         // Redraws only when not paused. Invoke failures are
                                         // swallowed so acquisition continues.
-                                        if (!mainWindow.TSSpause)
+                                        if (!mainWindow.pauseRequested)
                                         {
                                             try
                                             {
@@ -357,10 +357,10 @@ namespace USBCam
                                     else
                                     {
                                         // With averaging, the graph is redrawn only when
-                                        // TSSAverageCount is back at 0.
-                                        if (mainWindow.TSSAverageCount == 0)
+                                        // averageCount is back at 0.
+                                        if (mainWindow.averageCount == 0)
                                         {
-                                            if (!mainWindow.TSSpause)
+                                            if (!mainWindow.pauseRequested)
                                             {
                                                 try
                                                 {
@@ -380,7 +380,7 @@ namespace USBCam
                                     // Waits between exposures only after a completed set and only
                                     // for a positive interval. Interrupting this thread ends the
                                     // loop.
-                                    if (!haltedExposureLoop && mainWindow.interexposureGlobal > 0 && mainWindow.TSSAverageCount == 0)
+                                    if (!haltedExposureLoop && mainWindow.interexposureGlobal > 0 && mainWindow.averageCount == 0)
                                         try
                                         {
                                             Thread.Sleep(mainWindow.interexposureGlobal);
